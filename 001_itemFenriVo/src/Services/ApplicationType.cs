@@ -1,0 +1,12 @@
+using System;
+
+namespace item.FenriVo.Services
+{
+    [Flags]
+    public enum ApplicationType
+    {
+        None                = 0x0000,
+        CantileverAxis      = 0x0001,
+        ParallelDrive       = 0x0002
+    }
+}

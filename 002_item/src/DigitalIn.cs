@@ -1,0 +1,21 @@
+namespace item
+{
+    namespace Controller
+    {
+        namespace Core
+        {
+            public enum DigitalIn
+            {
+                Din0 = 1,
+                Din1,
+                Din2,
+                Din3,
+                Din4,
+                Din5,
+                Din6,
+                Din7,
+                Din8
+            }
+        }
+    }
+}

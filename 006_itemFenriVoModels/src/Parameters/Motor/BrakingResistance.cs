@@ -1,0 +1,10 @@
+using item.FenriVo.Models.DataObjects;
+using item.FenriVo.Models.IDNs;
+
+namespace item.FenriVo.Models.Parameters.Motor;
+
+public class BrakingResistance
+{
+    public ProductData ProductData { get; set; }
+    public IntData ExternalBrakingResistance { get; set; }
+}

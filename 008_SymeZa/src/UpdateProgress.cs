@@ -1,0 +1,9 @@
+namespace SymeZa
+{
+    public class UpdateProgress
+    {
+        public int Count;
+        public int Total;
+        public double Percentage;
+    }
+}
