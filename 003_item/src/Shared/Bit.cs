@@ -1,6 +1,6 @@
 using System;
 
-namespace item.Shared
+namespace item.Shared.Science
 {
     public static class Bit
     {
@@ -67,7 +67,7 @@ namespace item.Shared
         /// <returns>The set.</returns>
         /// <param name="value">V.</param>
         /// <param name="bit">Bit.</param>
-        public static uint Set(uint value, int bit)
+        public static uint Set(this uint value, int bit)
         {
             if (bit < 0 || bit > 31)
                 return value;
@@ -81,7 +81,7 @@ namespace item.Shared
         /// <returns>The set.</returns>
         /// <param name="value">V.</param>
         /// <param name="bit">Bit.</param>
-        public static uint Unset(uint value, int bit)
+        public static uint Unset(this uint value, int bit)
         {
             if (bit < 0 || bit > 31)
                 return value;
