@@ -1,9 +1,7 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum ComObjectType
             {
                 PRODNOMOTOR = 1504,
@@ -484,7 +482,10 @@ namespace item
                 TM2SERIALNR = 16711706,
                 REFERENZFLAGS = 16711726,
                 PROFINETDEVICENAME = 16711730,
+                // AFM sensor setup objects: never written (WriteComObject refuses the range)
+                AFM_Setup_Sensor1 = 16711731,
+                AFM_Setup_Sensor2 = 16711732,
+                AFM_Setup_Sensor3 = 16711733,
             }
-        }
     }
 }

@@ -1,9 +1,7 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum ComUnitType
             {
                 NONE,
@@ -36,6 +34,5 @@ namespace item
                 TORQUEFEEDFORWARD,
                 IPADDRESS
             }
-        }
     }
 }

@@ -2,10 +2,8 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             [Flags]
             public enum Config224Word
             {
@@ -42,6 +40,5 @@ namespace item
                 MotorIsAsync1               = 0x40000000,
                 MotorIsAsync2               = unchecked((int)0x80000000)
             }
-        }
     }
 }

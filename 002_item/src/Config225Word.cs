@@ -2,10 +2,8 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             [Flags]
             public enum Config225Word
             {
@@ -20,6 +18,5 @@ namespace item
                 IgnorePLLOffCommand                   = 0x200,
                 Activate8ChannelOszi                  = 0x10000
             }
-        }
     }
 }

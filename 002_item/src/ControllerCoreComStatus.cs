@@ -2,10 +2,8 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum ComStatus
             {
                 OFFLINE,
@@ -42,6 +40,5 @@ namespace item
                 ISPART = 0x10000000,
                 NOTSAVEDTOIMS = 0x20000000
             }
-        }
     }
 }

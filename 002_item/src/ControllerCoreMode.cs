@@ -1,15 +1,12 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum ControllerCoreMode
             {
                 Parametrier_ReadWrite,
                 OnlyMovement_ReadWrite,
                 JustWatching_ReadOnly,
             }
-        }
     }
 }

@@ -2,16 +2,13 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum DataSize
             {
                 Byte = 1,
                 Word = 2,
                 DWord = 4
             }
-        }
     }
 }

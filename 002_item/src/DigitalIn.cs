@@ -1,9 +1,7 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum DigitalIn
             {
                 Din0 = 1,
@@ -16,6 +14,5 @@ namespace item
                 Din7,
                 Din8
             }
-        }
     }
 }

@@ -2,10 +2,8 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             [Flags]
             public enum DigitalInputsBits
             {
@@ -41,6 +39,5 @@ namespace item
                 EA88_2_Din6 = 0x20000000,
                 EA88_2_Din7 = 0x40000000,
             }
-        }
     }
 }

@@ -1,9 +1,7 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum DigitalOut
             {
                 Dout1 = 1,
@@ -26,6 +24,5 @@ namespace item
                 EA88_2_Dout6,
                 EA88_2_Dout7
             }
-        }
     }
 }

@@ -2,10 +2,8 @@ using System;
 
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             [Flags]
             public enum DigitalOutputsBits
             {
@@ -34,6 +32,5 @@ namespace item
                 EA88_2_Dout7    = 0x200000,
                 BrakeOn         = 0x400000
             }
-         }
     }
 }

@@ -1,9 +1,7 @@
 namespace item
 {
-    namespace Controller
+    namespace EvsaLin
     {
-        namespace Core
-        {
             public enum EncoderCommand
             {
                 SHUTDOWN_SERIAL = 0,
@@ -18,6 +16,5 @@ namespace item
                 START_DATA_TRANSFER = 256,
                 FORMAT_RESOLVER_MEMORY = 512
             }
-        }
     }
 }

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
-using item.Logger;
+using item.Shared.Logger;
 using System.IO;
 using System.Xml;
 using FluentFTP;
 using item.Shared;
+using item.Shared.OS;
 using System.Threading.Tasks;
 
 namespace SymeZa

@@ -24,14 +24,14 @@ namespace item.FenriVo.Interop
     {
         None,
         Save,
-        SaveFile,
+        SaveToTable,
         SaveAndReset,
         Reset,
-        ResetDefaults,
-        LoadFile,
-        LoadSD,
-        SaveSD,
-        LoadSDFailed,
-        SaveSDFailed
+        ResetToDefaults,
+        LoadFromTable,
+        LoadFromSD,
+        SaveSDCard,
+        LoadSDCardParameterFail,
+        SaveSDCardParameterFail
     }
 }

@@ -6,7 +6,7 @@ namespace item.FenriVo.Services
     public enum ApplicationType
     {
         None                = 0x0000,
-        CantileverAxis      = 0x0001,
+        Motor               = 0x0001,
         ParallelDrive       = 0x0002
     }
 }

@@ -5,9 +5,9 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-using static item.ControllerCore.TempSensorData;
+using static item.Products.TempSensorData;
 
-namespace item.ControllerCore
+namespace item.Products
 {
 	[XmlRoot("Translations")]
 	public class TranslationTable : Dictionary<string,string>, IXmlSerializable
@@ -449,7 +449,7 @@ namespace item.ControllerCore
 
 
 	// Main container for all available products
-	public class obraVelData
+	public class itemProductData
 	{
 		[XmlAttribute] public int FileVersion { get; set; }
 		[XmlAttribute] public string FileWriter { get; set; } = "";
@@ -466,7 +466,7 @@ namespace item.ControllerCore
 		// Serialize to filename
 		public string SerializeToXML(string filename)
 		{
-			var serializer = new XmlSerializer(typeof(obraVelData));
+			var serializer = new XmlSerializer(typeof(itemProductData));
 			using (StreamWriter wr = new StreamWriter((filename)))
 			{
 				serializer.Serialize(wr, this);
@@ -475,40 +475,40 @@ namespace item.ControllerCore
 		}
 
 		// Deserialize from specified filename
-		public static obraVelData DeserializeFromXML(string filename)
+		public static itemProductData DeserializeFromXML(string filename)
 		{
 			try
 			{
-				var serializer = new XmlSerializer(typeof(obraVelData));
+				var serializer = new XmlSerializer(typeof(itemProductData));
 				if (!System.IO.File.Exists(filename))
-					return new obraVelData();
+					return new itemProductData();
 
 				using (StreamReader rd = new StreamReader(filename))
 				{
-					var data = (obraVelData)serializer.Deserialize(rd);
+					var data = (itemProductData)serializer.Deserialize(rd);
 					return data;
 				}
 			}
 			catch(Exception)
 			{
-				return new obraVelData();
+				return new itemProductData();
 			}
 		}
 
-		public static obraVelData DeserializeFromXML(Stream StreamData)
+		public static itemProductData DeserializeFromXML(Stream StreamData)
 		{
 			try
 			{
-				var serializer = new XmlSerializer(typeof(obraVelData));
+				var serializer = new XmlSerializer(typeof(itemProductData));
 				using (StreamReader rd = new StreamReader(StreamData))
 				{
-					var data = (obraVelData)serializer.Deserialize(rd);
+					var data = (itemProductData)serializer.Deserialize(rd);
 					return data;
 				}
 			}
 			catch (Exception)
 			{
-				return new obraVelData();
+				return new itemProductData();
 			}
 		}
 

@@ -1,12 +1,3 @@
-using item.External;
-using item.MCL;
-using item.Resources;
-using item.Versions;
-using lanlaNia.Properties;
-using evdeLio;
-using welvaLin;
-using welvaLin.Enums;
-using welvaLin.Extensions;
 using item.Shared.Logger;
 using System;
 using System.ComponentModel;
@@ -1370,7 +1361,7 @@ namespace item.EvsaLin
             {
                 String mDEOut = "GetValue_Double(): Conversion failed with FEEDCONSTANT: " + Service.TotalFeedConstant.ToString("0.0") + " and TorqueConstant: " + Service.TorqueConstant.ToString("0.0");
 
-                Service.LogEvent(mDEOut, (int)enumPKZ203ErrorCode.EXCEPTION, LogType.EXCEPTION, ex);
+                Service.LogEvent(mDEOut, 0, LogType.EXCEPTION, ex);
 
                 return 0;
             }

@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using item.EvsaLin;
-using Com.Model.Data.TcpModbus;
-using Com.Model.Data.Rs232;
 
 namespace item.EvsaLin
 {

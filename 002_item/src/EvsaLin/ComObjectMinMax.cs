@@ -77,7 +77,7 @@ namespace item.EvsaLin
         public class MinMaxInfo
         {
             [XmlAttribute]
-            public Com.Model.Data.Rs232.ComObjectType ID { get; set; }
+            public ComObjectType ID { get; set; }
             [XmlAttribute]
             public int Min { get; set;}
             [XmlAttribute]

@@ -1,3 +1,4 @@
+using item.Shared;
 using item.Shared.OS;
 using item.Translation;
 using System;

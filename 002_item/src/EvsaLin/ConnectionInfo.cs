@@ -1,4 +1,3 @@
-using item.EvsaLin.Data.Products;
 using System;
 using System.Xml.Serialization;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using item.Products;
+using item.Shared.Logger;
 
 namespace item.EvsaLin
 {
@@ -113,7 +114,7 @@ namespace item.EvsaLin
                       }
                       catch (Exception Ex)
                       {
-                        LogEvent("Exception while reading file on ComObject: " + x.Name + " with value: " + x.Value, LogTags.UNDEFINED, LogType.FATAL_ERROR, Ex);
+                        LogEvent("Exception while reading file on ComObject: " + x.Name + " with value: " + x.Value, 9, LogType.FATAL_ERROR, Ex);
                       }
                     }
                   }
@@ -141,7 +142,7 @@ namespace item.EvsaLin
             }
             catch (Exception Ex)
             {
-              LogEvent("Exception while reading file on ComObject: " + x.Name + " with value: " + x.Value, LogTags.UNDEFINED, LogType.FATAL_ERROR, Ex);
+              LogEvent("Exception while reading file on ComObject: " + x.Name + " with value: " + x.Value, 9, LogType.FATAL_ERROR, Ex);
             }
           }
         }
@@ -612,7 +613,7 @@ namespace item.EvsaLin
       ret.GearboxName = (GU != null ? GU.Name : "");
 
       
-      LogEvent("Detected: " + ret.URL + " -> " + ret.Name + "  |  " + ret.Model + "  |  " + ret.Serial, LogTags.COMMUNICATION, LogType.TRACE);
+      LogEvent("Detected: " + ret.URL + " -> " + ret.Name + "  |  " + ret.Model + "  |  " + ret.Serial, 0, LogType.TRACE);
       ComStatus = ComStatus.OFFLINE;
     }
     #endregion
@@ -748,7 +749,7 @@ namespace item.EvsaLin
         // Every read here goes through the position pointer, so the pointer write and the reads
         // share PointerAccessLocker. If the pointer cannot be set, the method returns null without
         // reading.
-        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != Shared.Network.Errorcode.None)
+        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK)
         {
           return null;
         }
@@ -765,7 +766,7 @@ namespace item.EvsaLin
       lock (PointerAccessLocker)
       {
         PositionInfo data = GetCachedPosition(PositionIndex);
-        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != Shared.Network.Errorcode.None)
+        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK)
         {
           return false;
         }
@@ -784,7 +785,7 @@ namespace item.EvsaLin
       lock (PointerAccessLocker)
       {
         PositionInfo data = GetCachedPosition(PositionIndex);
-        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != Shared.Network.Errorcode.None)
+        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK)
         {
           return null;
         }
@@ -855,7 +856,7 @@ namespace item.EvsaLin
       {
         PositionInfo data = GetCachedPosition(PositionIndex);
         // A failed pointer write returns the cached data unchanged rather than an error.
-        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != Shared.Network.Errorcode.None)
+        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK)
         {
           return data;
         }
@@ -899,7 +900,7 @@ namespace item.EvsaLin
       {
         LogErrorCodes ret = LogErrorCodes.OK;
         //Write pos number again
-        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != Shared.Network.Errorcode.None)
+        if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK)
         {
           return LogErrorCodes.NoWrite_ErrorReturned;
         }

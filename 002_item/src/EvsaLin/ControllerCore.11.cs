@@ -4,8 +4,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net.Sockets;
 
-using item.EvsaLin.ComObjects;
-using item.EvsaLin.TechProfileObjects;
 using item.Products;
 using item.Shared;
 using item.Shared.Logger;
@@ -118,7 +116,7 @@ namespace item.EvsaLin
         /// <returns></returns>
         private object BeforeSettingComObjectValue(ComObject Object, ref object Value)
         {
-            if (Object.RegisterType == item.RegisterType.Controller)
+            if (Object.RegisterType == RegisterType.Controller)
             {
                 switch (Object.ID)
                 {
@@ -208,7 +206,7 @@ namespace item.EvsaLin
         /// <param name="Object"></param>
         private void AfterSettingComObjectValue(ComObject Object)
         {
-            if (Object.RegisterType == item.RegisterType.Controller)
+            if (Object.RegisterType == RegisterType.Controller)
             {
                 switch (Object.ID)
                 {
@@ -218,7 +216,7 @@ namespace item.EvsaLin
                         break;
                     case ComObjectType.FUNCTIONAOUT0:
                     case ComObjectType.FUNCTIONAOUT1:
-                        Get(Object.ID == ComObjectType.FUNCTIONAOUT0 ? ComObjectType.AOUT0UNIT : ComObjectType.AOUT1UNIT).SetAnalogUnitType(Object.GetValue<uint>(-1));
+                        Get(Object.ID == ComObjectType.FUNCTIONAOUT0 ? ComObjectType.SCALEAOUT0 : ComObjectType.SCALEAOUT1).SetAnalogUnitType(Object.GetValue<uint>(-1));
                         break;
                     case ComObjectType.POSITIONACCEL:
                         // Deceleration is slaved to acceleration. It is set, sent and announced
@@ -256,13 +254,13 @@ namespace item.EvsaLin
         /// <param name="Object"></param>
         private void AfterWritingComObjectValueToController(ComObject Object)
         {
-            if (Object.RegisterType == item.RegisterType.Controller)
+            if (Object.RegisterType == RegisterType.Controller)
             {
                 // This unsigned subtraction matches exactly FUNCTIONAOUT0 and the ID after it. Any
                 // ID below FUNCTIONAOUT0 wraps to a large value and fails the test.
                 if ((uint)(Object.ID - ComObjectType.FUNCTIONAOUT0) <= 1u)
                 {
-                    ComObject comObject = Get((Object.ID == ComObjectType.FUNCTIONAOUT0) ? ComObjectType.AOUT0UNIT : ComObjectType.AOUT1UNIT);
+                    ComObject comObject = Get((Object.ID == ComObjectType.FUNCTIONAOUT0) ? ComObjectType.SCALEAOUT0 : ComObjectType.SCALEAOUT1);
                     // After the analog output function changes on the controller, the matching
                     // unit object is marked invalid so that it is read again.
                     comObject.ClearFlag(ComStatusFlags.VALID);
@@ -271,11 +269,11 @@ namespace item.EvsaLin
 
                 RaiseComObjectChangedEvent(Object.ID);
             }
-            else if (Object.RegisterType == item.RegisterType.CAN)
+            else if (Object.RegisterType == RegisterType.CAN)
             {
                 RaiseComObjectChangedEvent(Object.ID);
             }
-            else if (Object.RegisterType == item.RegisterType.Profibus)
+            else if (Object.RegisterType == RegisterType.Profibus)
             {
                 RaiseComObjectChangedEvent(Object.ID);
             }
@@ -288,7 +286,7 @@ namespace item.EvsaLin
         /// <param name="Object"></param>
         private void AfterReadingComObjectFromController(ComObject Object)
         {
-            if (Object.RegisterType == item.RegisterType.Controller)
+            if (Object.RegisterType == RegisterType.Controller)
             {
                 switch (Object.ID)
                 {
@@ -317,11 +315,11 @@ namespace item.EvsaLin
                 }
                 RaiseComObjectChangedEvent(Object.ID);
             }
-            else if (Object.RegisterType == item.RegisterType.CAN)
+            else if (Object.RegisterType == RegisterType.CAN)
             {
                 RaiseComObjectChangedEvent(Object.ID);
             }
-            else if (Object.RegisterType == item.RegisterType.Profibus)
+            else if (Object.RegisterType == RegisterType.Profibus)
             {
                 RaiseComObjectChangedEvent(Object.ID);
             }
@@ -531,7 +529,7 @@ namespace item.EvsaLin
                     return LogErrorCodes.OK;
                 case 0:
                     {
-                        if (IsConnected && Object.RegisterType == item.RegisterType.Controller)
+                        if (IsConnected && Object.RegisterType == RegisterType.Controller)
                         {
                             // A failed write on the controller bus immediately switches the status
                             // to reconnecting. CAN and Profibus failures do not.
@@ -583,7 +581,7 @@ namespace item.EvsaLin
             }
             // Limits are fetched once per object before its first value read, and MINMAXVALID
             // stops them being fetched again.
-            if (Object.RegisterType == item.RegisterType.Controller && !Object.HasFlag(ComStatusFlags.MINMAXVALID))
+            if (Object.RegisterType == RegisterType.Controller && !Object.HasFlag(ComStatusFlags.MINMAXVALID))
             {
                 ReadMinMaxFromController_Internal(Object);
             }
@@ -636,7 +634,7 @@ namespace item.EvsaLin
             else if (ret == 0)
             {
                 Object.SetFlag(ComStatusFlags.NOTREADABLE);
-                if (IsConnected && Object.RegisterType == item.RegisterType.Controller)
+                if (IsConnected && Object.RegisterType == RegisterType.Controller)
                 {
                     // Read failures only trigger reconnection after MaxReadErrors consecutive
                     // failures, unlike writes, which switch on the first failure.

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using item.Com;
-using item.Communication;
 using item.Shared.Logger;
 using item.EvsaLin;
 using System.Net.Sockets;

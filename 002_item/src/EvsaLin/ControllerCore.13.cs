@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using item.Products;
-using item.Shared.Logging;
 using item.Shared.Science;
 using SimpleTcp;
 using System.Net.NetworkInformation;
@@ -60,7 +59,7 @@ namespace item.EvsaLin
 
                 // This runs after CalculateLinearMotionUnitData, because it depends on CurrentILMU
                 // and the feed constant set there.
-                SetDrehzahlGrenze(MotionControl: true);
+                SetDrehzahlGrenze(CanGoUp: true);
                 SetMotorMaxCurrent();
 
                 UpdateCurrentLMUObject();

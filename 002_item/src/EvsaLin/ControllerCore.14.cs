@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Com.Model.Data.Rs232;
-using Com.Model.Data.TcpModbus;
-using FluentModbusExtensions;
-using item.Controller.Multicom;
 using item.Products;
 using item.Shared.OS;
 
@@ -652,7 +648,7 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
         ComObject obj = Get(ComObjectType.TORQUESELECTORA);
         // The second argument is false, so the value is only stored locally and is then sent
         // explicitly on the next line.
-        obj.SetValue<int>(1, false);
+        obj.SetValue(1, false);
         SendComObjectToController_Internal(obj);
 
         // Set the speed limit if it's enabled
@@ -673,7 +669,7 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
 
             // Set the setpoint selector on the torque module
             obj = Get(ComObjectType.TORQUESELECTORB);
-            obj.SetValue<int>(0, false);
+            obj.SetValue(0, false);
             SendComObjectToController_Internal(obj);
 
             // Get the speed limit, the adjust it so that it's set correctly for

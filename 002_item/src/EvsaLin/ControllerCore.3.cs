@@ -10,7 +10,6 @@
  * own lock, ComStatusLocker, separate from DataLocker.
  */
 using item.Products;
-using item.Shared.Extensions;
 using item.Shared.Logger;
 using item.Translation;
 
@@ -242,7 +241,7 @@ namespace item.EvsaLin
         public event Action<ControllerCore, TelegramPackage> TelegramDataSend;
         public event Action<ControllerCore, TelegramStructure> TelegramStructureChanged;
         public event Action<ControllerCore, ILMUStatusEventArgs> StatusChanged;
-        public event Action<ControllerCore, Core.ScriptEngine.ScriptSignal> ScriptSignal;
+        public event Action<ControllerCore, ScriptEngine.ScriptSignal> ScriptSignal;
         public event Action<ControllerCore, LogMessageEventArgs> LogScriptOutput;
         /// <summary>
         /// Raised only when the percentage actually changes; RAMCachePercentageChanged follows the
@@ -746,7 +745,7 @@ namespace item.EvsaLin
 
             // Created after all com objects exist, and its handlers are attached before the
             // background thread starts, so early script messages are not lost.
-            this.ScriptEngine = new Core.ScriptEngine.ScriptEngine(this);
+            this.ScriptEngine = new ScriptEngine.ScriptEngine(this);
             this.ScriptEngine.LogMessage += ScriptEngine_LogMessage;
             this.ScriptEngine.ScriptSignal += ScriptEngine_ScriptSignal;
 

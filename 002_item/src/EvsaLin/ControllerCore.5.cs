@@ -1,6 +1,5 @@
 using item.Products;
 using item.Shared;
-using item.Shared.Motors;
 using item.Shared.OS;
 using Microsoft.Win32;
 using SimpleTcp;
@@ -283,9 +282,9 @@ namespace item.EvsaLin
                     ConnectionURL url = ConnectionURL.Parse(URL);
                     this.Connection.SetRS232Port(url.COMPort);
                     this.Connection.SetUDPIPAddress(url.IP, url.Port);
-                    // The serial number is only compared when Connect returns a non-default
-                    // ConnectionError value. Any exception makes the result false.
-                    if (default(ParametrierConnection.ConnectionError) != this.Connection.Connect(url.ConnectMethod))
+                    // The serial number is only compared when Connect returns a device other than
+                    // NONE. Any exception makes the result false.
+                    if (ComDeviceType.NONE != this.Connection.Connect(url.ConnectMethod))
                     {   
                         exists = this.GetConnectionSerial() == Serial;
                     }
@@ -516,7 +515,7 @@ namespace item.EvsaLin
                         }
                         else
                         {
-                            this.OnStopConnection();
+                            this.OnStopConnection(false);
                             this.ComStatus = ComStatus.TRYCONNECTION;
                             ret = LogErrorCodes.CommandTimeout;
                         }
@@ -566,7 +565,7 @@ namespace item.EvsaLin
                             while(++cnt < 20)
                             {
                                 Thread.Sleep(250);
-                                if(default(ParametrierConnection.ConnectionError) != Connection.Connect(ComDeviceType.NONE))                               
+                                if(ComDeviceType.NONE != Connection.Connect(ComDeviceType.NONE))                               
                                 {
                                     Connection.ClearConnection();
                                     this.ComStatus = ComStatus.CONNECTED;
@@ -575,7 +574,7 @@ namespace item.EvsaLin
                                     return LogErrorCodes.LoadFromSDCompleted;
                                 }                                
                             } 
-                            this.OnStopConnection();
+                            this.OnStopConnection(false);
                             this.ComStatus = ComStatus.TRYCONNECTION;
                             err = LogErrorCodes.CommandTimeout;
                         }
@@ -610,7 +609,7 @@ namespace item.EvsaLin
                         }
                         else
                         {
-                            this.OnStopConnection();
+                            this.OnStopConnection(false);
                             this.ComStatus = ComStatus.TRYCONNECTION;
                             ret = LogErrorCodes.CommandTimeout;
                         }
@@ -620,7 +619,7 @@ namespace item.EvsaLin
                 
                 case IlmuCmd.SendAllValuesToController:
                     {
-                        return this.WriteAllComObjectsToController();
+                        return this.WriteAllComObjectsToController(default(ComStatusFlags));
                     }
                 case IlmuCmd.ReadAllValuesFromController:
                     {

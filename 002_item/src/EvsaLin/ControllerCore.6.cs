@@ -1,7 +1,5 @@
-using item.Communication;
 using item.Products;
 using item.Shared;
-using item.Shared.Helper;
 using item.Shared.Logger;
 using item.Shared.OS;
 using item.Shared.Science;
@@ -128,7 +126,7 @@ namespace item.EvsaLin
 
                     // ExecuteAndMergeError keeps an earlier error in Ret instead of letting a
                     // later OK result overwrite it.
-                    ExecuteAndMergeError(ref Ret, WaitForIdentStartAndEnd(timeout: 120000));
+                    ExecuteAndMergeError(ref Ret, WaitForIdentStartAndEnd(TimeoutMS: 120000));
 
                     // This logs a switch to NormalStop but MovementMode is not changed here, so it
                     // still reads CalibrateMotor after the method returns.
@@ -185,7 +183,7 @@ namespace item.EvsaLin
 
                     // The requested position is passed to the wait so the end of the move can be
                     // checked against the target.
-                    ExecuteAndMergeError(ref Ret, WaitForMovementStartAndEnd(timeout: 120000, Position));
+                    ExecuteAndMergeError(ref Ret, WaitForMovementStartAndEnd(TimeoutMS: 120000, Position));
                     LogEvent("Switching Movement: " + MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, LogType.NORMAL);
                     MovementMode = MovementMode.NormalStop;
                     SetMovementStatus(MovementStatus.NORMALEND);
@@ -336,7 +334,7 @@ namespace item.EvsaLin
         {
             // If the status word cannot be read, the fallback value 0xFFFFFFFF has every bit set,
             // so the conditional stop commands below are sent anyway.
-            uint StatusWord = ReadComObjectFromController_Internal(ComObjectType.STATUSWORD).GetValue<uint>(0xFFFFFFFF);
+            uint StatusWord = ReadComObjectFromController_Internal(ComObjectType.STATUSWORD).GetValue<uint>(-1);
 
             // The stop command depends on the mode that is still active, so this must run before
             // SendMovementCommandToController changes MovementMode.
@@ -603,7 +601,7 @@ namespace item.EvsaLin
             // The voltage is clamped to -10 V to +10 V; for example 12.5 V is written as 10 V.
             Voltage = Math.Min(10, Math.Max(-10, Voltage));
 
-            if (Which == AnalogOut.Aout0)
+            if (Which == AnalogOut.Amon0)
             {
                 // The output function is set to 9 first so that the fixed voltage written next is
                 // used.

@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using item.Communications;
-using item.EvsaLin.Data;
-using item.EvsaLin.Protocol.DriveCommands;
-using item.EvsaLin.Protocol.Exceptions;
-using item.EvsaLin.Quellen;
 using item.Products;
-using item.Projects.Store;
 using item.Shared.OS;
 
 namespace item.EvsaLin;

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 
-using static item.EvsaLin.DataAccess;
-using item.EvsaLin.Utility;
 using item.Products;
 using item.Shared.Science;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Linq;
 using item.Shared.OS;
-using item.Shared.Generics;
 
 namespace item.EvsaLin
 {
@@ -892,7 +889,7 @@ namespace item.EvsaLin
             {
                 // protocol and exit
                 LogEvent(string.Format("Write: {0}|{1} = {2:0.#}", Index.ToString(), SubIndex.ToString(), Value.ToString()),
-                   46, Logger.LogType.INFO);
+                   46, Shared.Logger.LogType.INFO);
                 return LogErrorCodes.OK;
             }
 
@@ -905,7 +902,7 @@ namespace item.EvsaLin
                 {
                     ComStatus = ComStatus.TRYCONNECTION;
                     LogEvent(String.Format($"ComObject: 0x{Index.ToString("X4")}:{SubIndex} = {Value} - Unable to write - Connection failed"),
-                        (int)LogErrorCodes.NoWrite_ConnectionFailed, Logger.LogType.ERROR);
+                        (int)LogErrorCodes.NoWrite_ConnectionFailed, Shared.Logger.LogType.ERROR);
                 }
                 return LogErrorCodes.NoWrite_ConnectionFailed;
             }
@@ -917,7 +914,7 @@ namespace item.EvsaLin
                 // for the log.
                 ComError ErrorCode = (ComError)GetConnectionErrorValue();
                 LogEvent(string.Format($"ComObject: 0x{Index.ToString("X4")}:{SubIndex} = {Value} - Unable to write - Error: {ErrorCode.ToString()}"),
-                    (int)LogErrorCodes.NoWrite_ErrorReturned, Logger.LogType.ERROR);
+                    (int)LogErrorCodes.NoWrite_ErrorReturned, Shared.Logger.LogType.ERROR);
                 return LogErrorCodes.NoWrite_ErrorReturned;
             }
 
@@ -926,7 +923,7 @@ namespace item.EvsaLin
             {
                 ComError ErrorCode = (ComError)GetConnectionErrorValue();
                 LogEvent(string.Format($"ComObject: 0x{Index.ToString("X4")}:{SubIndex} = {Value} - Unable to write - Unknown error: {ErrorCode.ToString()}"),
-                    (int)LogErrorCodes.NoWrite_UnknownError, Logger.LogType.ERROR);
+                    (int)LogErrorCodes.NoWrite_UnknownError, Shared.Logger.LogType.ERROR);
                 return LogErrorCodes.NoWrite_UnknownError;
             }
 
@@ -934,7 +931,7 @@ namespace item.EvsaLin
             else
             {
                 LogEvent(string.Format($"ComObject: 0x{Index.ToString("X4")}:{SubIndex} = {Value} - Unable to write - Unknown error."),
-                    (int)LogErrorCodes.NoWrite_UnknownError, Logger.LogType.ERROR);
+                    (int)LogErrorCodes.NoWrite_UnknownError, Shared.Logger.LogType.ERROR);
                 return LogErrorCodes.NoWrite_UnknownError;
             }
         }

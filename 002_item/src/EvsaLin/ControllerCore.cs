@@ -4,12 +4,7 @@ using System.Collections.Concurrent;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
-using item.Parametrier;
-using item.Shared.DataTypes;
-using item.Shared.Helper;
-using item.Shared.Interface;
 using item.Shared.Network.DHCP;
-using itemSharedDLL.Configuration;
 
 namespace item.EvsaLin
 {
@@ -95,6 +90,7 @@ namespace item.EvsaLin
         /// and APP_CONFIG, which read it.
         /// </summary>
         internal static string ASSEMBLY_NAME = ParametrierConnection.GetRunningAssemblyName;
+        internal static string AppFolder => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
 
         /// <summary>
         /// For an assembly named "X" this gives AppFolder + "\Logging.X.config".

@@ -8,13 +8,12 @@ namespace item.EvsaLin
     using item.Products;
     using item.Translation;
 
+    using item.Shared;
     using item.Shared.Network.DHCP;
-    using item.Shared.Data.Mapping.MathParser;
     using item.Shared.Logger;
     using item.Shared.Science;
     using item.Shared.OS;
 
-    using SM = item.Shared.Data.StateMachine.Core;
     using SInt16 = System.Int16;
     using UInt16 = System.UInt16;
     using SInt32 = System.Int32;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Collections.Generic;
 using item.Shared.OS;
-using item.Shared.Logger.Lib;
 
 namespace item.EvsaLin
 {

@@ -1,4 +1,3 @@
-using item.Interfaces;
 using System;
 using System.Xml.Serialization;
 

@@ -2,7 +2,6 @@ using item.EvsaLin.ScriptEngine;
 using item.Products;
 using item.Shared.Logger;
 using item.Translation;
-using belmeNia;
 using SimpleTcp;
 using System;
 using System.Collections.Concurrent;

@@ -58,7 +58,7 @@ namespace item.EvsaLin
                 // Array objects are excluded here because the arrays that are saved are written
                 // element by element into ComObjectArrays further down; objects flagged
                 // NOTSAVEDTOIMS or with no register type are not saved at all.
-                if (!obj.HasFlag(ComStatusFlags.ISARRAY) && !obj.HasFlag(ComStatusFlags.NOTSAVEDTOIMS) && obj.RegisterType != RegisterTypes.None)
+                if (!obj.HasFlag(ComStatusFlags.ISARRAY) && !obj.HasFlag(ComStatusFlags.NOTSAVEDTOIMS) && obj.RegisterType != RegisterType.None)
                 {
                     iMS.ComObjects.Add(ComObjectInfo.CreateFromComObject(obj));
                 }
@@ -172,8 +172,8 @@ namespace item.EvsaLin
                     new ComObjectGeneric()
                     {
                         Name = "SomeRegister",
-                        RegisterType = RegisterTypes.None,
-                        Index = (UInt16)0x000F,
+                        RegisterType = (int)RegisterType.None,
+                        Index = (Int16)0x000F,
                         SubIndex = 1,
                         DataSize = 32,
                         Value = 123456789
@@ -184,8 +184,8 @@ namespace item.EvsaLin
                     new ComObjectGeneric()
                     {
                         Name = "AnotherRegister",
-                        RegisterType = RegisterTypes.None,
-                        Index = (UInt16)0x000F,
+                        RegisterType = (int)RegisterType.None,
+                        Index = (Int16)0x000F,
                         SubIndex = 1,
                         DataSize = 32,
                         Value = 123456789

@@ -2,16 +2,13 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
-using item.EvsaLin.Com;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using item.Shared;
 using item.Shared.OS;
 using System.Text;
-using item.Shared.Algorithm;
 using System.Linq;
-using item.Shared.ProductDatabase;
 using item.Shared.Logger;
-using item.Shared.Logger.Lib;
 
 namespace item.EvsaLin
 {

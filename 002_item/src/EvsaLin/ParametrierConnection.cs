@@ -1,4 +1,4 @@
-using item.Shared.Communication;
+using item.Shared;
 using item.Shared.Logger;
 using item.Shared.OS;
 using System;
@@ -25,6 +25,11 @@ namespace item.EvsaLin
         public UDPCom UDPConnection;
         public UDPRemoteCom UDPRemoteConnection;
         public USBCom USBConnection;
+
+        /// <summary>
+        /// Name of the running program (entry assembly), or of this library where there is none.
+        /// </summary>
+        internal static string GetRunningAssemblyName => (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(ParametrierConnection).Assembly).GetName().Name;
 
         private string _ComPort; //no access via property outside the class!
         public string ComPort

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using IMDFile_V1;
+using static item.EvsaLin.IMDFile_V1;
 
 namespace item.EvsaLin
 {
@@ -205,7 +205,7 @@ namespace item.EvsaLin
                                                         | PositionControlword.Reserved1 | PositionControlword.Reserved2 | PositionControlword.Reserved3 | PositionControlword.CalculateJerkfreeOnStart
                                                         | PositionControlword.IsStartingContinuously | PositionControlword.ClampToLimitSwitches | PositionControlword.DisablePositioningErrorCheck
                                                         | PositionControlword.Reserved4 | PositionControlword.Reserved5 | PositionControlword.Reserved6 | PositionControlword.Reserved7 | PositionControlword.Reserved8))
-                                                        | PositionControlword.StartWPPositioningMode3));
+                                                        | (uint)PositionControlword.StartWPPositioningMode3));
                         break;
                 }
             }

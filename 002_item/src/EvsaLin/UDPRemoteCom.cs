@@ -1,3 +1,4 @@
+using item.Shared;
 using item.Shared.Logger;
 using item.Shared.Science;
 using SimpleTcp;

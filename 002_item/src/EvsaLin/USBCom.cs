@@ -46,6 +46,20 @@ namespace item.EvsaLin
             GetDriverInfo_Internal();
         }
 
+        /// <summary>
+        /// Creates the driver objects for the device and its two pipes. Without the USBIO COM driver
+        /// this throws and the connector stays inactive (IsUSBIOCOMMissing).
+        /// </summary>
+        public void InitUSBDriver()
+        {
+            sUsbioDevice = new USBIOInterface();
+            sUsbioReadPipe = new USBIOInterface();
+            sUsbioWritePipe = new USBIOInterface();
+            sUsbioReadPipe.ReadComplete += Device_ReadComplete;
+            receiveEvent = new ManualResetEvent(false);
+            active = true;
+        }
+
         public void SetUSBIndex(int _USBIndex)
         {
             USBIndex = _USBIndex;

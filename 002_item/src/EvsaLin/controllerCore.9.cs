@@ -1,7 +1,4 @@
-using item.Controller.Connection;
-using item.Controller.Products;
 
-using item.Products.Enums;
 
 using item.Shared.Logger;
 using item.Shared.OS;
@@ -383,28 +380,28 @@ namespace item.EvsaLin
 			// logged as unknown.
 			if (iret == 1)
 			{
-				LogEvent("Read: 0x" + Index.ToString("X4") + ":" + SubIndex.ToString() + " = " + data.ToString("0.#"), (int)LogErrorCodes.IModZC_ComObj_Read_0, LogType.DEBUG);
+				LogEvent("Read: 0x" + Index.ToString("X4") + ":" + SubIndex.ToString() + " = " + data.ToString("0.#"), (int)LogErrorCodes.OK, LogType.DEBUG);
 				return data;
 			}
 			else if (iret == 0)
 			{
 				// A connection failure is only logged while connected, so reads after a disconnect
 				// do not flood the log.
-				if (IsConnected) LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Connection failed", (int)LogErrorCodes.IModZC_ComObj_Read_ConnFail, LogType.ERROR);
+				if (IsConnected) LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Connection failed", (int)LogErrorCodes.NoRead_ConnectionFailed, LogType.ERROR);
 			}
 			else if (iret == 2)
 			{
 				var err = (ComError)GetConnectionErrorValue();
-				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Error: " + err.ToString(), (int)LogErrorCodes.IModZC_ComObj_Read_Error, LogType.ERROR);
+				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Error: " + err.ToString(), (int)LogErrorCodes.NoRead_ErrorReturned, LogType.ERROR);
 			}
 			else if (iret == 3)
 			{
 				var err = (ComError)GetConnectionErrorValue();
-				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Unknown error: " + err.ToString(), (int)LogErrorCodes.IModZC_ComObj_Read_UnkError, LogType.ERROR);
+				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Unknown error: " + err.ToString(), (int)LogErrorCodes.NoRead_UnknownError, LogType.ERROR);
 			}
 			else
 			{
-				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Unknown error.", (int)LogErrorCodes.IModZC_ComObj_Read_UnkError, LogType.ERROR);
+				LogEvent("ComObject: 0x" + Index.ToString("X4") + ":" + SubIndex + " - Unable to read - Unknown error.", (int)LogErrorCodes.NoRead_UnknownError, LogType.ERROR);
 			}
 			return 0;
 		}
@@ -548,7 +545,7 @@ namespace item.EvsaLin
 
 			if (DocVersion == -1)
 			{
-				LogEvent("LoadConfigurationFile failed - Version not detected. Defaulting to newest supported version and trying to import.", (int)LogErrorCodes.IModZC_IMD_IMS_Read_VersionNotDetected, LogType.WARN);
+				LogEvent("LoadConfigurationFile failed - Version not detected. Defaulting to newest supported version and trying to import.", (int)LogErrorCodes.IMD_IMS_Read_VersionNotDetected, LogType.WARN);
 				// An unknown version is mapped to a large number so it falls through to the newest
 				// (V2) importer below.
 				DocVersion = 9999999;
@@ -658,7 +655,7 @@ namespace item.EvsaLin
 					break;
 				case 2:
 				default:
-					if (Version != 2) LogEvent("SaveConfigurationFile failed - Version not supported. Defaulting to newest supported version and saving.", (int)LogErrorCodes.IModZC_IMD_IMS_Write_UnsupportedVersion, LogType.WARN);
+					if (Version != 2) LogEvent("SaveConfigurationFile failed - Version not supported. Defaulting to newest supported version and saving.", (int)LogErrorCodes.IMD_IMS_Write_UnsupportedVersion, LogType.WARN);
 
 					ret = IMDFile_V2.SerializeCurrentStateToXML(this, Filename);
 					// The file is written, but callers asking for an unsupported version still get
@@ -893,16 +890,16 @@ namespace item.EvsaLin
 			numSpeedFact = (int)(GearRatio) * 4096 * (int)(Factor1);
 			divSpeedFact = GetCANDivisor(ComPosUnits, encoderTicksParameter, Factor2, FeedConstant);
 			// For mm/min speed units the numerator is scaled by 60 before reduction.
-			if (CANSpeedUnits == (int)ComUnitType.MMPMIN) numSpeedFact = numSpeedFact * 60;
+			if (CANSpeedUnits == (int)AppCanSpeedUnit.DIVRPM) numSpeedFact = numSpeedFact * 60;
 			Reduce(ref numSpeedFact, ref divSpeedFact);
 			//CANACCEL
 			GetCANFactors(Decimal_CANACCEL, out Factor1, out Factor2);
 			numAccelFact = (int)(GearRatio) * 256 * (int)(Factor1);
 			divAccelFact = GetCANDivisor(ComPosUnits, encoderTicksParameter, Factor2, FeedConstant);
-			if (CANAccelUnits == (int)ComUnitType.MM_PER_SEC2) numAccelFact = numAccelFact * 60;
+			if (CANAccelUnits == (int)AppCanAccUnit.DIVRPMS) numAccelFact = numAccelFact * 60;
 			// Acceleration in mm/s² multiplies the numerator by 60, mm/min² multiplies the divisor
 			// by 60.
-			if (CANAccelUnits == (int)ComUnitType.MM_PER_MIN2) divAccelFact = divAccelFact * 60;
+			if (CANAccelUnits == (int)AppCanAccUnit.DIVRPMMIN) divAccelFact = divAccelFact * 60;
 			Reduce(ref numAccelFact, ref divAccelFact);
 
 			// Errors from all factor writes are merged into ret, so one failure does not stop the
@@ -1041,7 +1038,7 @@ namespace item.EvsaLin
 					Get(ComObjectType.PRODNOLINEARUNIT).SetValue(Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, false);
 					Get(ComObjectType.PRODNOMOTOR).SetValue(Data.iMS.ApplicationParameters.ProductNumber_Motor, false);
 
-					SetBasicComponentSetup(Data.iMS.ApplicationParameters.ProductNumber_Gearbox, Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, Data.iMS.ApplicationParameters.ProductNumber_Motor);
+					SetBasicComponentSetup(Data.iMS.ApplicationParameters.ProductNumber_Gearbox, Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, Data.iMS.ApplicationParameters.ProductNumber_Motor, 0, 0);
 				}
 
 				// iterate and restore all controller parameters (page n)

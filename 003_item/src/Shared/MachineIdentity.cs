@@ -7,6 +7,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using System.Runtime.InteropServices;
+using item.Shared.Network;
 
 namespace item.Shared
 {

@@ -6,7 +6,7 @@
  * and over and passes each chunk to a callback. Both pipe methods report failures only through the
  * static LogMessage event.
  */
-using item.Logger;
+using item.Shared.Logger;
 using System;
 using System.Diagnostics;
 using System.IO;

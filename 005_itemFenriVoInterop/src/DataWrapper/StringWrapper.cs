@@ -30,7 +30,7 @@ namespace item.FenriVo.Interop.DataWrapper
         /// <inheritdoc />
         void IDataWrapper.WriteChanges(IControllerCore objectService)
         {
-            if (ObjectId >= ComObjectType.CNTR_Name && ObjectId <= ComObjectType.FleetName)
+            if (ObjectId >= ComObjectType.ILMUNAME1 && ObjectId <= ComObjectType.ILMUNAME3)
             {
                 objectService.Name = Value;
             }

@@ -63,8 +63,8 @@ namespace item.EvsaLin.ScriptEngine
                 return Command;
             }
 
-            // Only the first word is translated and then compared with the enum names; NULL and
-            // SETDOUT have no case here, so they produce no command.
+            // Only the first word is translated and then compared with the enum names; NULL has
+            // no case here, so it produces no command.
             var str = ScriptParser.Translate(line.Substring(0, line.IndexOf(' ')));
             var names = Enum.GetNames(typeof(ScriptCommandType));
             for (int i = 0; i < names.Length; i++)
@@ -81,6 +81,9 @@ namespace item.EvsaLin.ScriptEngine
                             break;
                         case ScriptCommandType.PAUSE:
                             Command = new ScriptCommand_PAUSE();
+                            break;
+                        case ScriptCommandType.SETDOUT:
+                            Command = new ScriptCommand_SETDOUT();
                             break;
                         case ScriptCommandType.SIGNAL:
                             Command = new ScriptCommand_SIGNAL();

@@ -22,9 +22,9 @@ namespace item.Shared.Logger
         static readonly ILog logger = LogManager.GetLogger(Assembly.GetExecutingAssembly().GetName().Name);
 
         /// <summary>
-        /// The check looks only at the static logger field, which is assigned when the class loads.
+        /// True once Initialize has configured the log4net repository with its appenders.
         /// </summary>
-        public static bool IsInitialized => logger is not null;
+        public static bool IsInitialized => LogManager.GetRepository().Configured;
 
         public static void Initialize(bool _SplitByHostname = false)
         {

@@ -1,5 +1,4 @@
 using item.FenriVo.Models.DataObjects;
-using item.FenriVo.Models.IDNs;
 
 namespace item.FenriVo.Models.Parameters.Motor;
 

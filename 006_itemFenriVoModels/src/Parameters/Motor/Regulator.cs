@@ -1,5 +1,4 @@
 using item.FenriVo.Models.DataObjects;
-using item.FenriVo.Models.IDNs;
 using item.FenriVo.Models.InitialOperation;
 
 namespace item.FenriVo.Models.Parameters.Motor;

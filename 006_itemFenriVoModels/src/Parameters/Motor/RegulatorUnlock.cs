@@ -1,6 +1,4 @@
 using item.FenriVo.Models.DataObjects;
-using item.FenriVo.Models.IDNs;
-using TriniDat.Core.Shared;
 
 namespace item.FenriVo.Models.Parameters.Motor;
 

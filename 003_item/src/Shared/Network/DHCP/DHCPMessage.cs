@@ -116,11 +116,12 @@ namespace item.Shared.Network.DHCP
         public DHCPData Data { get; set; }
         /// <summary>
         /// This parses a raw DHCP datagram in wire order, reading the fixed fields first and then
-        /// all remaining bytes as options. Data is not filled in here and stays null.
+        /// all remaining bytes as options. Data starts empty and is filled in by the reply.
         /// </summary>
         public DHCPMessage(byte[] Data)
         {
             Payload = new DHCPPackage();
+            this.Data = new DHCPData();
             using (var ms = new MemoryStream(Data, 0, Data.Length))
             using (var r = new BinaryReader(ms))
             {

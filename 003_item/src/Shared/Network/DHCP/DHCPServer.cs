@@ -13,8 +13,16 @@ namespace item.Shared.Network.DHCP
     /// </summary>
     public class DHCPServer
     {
-        private static string START_IPADDRESS = "192.168.0.230";
-        private static string STOP_IPADDRESS = "192.168.0.255";
+        public static string START_IPADDRESS = "192.168.0.230";
+        public static string STOP_IPADDRESS = "192.168.0.255";
+        /// <summary>
+        /// Bind address of both sockets (empty: receive on any interface, send from the NIC that
+        /// NetHelper finds), the address replies go to, and the server and client ports.
+        /// </summary>
+        public static string BIND_IPADDRESS = "";
+        public static string CLIENT_IPADDRESS = "255.255.255.255";
+        public static int SERVER_PORT = 67;
+        public static int CLIENT_PORT = 68;
         /// <summary>
         /// Interpreted as seconds: 0x7D0 is 2000 s. The same value is sent as the lease, T1 and T2
         /// options.
@@ -56,15 +64,15 @@ namespace item.Shared.Network.DHCP
                     UDPClient = new UDP_Server();
                     UDPClient.OnDataReceived += UDPClient_OnDataReceived;
                     UDPClient.OnLogMessage += UDPClient_OnLogMessage;
-                    // Listens on port 67 and broadcasts replies to port 68. Clients have no
-                    // address yet, so they can only be reached by broadcast.
-                    UDPClient.OpenConnection(true, "", "255.255.255.255", 67, true, "", 67, "255.255.255.255", 68);
+                    // Listens on port 67 and broadcasts replies to port 68 by default. Clients have
+                    // no address yet, so they can only be reached by broadcast.
+                    UDPClient.OpenConnection(true, BIND_IPADDRESS, "255.255.255.255", SERVER_PORT, true, BIND_IPADDRESS, SERVER_PORT, CLIENT_IPADDRESS, CLIENT_PORT);
                 }
                 else
                 {
                     // A second start reuses the existing client, so the event handlers are not
                     // attached twice.
-                    UDPClient.OpenConnection(true, "", "255.255.255.255", 67, true, "", 67, "255.255.255.255", 68);
+                    UDPClient.OpenConnection(true, BIND_IPADDRESS, "255.255.255.255", SERVER_PORT, true, BIND_IPADDRESS, SERVER_PORT, CLIENT_IPADDRESS, CLIENT_PORT);
                 }
                 LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP Server started", EventType = LogType.Info });
             } catch (Exception ex)
@@ -279,7 +287,7 @@ namespace item.Shared.Network.DHCP
         /// Check if a given IP address responses to a ping before offering it.
         /// </summary>
         /// <param name="IpAdd">The target IP address.</param>
-        public bool CheckAlive(string IpAdd)
+        public virtual bool CheckAlive(string IpAdd)
         {
             using(Ping pingsender = new Ping())
             {

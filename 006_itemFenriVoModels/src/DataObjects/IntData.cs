@@ -1,0 +1,5 @@
+namespace item.FenriVo.Models.DataObjects;
+
+public class IntData : NumericalData<int>
+{
+}

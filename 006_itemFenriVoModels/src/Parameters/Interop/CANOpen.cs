@@ -1,0 +1,15 @@
+using item.FenriVo.Models.DataObjects;
+
+namespace item.FenriVo.Models.Parameters.Interop;
+
+public class CANOpen
+{
+    public ProductData ProductData { get; set; }
+    public UIntData CANOpenActive { get; set; }
+    public UIntData EtherCatActive { get; set; }
+    public UIntData ProfibusActive { get; set; }
+    public IntData TechModule { get; set; }
+    public UIntData PositionUnit { get; set; }
+    public IntData FeedConstantNumerator { get; set; }
+    public IntData FeedConstantDivisor { get; set; }
+}

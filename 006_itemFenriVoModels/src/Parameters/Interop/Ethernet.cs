@@ -1,0 +1,8 @@
+using item.FenriVo.Models.DataObjects;
+
+namespace item.FenriVo.Models.Parameters.Interop;
+
+public class Ethernet
+{
+    public UIntData EthernetConfig { get; set; }
+}
