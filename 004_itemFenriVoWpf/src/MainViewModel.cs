@@ -1,13 +1,10 @@
 using Ninject;
 
 using item.EvsaLin;
-using item.Shared.Communication;
 using item.Shared.OS;
-using item.Shared.UI;
 using item.FenriVo.Models;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using item.FenriVo.Wpf.Extensions;
 using item.FenriVo.Wpf.ViewModels;
 using item.FenriVo.Wpf.ViewModels.DialogModels;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas;
@@ -16,33 +13,10 @@ using item.FenriVo.Wpf.ViewModels.FunctionalAreas.Downloads;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.BrakeHolding;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.CalibrationProcess;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Communication;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.DigitalInputs;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.DigitalOutputs;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.DriveLimits;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Drives;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Ethernet;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.GeneralDrive;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Gripper;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Normalization;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Positioning;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Ramps;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Regenerations;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.SafetyConfiguration;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.ScanCard;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Serial;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.SpeedMonitoring;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.StandbyDrive;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.StatusDisplay;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning;
 using item.FenriVo.Wpf.ViewModels.SidebarItems;
-using item.FenriVo.Wpf.Windows;
-using item.Models;
-using item.Models.ProductData;
 
 using System;
 using System.Collections.Generic;
@@ -377,7 +351,7 @@ namespace item.FenriVo.Wpf
             InitializationWizard.PropertyChanged += InitiationWizard_PropertyChanged;
             ParameterAreas = new List<FunctionalArea>
             {
-                Application.Create<BasicConfiguration>(),
+                Application.Create<ViewModels.FunctionalAreas.BasicConfiguration>(),
                 ParameterGroups.SafetyParameters,
                 ParameterGroups.DeviceParameters,
                 ParameterGroups.InOutParameters,
@@ -493,12 +467,12 @@ namespace item.FenriVo.Wpf
             // Saving to the controller and resetting it needs an idle connection unless god mode
             // is active.
             CommandHandler.Register(ApplySettingsCommand,
-                                    () => { return Model.ConnectionStatus.Value == (int)ConnectionStatus.Idle || Options.IsGodModeActive; },
+                                    () => { return Model.ConnectionStatus.Value == (int)ComStatus.CONNECTED || Options.IsGodModeActive; },
                                     () => { _service.SaveAndResetController(); });
             CommandHandler.Register(ConnectRegulatorCommandUSB, () => { _service.Connect(ComDeviceType.USB); });
-            CommandHandler.Register(ConnectRegulatorCommandCOM, () => { _service.Connect(ComDeviceType.SerialPort); });
-            CommandHandler.Register(ConnectRegulatorCommandUDP, () => { _service.Connect(ComDeviceType.Ethernet); });
-            CommandHandler.Register(ConnectRegulatorCommandAUTO, () => { _service.Connect(ComDeviceType.Auto); });
+            CommandHandler.Register(ConnectRegulatorCommandCOM, () => { _service.Connect(ComDeviceType.RS232); });
+            CommandHandler.Register(ConnectRegulatorCommandUDP, () => { _service.Connect(ComDeviceType.UDP); });
+            CommandHandler.Register(ConnectRegulatorCommandAUTO, () => { _service.Connect(ComDeviceType.AUTO); });
             CommandHandler.Register(ConnectRegulatorCommandLAB, () => { ConnectToRegulatorLAB(); });
             CommandHandler.Register(OpenUdpConnectionCommand, () => { OpenUdpConnectionDialog(); });
             CommandHandler.Register(DisconnectRegulatorCommand, () => { _service.Disconnect(); });
@@ -742,15 +716,15 @@ namespace item.FenriVo.Wpf
             }
 
             // Ask for "Clearance by PC" only if clearance is needed and not using logical invert
-            if (Model.ClearanceTypeSelector.Value != (uint)ClearanceTypeSelector.NoNeedForClearance &&
-                Model.ClearanceTypeSelector.Value != (uint)ClearanceTypeSelector.LogicalInvert)
+            if (Model.ClearanceTypeSelector.Value != (uint)ReglerFreigabeSelector.NoNeedForClearance &&
+                Model.ClearanceTypeSelector.Value != (uint)ReglerFreigabeSelector.OnlyPC)
             {
                 // PC-controlled enabling is offered only on an idle connection. Accepting writes
-                // LogicalInvert to the controller model, and later loads then skip this question.
-                if (Model.ConnectionStatus.Value == (int)ConnectionStatus.Idle &&
+                // OnlyPC to the controller model, and later loads then skip this question.
+                if (Model.ConnectionStatus.Value == (int)ComStatus.CONNECTED &&
                     Message.Show("Confirm_UsePcControllerEnable", "Title_Information", MessageButton.YesNo) == MessageResult.Accept)
                 {
-                    Model.ClearanceTypeSelector.Value = (uint)ClearanceTypeSelector.LogicalInvert;
+                    Model.ClearanceTypeSelector.Value = (uint)ReglerFreigabeSelector.OnlyPC;
                 }
             }
         }
@@ -806,11 +780,11 @@ namespace item.FenriVo.Wpf
 
             // The GUI is disabled only while one of the calibration motions is active. Any other
             // motion, or a stopped movement, enables it again through IsCalibrating.
-            var isMoving = Model.MovementStatus.Value == (int)InternalMotionState.Active;
-            IsCalibrating = isMoving && (Model.Movement.Value == (int)ApplicationMotion.AutoCalD ||
-                                         Model.Movement.Value == (int)ApplicationMotion.AutoCalML ||
-                                         Model.Movement.Value == (int)ApplicationMotion.AutoCalAx4 ||
-                                         Model.Movement.Value == (int)ApplicationMotion.BrakeCalibration);
+            var isMoving = Model.MovementStatus.Value == (int)Models.InitialOperation.MovementStatus.GeneratorActive;
+            IsCalibrating = isMoving && (Model.Movement.Value == (int)MovementMode.CalibrateMotor ||
+                                         Model.Movement.Value == (int)MovementMode.CalibrateMotorVoltage ||
+                                         Model.Movement.Value == (int)MovementMode.CalibrateAngleEncoder ||
+                                         Model.Movement.Value == (int)MovementMode.CalibrateExtents);
         }
 
         private bool UndockSidebarWindowCanExecute(FunctionalArea viewModel)
@@ -937,10 +911,10 @@ namespace item.FenriVo.Wpf
 
         private bool CanToggleAmplifierClearance()
         {
-            if (Model.ConnectionStatus.Value == (int)ConnectionStatus.Idle)
+            if (Model.ConnectionStatus.Value == (int)ComStatus.CONNECTED)
             {
-                if (Model.ClearanceTypeSelector.Value == (uint)ClearanceTypeSelector.NoNeedForClearance ||
-                    Model.ClearanceTypeSelector.Value == (uint)ClearanceTypeSelector.LogicalInvert)
+                if (Model.ClearanceTypeSelector.Value == (uint)ReglerFreigabeSelector.NoNeedForClearance ||
+                    Model.ClearanceTypeSelector.Value == (uint)ReglerFreigabeSelector.OnlyPC)
                 {
                     // Toggling is allowed with errors present only while status bit 12 is set.
                     // This keeps disabling possible but blocks enabling while errors exist.
@@ -995,8 +969,8 @@ namespace item.FenriVo.Wpf
             // the save question.
             if (Model.StatusWord.Values[12])
             {
-                if (Model.ClearanceTypeSelector.Value == (uint)ClearanceTypeSelector.NoNeedForClearance ||
-                    Model.ClearanceTypeSelector.Value == (uint)ClearanceTypeSelector.LogicalInvert)
+                if (Model.ClearanceTypeSelector.Value == (uint)ReglerFreigabeSelector.NoNeedForClearance ||
+                    Model.ClearanceTypeSelector.Value == (uint)ReglerFreigabeSelector.OnlyPC)
                 {
                     ErrorMessage warning = new ErrorMessage("Title_Information", "Warning_RegulatorStillActive")
                     {
@@ -1030,7 +1004,7 @@ namespace item.FenriVo.Wpf
 
             // Saving is offered only with valid data over an idle connection. Otherwise the
             // application closes without a prompt.
-            if (Model.HasValidData.Value && Model.ConnectionStatus.Value == (int)ConnectionStatus.Idle)
+            if (Model.HasValidData.Value && Model.ConnectionStatus.Value == (int)ComStatus.CONNECTED)
             {
                 var shutdownDialog = Application.Create<SaveProjectDialog>();
                 var result = shutdownDialog.RunOnce();

@@ -1,4 +1,3 @@
-using item.Extensions;
 using item.FenriVo.Interop;
 using item.FenriVo.Models;
 using item.FenriVo.Models.DataObjects;
@@ -61,7 +60,7 @@ namespace item.FenriVo.Wpf
             // Only Retry reconnects; any other answer leaves the connection attempt given up.
             if (message.RunOnce() == MessageResult.Retry)
             {
-                _service.Connect(ComDeviceType.None, true); // Try connecting again.
+                _service.Connect(ComDeviceType.NONE, true); // Try connecting again.
             }
         }
 
@@ -78,7 +77,7 @@ namespace item.FenriVo.Wpf
             // Every answer other than Retry switches to offline mode.
             if (message.RunOnce() == MessageResult.Retry)
             {
-                _service.Connect(ComDeviceType.None, true); // Reconnect.
+                _service.Connect(ComDeviceType.NONE, true); // Reconnect.
             }
             else
             {
@@ -162,7 +161,7 @@ namespace item.FenriVo.Wpf
         {
             // A locked digital output gets an extra explanatory line ahead of the service's
             // message.
-            if (type == ComObjectType.DigOut && error == ComError.AccessLocked)
+            if (type == ComObjectType.DIGITALOUTPUTS && error == ComError.ComObjectIsReadOnly)
             {
                 new ErrorMessage(nameof(Translations.Resources.Title_WriteError),
                              nameof(Translations.Resources.Error_WriteError),
@@ -295,9 +294,9 @@ namespace item.FenriVo.Wpf
 
         private void OnTransmissionError(string ErrorMessage, LogErrorCodes errorCode, ComError? comError, ComObjectType? objectType)
         {
-            // Write errors are only specialized when the code is ParameterWriting and both details
+            // Write errors are only specialized when the drive refused the write and both details
             // are present; otherwise the generic transmission error is shown.
-            if (errorCode == LogErrorCodes.ParameterWriting && comError != null && objectType != null)
+            if (errorCode == LogErrorCodes.NoWrite_ErrorReturned && comError != null && objectType != null)
             {
                 _ErrorBoxes.Execute(() => ShowWriteError(objectType.Value, comError.Value, ErrorMessage));
                 return;

@@ -68,6 +68,7 @@ public partial class ServiceInterface : IServiceInterface
         _core.LimitSwitchChanged += (_, limitSwitch) => Raise(() => _productData.LimitSwitch = limitSwitch);
         _core.ControllerChanged += (_, controller) => Raise(() => _productData.Controller = controller);
         _core.LogMessage += OnLogMessage;
+        ConnectJobEvents();
 
         CreateModels();
     }

@@ -27,7 +27,7 @@ namespace DriveStandIn
             POSITIONSPEED = 0x596, REVDISTANCE = 0x560, SDCARDCOMMAND = 0x6F0, IDENTCONTROL = 0x7E0, IDENTMOKSTATUS = 0x7E2;
 
         // Status word bits, as ControllerCore.5/.6/.13/.14 test them.
-        public const uint Betriebsbereit = 0x1, Reglerfreigabe = 0x2, ReferenceFahrtAktiv = 0x800, EndstufeAktiv = 0x1000,
+        public const uint Betriebsbereit = 0x1, EndstufeAktiv = 0x2, ReferenceFahrtAktiv = 0x800, Reglerfreigabe = 0x1000,
             ReversierenAktiv = 0x8000, IstPositionErreicht = 0x10000, ReferenceIsValid = 0x40000;
 
         // BetriebsArt.Positioning / ControlledByRPM; SDCardCommand SAVE_TO_SD / LOAD_FROM_SD.

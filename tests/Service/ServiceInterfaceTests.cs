@@ -17,14 +17,14 @@ public class ServiceInterfaceTests
         public void Invoke(Action action) => action();
     }
 
-    private static IServiceInterface CreateService()
+    internal static IServiceInterface CreateService()
     {
         var kernel = new StandardKernel(new ServiceModule());
         kernel.Bind<IGuiDispatcher>().To<InlineDispatcher>();
         return kernel.Get<IServiceInterface>();
     }
 
-    private static void WaitFor(Func<bool> condition)
+    internal static void WaitFor(Func<bool> condition)
     {
         var watch = Stopwatch.StartNew();
         while (!condition() && watch.ElapsedMilliseconds < 5000)

@@ -158,6 +158,8 @@ namespace item.Products
 
 		public TranslationTable Translations { get; set; } = new TranslationTable();
 		public ProductNumberTable ProductNumbers { get; set; } = new ProductNumberTable();
+		// The number the core writes to the controller for this product (see ControllerCore.13).
+		[XmlIgnore] public int ItemNumber => ProductNumbers.FirstOrDefault();
 		public List<Document> Documents { get; set; }  = new List<Document>();
 
 		public T Clone<T>() where T : obraVel, new()
@@ -298,6 +300,7 @@ namespace item.Products
 		public bool HasPositionNames { get; set; }
 		public double MaxNominalCurrent { get; set; }
 		public bool IsNotSupported { get; set; } = true;
+		public bool IsBLSeries => Series == "BL";
 
 		public new ControllerData Clone()
 		{

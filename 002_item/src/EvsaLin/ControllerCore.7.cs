@@ -983,10 +983,10 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
         if (ComObjects.ContainsKey(ObjectType))
         {
             // Enum values are passed on as their int value, so the object receives the number and
-            // not the enum type.
+            // not the enum type (through long, as unboxing a uint-based enum to int throws).
             if (Value is Enum)
             {
-                return WriteComObject(ComObjects[ObjectType], (int)Value);
+                return WriteComObject(ComObjects[ObjectType], (int)Convert.ToInt64(Value));
             }
             return WriteComObject(ComObjects[ObjectType], Value);
         }

@@ -605,6 +605,8 @@ namespace item.EvsaLin
         public List<PositionInfo> GetPositionDataList()
         {
             List<PositionInfo> list = new List<PositionInfo>();
+            // The idle work fills PositionData under this lock while the list is taken.
+            lock (PointerAccessLocker)
             foreach (PositionInfo position in PositionData.Values)
             {
                 list.Add(position.Clone());

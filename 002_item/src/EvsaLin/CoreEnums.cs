@@ -195,8 +195,9 @@ public enum ReferenceDirection
 /// <summary>
 /// Value of REGLERFREIGABESELECTOR; 17 enables by software alone.
 /// </summary>
-public enum ReglerFreigabeSelector : uint
+public enum ReglerFreigabeSelector
 {
+    NoNeedForClearance = 0,
     OnlyPC = 17
 }
 
@@ -327,7 +328,7 @@ public enum TechModuleType : uint
     PROFINET = 0x260
 }
 
-public enum SDCardCommand : uint
+public enum SDCardCommand
 {
     SAVE_TO_SD = 1,
     LOAD_FROM_SD = 2

@@ -45,6 +45,10 @@ namespace item.EvsaLin
             // the controller link uses.
             iMS.ApplicationParameters.TotalFeedConstant =
                 ComObject.ConvertDoubleToControllerINT(ComUnitType.FEEDCONSTANT, Service.TotalFeedConstant, 1, 1);
+            // The product numbers are not saved as com objects (NOTSAVEDTOIMS); they go here, as in V2.
+            iMS.ApplicationParameters.ProductNumber_LinearUnit = Service.GetComObjectValue<int>(ComObjectType.PRODNOLINEARUNIT);
+            iMS.ApplicationParameters.ProductNumber_Gearbox = Service.GetComObjectValue<int>(ComObjectType.PRODNOGEARBOX);
+            iMS.ApplicationParameters.ProductNumber_Motor = Service.GetComObjectValue<int>(ComObjectType.PRODNOMOTOR);
 
             foreach (var O in Service.GetComObjectListInternal().OrderBy(x=>(int)x.ID))
             {
@@ -327,8 +331,8 @@ namespace item.EvsaLin
             }
 
             /// <summary>
-            /// WriteXml indexes the MOTIONTYPE and three product-number entries directly, so if any
-            /// is missing from ComObjects the write throws KeyNotFoundException.
+            /// WriteXml indexes the MOTIONTYPE entry directly, so if it is missing from ComObjects
+            /// the write throws KeyNotFoundException.
             /// </summary>
             public void WriteXml(XmlWriter writer)
             {
@@ -338,9 +342,9 @@ namespace item.EvsaLin
                 // ToString uses the current culture, so the decimal separator in the file depends
                 // on the machine that writes it.
                 writer.WriteElementString("TotalFeedConstant", ApplicationParameters.TotalFeedConstant.ToString());
-                writer.WriteElementString("prodno_linearunit", ComObjects[ComObjectType.PRODNOLINEARUNIT].Value);
-                writer.WriteElementString("prodno_gearbox", ComObjects[ComObjectType.PRODNOGEARBOX].Value);
-                writer.WriteElementString("prodno_motor", ComObjects[ComObjectType.PRODNOMOTOR].Value);
+                writer.WriteElementString("prodno_linearunit", ApplicationParameters.ProductNumber_LinearUnit.ToString());
+                writer.WriteElementString("prodno_gearbox", ApplicationParameters.ProductNumber_Gearbox.ToString());
+                writer.WriteElementString("prodno_motor", ApplicationParameters.ProductNumber_Motor.ToString());
 
                 writer.WriteEndElement();
                 foreach (ControllerPositionInfo Info in Positions)

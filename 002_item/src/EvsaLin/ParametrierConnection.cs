@@ -774,7 +774,8 @@ namespace item.EvsaLin
                         Buffer += string.Format("{0:X8}\r",Value);
                     }
 
-                    int WriteLength = WriteToController(Buffer);
+                    // UDP and TCP count their 20-character header in the sent length; reads return the payload only.
+                    int WriteLength = WriteToController(Buffer) > 0 ? Buffer.Length : 0;
 
                     int ReadLength = ReadFromController(ref Buffer);
 

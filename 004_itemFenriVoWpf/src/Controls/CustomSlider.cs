@@ -53,6 +53,12 @@ public class CustomSlider : Slider
         DependencyProperty.Register(nameof(Unit), typeof(string),
         typeof(CustomSlider));
 
+    public Thickness BorderMargin
+    {
+        get => (Thickness)GetValue(BorderMarginProperty);
+        set => SetValue(BorderMarginProperty, value);
+    }
+
     public double BorderFilledWidth
     {
         get => (double)GetValue(BorderFilledWidthProperty);

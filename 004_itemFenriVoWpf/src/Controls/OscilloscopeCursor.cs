@@ -15,7 +15,7 @@ namespace item.FenriVo.Wpf.Controls
     using System.Collections.Specialized;
     using System.Linq;
     using System.Windows;
-    using item.FenriVo.Wpf.ViewModels.SidebarItems.Oscilloscope;
+    using static item.FenriVo.Wpf.ViewModels.SidebarItems.Oscilloscope;
     using TriniDat.AFW.Shared;
 
     public class OscilloscopeCursor : System.Windows.Controls.Control

@@ -1,3 +1,4 @@
+using item.EvsaLin;
 using item.FenriVo.Models;
 using item.FenriVo.Services;
 using System.ComponentModel;
@@ -101,7 +102,7 @@ namespace item.FenriVo.Wpf.ViewModels
                                    (Model.CurrentProductData.Motor?.ItemNumber ?? 0) == Model.SelectedMotor.Value &&
                                    (Model.CurrentProductData.GearBox?.ItemNumber ?? 0) == Model.SelectedGearBox.Value &&
                                    (Model.CurrentProductData.LimitSwitch?.ItemNumber ?? 0) == Model.SelectedLimitSwitch.Value &&
-                                   (IsCantileverAxis ? (int)EAxisApplicationTypeRev26v02.Cantilever : (int)EAxisApplicationTypeRev26v02.Default) == Model.AxisApplicationType.Value &&
+                                   (IsCantileverAxis ? (int)ApplicationType.Motor : (int)ApplicationType.None) == Model.AxisApplicationType.Value &&
                                    !Model.ProdnosNotSaved.Value;
         }
 
@@ -141,7 +142,7 @@ namespace item.FenriVo.Wpf.ViewModels
         private void RefreshControllerImage()
         {
             string series = Model.ProductData.Controller != null ? "-" + Model.ProductData.Controller?.Series : null;
-            string sto = (int)FsmTypeEnum.STO == Model.FsmType.Value ? "-STO" : null;
+            string sto = (int)FsmType.STO == Model.FsmType.Value ? "-STO" : null;
             string fieldbus = null;
             if (Model.TechModule.Value == 512)
             {
@@ -207,7 +208,7 @@ namespace item.FenriVo.Wpf.ViewModels
             {
                 // Any axis type other than Cantilever clears the flag, which revalidates through
                 // OnPropertyChanged.
-                IsCantileverAxis = Model.AxisApplicationType.Value == (int)EAxisApplicationTypeRev26v02.Cantilever;
+                IsCantileverAxis = Model.AxisApplicationType.Value == (int)ApplicationType.Motor;
             }
         }
          #endregion Event Handlers

@@ -118,7 +118,7 @@ public class ConnectionDevice : ViewModel
         Type = connectionType;
         // Assigning the status through the property runs the OnPropertyChanged override, which
         // gives ConnectionText its initial offline text.
-        ConnectionStatus = ComStatus.Disconnected;
+        ConnectionStatus = ComStatus.OFFLINE;
         Image = imageSource;
     }
 
@@ -131,13 +131,13 @@ public class ConnectionDevice : ViewModel
         {
             switch (ConnectionStatus)
             {
-                case ComStatus.Disconnected:
+                case ComStatus.OFFLINE:
                     ConnectionText = _translatesOfflineText;
                     break;
-                case ComStatus.Connecting:
+                case ComStatus.TRYCONNECTION:
                     ConnectionText = _translatesConnectText;
                     break;
-                case ComStatus.Connected:
+                case ComStatus.CONNECTED:
                     ConnectionText = _translatesConnectedText;
                     break;
                 default:

@@ -7,7 +7,7 @@ using TriniDat.AFW.Shared;
 using TriniDat.AFW.Wpf;
 using item.FenriVo.Translation;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning.ReferenceDrive;
+using static item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning.ReferenceDrive;
 
 namespace item.FenriVo.Wpf.ViewModels.DialogModels
 {

@@ -62,7 +62,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
         public String MaximumSpeedText {
             // Rebuilt on every read, so culture or speed changes appear once a change notification
             // is raised. A missing motor or linear unit shows "N/A" in place of its speed.
-            get => $"{Model.MaximumSpeedSystem.Value.ToString("0.# mm/s")} ({TranslationEngine.Engine.TranslateString("Label_Motor")}: {(Model.CurrentProductData.Motor != null ? Model.CurrentProductData.Motor.MaximalSpeed.ToString("0.# ") + TranslationEngine.Engine.TranslateString("ComboBox_Speed_RevolutionsPerMinute") : "N/A")} / {TranslationEngine.Engine.TranslateString("Label_LinearUnit")}: {(Model.CurrentProductData.LinearUnit != null ? Model.CurrentProductData.LinearUnit.MaximalSpeed.ToString("0.0 mm/s") : "N/A")})";
+            get => $"{Model.MaximumSpeedSystem.Value.ToString("0.# mm/s")} ({TranslationEngine.Engine.TranslateString("Label_Motor")}: {(Model.CurrentProductData.Motor != null ? Model.CurrentProductData.Motor.MaximumSpeed.ToString("0.# ") + TranslationEngine.Engine.TranslateString("ComboBox_Speed_RevolutionsPerMinute") : "N/A")} / {TranslationEngine.Engine.TranslateString("Label_LinearUnit")}: {(Model.CurrentProductData.LinearUnit != null ? Model.CurrentProductData.LinearUnit.MaximumSpeed.ToString("0.0 mm/s") : "N/A")})";
             // The assigned value is ignored; assigning anything only raises the notification that
             // makes bindings read the getter again.
             set => OnPropertyChanged(()=> MaximumSpeedText);
@@ -81,7 +81,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
                 new ComboBoxEntry<TempSwitchType>(new TranslatedString("Label_DigitalTemperatureType_Closer"), TempSwitchType.Closer)
             };
             LimitSwitchTypes = new List<ComboBoxEntry<LimitSwitchType>> {
-                new ComboBoxEntry<LimitSwitchType>(new TranslatedString("Label_EndswitchType_None"),      LimitSwitchType.Undefined),
+                new ComboBoxEntry<LimitSwitchType>(new TranslatedString("Label_EndswitchType_None"),      LimitSwitchType.None),
                 new ComboBoxEntry<LimitSwitchType>(new TranslatedString("Label_EndswitchType_Opener"),    LimitSwitchType.Opener),
                 new ComboBoxEntry<LimitSwitchType>(new TranslatedString("Label_EndswitchType_Closer"),    LimitSwitchType.Closer)
             };
@@ -154,7 +154,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
                         if ( (Model.CurrentProductData.LimitSwitch?.ItemNumber ?? 0) == 0 )
                             _service.ApplyLimitSwitch(-2);
                     }
-                    else if ( SelectedLimitSwitchType == LimitSwitchType.Undefined ) {
+                    else if ( SelectedLimitSwitchType == LimitSwitchType.None ) {
                         Model.ControlBits.Values[2] = false;
                         // Undefined always clears the limit switch, even when an item is set.
                         _service.ApplyLimitSwitch(0);
@@ -192,7 +192,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
                 // With no item set (null or item number 0), the result is Undefined regardless of
                 // bit 2.
                 if( (Model.CurrentProductData.LimitSwitch?.ItemNumber ?? 0) == 0 )
-                    SelectedLimitSwitchType = LimitSwitchType.Undefined;
+                    SelectedLimitSwitchType = LimitSwitchType.None;
                 else if ( Model.ControlBits.Values[2] )
                     SelectedLimitSwitchType = LimitSwitchType.Opener;
                 else if ( !Model.ControlBits.Values[2] )

@@ -58,10 +58,10 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
             if (e.PropertyName == nameof(DoubleData.Value))
             {
                 if(sender == SimulatedAIN0)
-                    _service.SimulateAnalogInput(AnalogIn.AIN0, SimulatedAIN0.Value);
+                    _service.SimulateAnalogInput(AnalogIn.Ain0, SimulatedAIN0.Value);
 
                 else if(sender == SimulatedAIN1)
-                    _service.SimulateAnalogInput(AnalogIn.AIN1, SimulatedAIN1.Value);
+                    _service.SimulateAnalogInput(AnalogIn.Ain1, SimulatedAIN1.Value);
             }
         }
 

@@ -12,6 +12,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using TriniDat.AFW.Wpf;
 using ModelOscilloscope = item.FenriVo.Models.SidebarItems.Oscilloscope;
+using DataObject = item.FenriVo.Models.DataObjects.DataObject;
 
 namespace item.FenriVo.Wpf.ViewModels.SidebarItems
 {
@@ -560,15 +561,15 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                 {
                     // Speed axes leave 10 % headroom beyond the motor's maximum speed. Without a
                     // motor they fall back to 0..1.
-                    Minimum = (x => x.ProductData.Motor?.MaximalSpeed * -1.1 ?? 0),
-                    Maximum = (x => x.ProductData.Motor?.MaximalSpeed * 1.1 ?? 1),
+                    Minimum = (x => x.ProductData.Motor?.MaximumSpeed * -1.1 ?? 0),
+                    Maximum = (x => x.ProductData.Motor?.MaximumSpeed * 1.1 ?? 1),
                     Color = Brushes.Blue,
                     Gain = 100
                 },
                 new AnalogChannel(_service, Model.CurrentRotation, "Channel_CurrentRotation")
                 {
-                    Minimum = (x => x.ProductData.Motor?.MaximalSpeed * -1.1 ?? 0),
-                    Maximum = (x => x.ProductData.Motor?.MaximalSpeed * 1.1 ?? 1),
+                    Minimum = (x => x.ProductData.Motor?.MaximumSpeed * -1.1 ?? 0),
+                    Maximum = (x => x.ProductData.Motor?.MaximumSpeed * 1.1 ?? 1),
                     Color = Brushes.Orange,
                     Gain = 100
                 },

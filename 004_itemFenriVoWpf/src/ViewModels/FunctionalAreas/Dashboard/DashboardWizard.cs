@@ -102,7 +102,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Dashboard
             else if (Model.ConnectionStatus.Value == 0)
             {
                 // Use UDP conncetion per default
-                _service.Connect(ComDeviceType.UDPAutoIP, false);
+                _service.Connect(ComDeviceType.UDP, false);
             }
         }
 

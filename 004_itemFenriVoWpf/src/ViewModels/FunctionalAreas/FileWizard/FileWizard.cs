@@ -7,9 +7,6 @@ using System.Windows.Input;
 using TriniDat.AFW.Wpf;
 using item.FenriVo.Wpf.ViewModels.DialogModels;
 using item.EvsaLin;
-using item.FenriVo.Models.Options;
-using item.FenriVo.Wpf.Resources;
-using item.FenriVo.Views.DialogViews;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard
 {
@@ -157,7 +154,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard
             {
                 // When offline, this command connects instead of loading; the returned task is
                 // discarded, so nothing is loaded until the command runs again after connecting.
-                _ = _service.Connect(ComDeviceType.DeviceNet, true);
+                _ = _service.Connect(ComDeviceType.AUTO, true);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.MainMenuPages;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 {

@@ -65,7 +65,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
             ConnectionDevices = new ObservableCollection<ConnectionDevice>();
             ConnectionDevices.Add(new ConnectionDevice(new TranslatedString("Text_USB"), ComDeviceType.USB, GetResource<object>("UsbGeometry")));
-            ConnectionDevices.Add(new ConnectionDevice(new TranslatedString("Text_RS232"),ComDeviceType.Rs232, GetResource<object>("Rs232Geometry")));
+            ConnectionDevices.Add(new ConnectionDevice(new TranslatedString("Text_RS232"),ComDeviceType.RS232, GetResource<object>("Rs232Geometry")));
 
 
             Model.ConnectionStatus.PropertyChanged += ConnectionStatusChanged;
@@ -128,7 +128,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             // Set all states to default first
             foreach (var entry in ConnectionDevices)
             {
-                entry.ConnectionStatus = ComStatus.Idle;
+                entry.ConnectionStatus = ComStatus.OFFLINE;
                 entry.IsConnected = false;
                 entry.IsSelected = false;
 
@@ -137,12 +137,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
                 {
                     entry.ConnectionStatus = (ComStatus) Model.ConnectionStatus.Value;
 
-                    if (entry.ConnectionStatus == ComStatus.Connecting)
+                    if (entry.ConnectionStatus == ComStatus.TRYCONNECTION)
                     {
                         // User Feedback (pulsating selection etc.)
                         entry.IsSelected = true;
                     }
-                    else if (entry.ConnectionStatus == ComStatus.Successful)
+                    else if (entry.ConnectionStatus == ComStatus.CONNECTED)
                     {
                         entry.IsConnected = true;
                         entry.IsSelected = true;

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using item.EvsaLin;
+using item.FenriVo.Models.InitialOperation;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
 using TriniDat.AFW.Shared;
@@ -156,11 +157,11 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
                 // during the movement is missed; it removes itself once a final status arrives.
                 Model.MovementStatus.PropertyChanged += OnExtentCalibrationMovement;
                 ExtentCalibrationState = CalibrationState.InProgress;
-                var result = await _service.SendMovementCommand(MovementMode.HomeSwitch, 0, 0, 0, sendAlways: true);
+                var result = await _service.SendMovementCommand(MovementMode.CalibrateExtents, 0, 0, 0, sendAlways: true);
                 
                 // Only a failed send marks the run as aborted here; success is decided later from
                 // the movement status.
-                if (result != LogErrorCodes.EndOfTaskOk)
+                if (result != LogErrorCodes.OK)
                 {
                     ExtentCalibrationState = CalibrationState.Aborted;
                 }
@@ -172,7 +173,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             // The result is not awaited; the abort is reported through the movement status
             // handler.
-            _service.SendMovementCommand(MovementMode.NoMovement, 0, 0, 0,sendAlways:true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0,sendAlways:true);
         }
 
         private void OnExtentCalibrationMovement(object sender, PropertyChangedEventArgs e)

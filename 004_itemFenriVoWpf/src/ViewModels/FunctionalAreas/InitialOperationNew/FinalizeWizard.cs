@@ -481,12 +481,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private void TestDriveJogBackward()
         {
-            _service.SendMovementCommand(MovementMode.JogBackward, 0.0, 0.0, 0.0, sendWithBreak: true);
+            _service.SendMovementCommand(MovementMode.JogBackwards, 0.0, 0.0, 0.0, sendWithBreak: true);
         }
 
         private void TestDriveStop()
         {
-            _service.SendMovementCommand(MovementMode.NoMovement, 0.0, 0.0, 0.0, sendWithBreak: true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0.0, 0.0, 0.0, sendWithBreak: true);
         }
 
         public enum ReferenceMethods

@@ -243,7 +243,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             if (property.Equals(() => IsActive) && IsActive && !_service.IsConnected)
             {
-                _service.Connect(ComDeviceType.CCPCOM, false);
+                _service.Connect(ComDeviceType.AUTO, false);
             }
             if (property.Equals(() => IsFinished) && IsFinished)
             {

@@ -7,9 +7,7 @@ using item.EvsaLin;
 using item.FenriVo.Models;
 using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.InitialOperationNew;
-using item.FenriVo.Models.InitialOperationNew.BitValue;
 using item.FenriVo.Services;
-using item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperation.LimitSwitchConfigurationSteps;
 using TriniDat.AFW.Shared;
 using TriniDat.AFW.Wpf;
 
@@ -168,12 +166,12 @@ public class LimitSwitchConfiguration : WizardPage
 
 	private void TestDriveJogBackward()
 	{
-		_service.SendMovementCommand(MovementMode.JogBackward, 0.0, 0.0, 0.0, run: true);
+		_service.SendMovementCommand(MovementMode.JogBackwards, 0.0, 0.0, 0.0, run: true);
 	}
 
 	private void TestDriveStop()
 	{
-		_service.SendMovementCommand(MovementMode.Stop, 0.0, 0.0, 0.0, run: true);
+		_service.SendMovementCommand(MovementMode.NormalStop, 0.0, 0.0, 0.0, run: true);
 	}
 
 	private void Skip()

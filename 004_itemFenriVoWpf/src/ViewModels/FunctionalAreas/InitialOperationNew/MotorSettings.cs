@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.InitialOperationNew;
 using item.FenriVo.Services;
-using item.FenriVo.Wpf.Controls.ILMUControl;
+using static item.FenriVo.Wpf.Controls.ILMUControl;
 using TriniDat.AFW.Shared;
 using TriniDat.AFW.Wpf;
 

@@ -10,6 +10,7 @@ using item.FenriVo.Models.InitialOperation;
 using item.FenriVo.Models.InitialOperationNew;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
+using MovementStatus = item.FenriVo.Models.InitialOperation.MovementStatus;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 {
@@ -227,10 +228,10 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             Model.MovementStatus.PropertyChanged += OnMotorCalibrationMovement;
 
             MotorCalibrationState = CalibrationState.InProgress;
-            var result = await _service.SendMovementCommand(MovementMode.ControllerAutocalibration);
+            var result = await _service.SendMovementCommand(MovementMode.CalibrateMotor);
             // A command that is rejected up front marks the run Aborted. The handler stays
             // subscribed until a status arrives.
-            if (result != LogErrorCodes.NoneError)
+            if (result != LogErrorCodes.OK)
             {
                 MotorCalibrationState = CalibrationState.Aborted;
             }
@@ -306,7 +307,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         public void CancelCalibration()
         {
             // Fire and forget. The result of the cancel command is not awaited or checked.
-            _ = _service.SendMovementCommand(MovementMode.BreakPowerstage);
+            _ = _service.SendMovementCommand(MovementMode.NotAus);
         }
 
         public override void ValidateData()

@@ -1,6 +1,5 @@
 using item.FenriVo.Models.InitialOperation;
 using item.FenriVo.Models.Positioning;
-using item.FenriVo.Models.WaitState;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
 using System.Collections;
@@ -223,9 +222,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 
 			// Toolbar
 
-			CommandHandler.Register(TestDriveStopCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.Stop));
-			CommandHandler.Register(TestDriveJogForwardCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.Jog));
-			CommandHandler.Register(TestDriveJogBackwardCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.MJog));
+			CommandHandler.Register(TestDriveStopCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.NormalStop));
+			CommandHandler.Register(TestDriveJogForwardCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.JogForward));
+			CommandHandler.Register(TestDriveJogBackwardCommand, () => _service.IsConnected, () => _service.SendMovementCommand(MovementMode.JogBackwards));
 			CommandHandler.Register(AddRootNodeCommand, () => NewPosition != null, () => CreateTree());
 			CommandHandler.Register(DeleteAllPositionsCommand, () => DeleteAllPositions());
 

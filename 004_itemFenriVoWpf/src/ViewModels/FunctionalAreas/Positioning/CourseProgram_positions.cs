@@ -2,7 +2,6 @@ using item.EvsaLin;
 using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.InitialOperation;
 using item.FenriVo.Models.Positioning;
-using item.FenriVo.Models.WaitState;
 using item.FenriVo.Translation;
 using item.FenriVo.Wpf.Controls;
 using item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.IO;
@@ -1710,22 +1709,22 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 		{
 			if (Model.IsMovingToWaypoint.Value)
 			{
-				_service.SendMovementCommand(MovementMode.Stop, 0, 0, 0, true);
+				_service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
 			}
 			else
 			{
-				_service.SendMovementCommand(MovementMode.Program, positionIndex, 0, 0, false);
+				_service.SendMovementCommand(MovementMode.MoveToWaypoint, positionIndex, 0, 0, false);
 			}
 		}
 
 		private void StartProgram()
 		{
-			_service.SendMovementCommand(MovementMode.Program, Model.ApproachPosition.Value, 0, 0, false);
+			_service.SendMovementCommand(MovementMode.MoveToWaypoint, Model.ApproachPosition.Value, 0, 0, false);
 		}
 
 		private void EndProgram()
 		{
-			_service.SendMovementCommand(MovementMode.Stop, 0, 0, 0, true);
+			_service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
 		}
 
 		/// <summary>

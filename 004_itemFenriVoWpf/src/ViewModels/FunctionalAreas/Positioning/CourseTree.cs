@@ -5,13 +5,11 @@ using System.Linq;
 using item.FenriVo.Models.DataObjects;
 using TriniDat.AFW.Shared;
 using TriniDat.AFW.Wpf;
-using TriniDat.AFW.Shared.Messages;
 using System.ComponentModel;
 using item.FenriVo.Wpf.Controls;
 using item.FenriVo.Models.Positioning;
 using System.Linq.Expressions;
 using item.FenriVo.Translation;
-using item.FenriVo.Models.Control;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 {

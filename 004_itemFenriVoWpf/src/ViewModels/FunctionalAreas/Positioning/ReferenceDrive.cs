@@ -6,6 +6,7 @@ using item.EvsaLin;
 using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.InitialOperation;
 using item.FenriVo.Models.Positioning;
+using item.Products;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
 using TriniDat.AFW.Shared;
@@ -638,13 +639,13 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
         private void ReferenceDriveStart()
         {
             // Starting homing sends only the mode. The remaining arguments are zero.
-            _service.SendMovementCommand(MovementMode.ReferenceDrive, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.StartReferencingProcess, 0, 0, 0, true);
         }
 
         private void ReferenceDriveStop()
         {
             // Stopping sends NoMovement through the same call used for starting.
-            _service.SendMovementCommand(MovementMode.NoMovement, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
         private void EncoderStatus_PropertyChanged(object sender, PropertyChangedEventArgs e)

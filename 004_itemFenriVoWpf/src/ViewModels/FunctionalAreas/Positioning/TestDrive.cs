@@ -4,7 +4,6 @@ using item.FenriVo.Models.Positioning;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
 using TriniDat.AFW.Wpf;
-using TD.Core.Controls.DragDropListBox;
 using System.ComponentModel;
 using TriniDat.AFW.Shared;
 using item.FenriVo.Models.DataObjects;
@@ -492,62 +491,62 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
             RefreshReversionTimes();
             _isRefreshing = false;
 
-            _service.SendMovementCommand(MovementMode.MOV_MODE_REVERSION_TEST, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.StartReversingProcess, 0, 0, 0, true);
         }
 
         private void RevGeneratorStop()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_STOP, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
         private void TestDriveStart()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_PROFILE, TargetPosition, Speed, Acceleration, true);
+            _service.SendMovementCommand(MovementMode.MoveToPosition, TargetPosition, Speed, Acceleration, true);
         }
 
         private void TestDriveStop()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_STOP, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
         private void TestDriveJogForward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_ACCELERATION_PROFILE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.JogForward, 0, 0, 0, true);
         }
 
         private void TestDriveJogBackward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_ACCELERATION_PROFILE_NEGATIVE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.JogBackwards, 0, 0, 0, true);
         }
 
         private void TestDriveSpeedForward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_SPEED, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveRPMForward, 0, 0, 0, true);
         }
 
         private void TestDriveSpeedBackward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_SPEED_NEGATIVE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveRPMBackwards, 0, 0, 0, true);
         }
 
         private void TestDriveTorqueForward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_TORQUE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveTorqueForward, 0, 0, 0, true);
         }
 
         private void TestDriveTorqueBackward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_TORQUE_NEGATIVE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveTorqueBackwards, 0, 0, 0, true);
         }
 
         private void TestDriveTorqueStartForward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_TORQUE_RAMP1, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveForward, 0, 0, 0, true);
         }
 
         private void TestDriveTorqueStartBackward()
         {
-            _service.SendMovementCommand(MovementMode.MOV_MODE_TORQUE_RAMP1_NEGATIVE, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.MoveBackwards, 0, 0, 0, true);
         }
 
         #endregion

@@ -1,7 +1,9 @@
 using item.EvsaLin;
 using item.FenriVo.Interop;
 using item.FenriVo.Models;
+using item.FenriVo.Models.CommandLine;
 using item.FenriVo.Models.Dashboard;
+using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.InitialOperationNew;
 using item.FenriVo.Models.Parameters.Interop;
 using item.FenriVo.Models.Parameters.IO;
@@ -9,6 +11,7 @@ using item.FenriVo.Models.Parameters.Motor;
 using item.FenriVo.Models.Parameters.Safety;
 using item.FenriVo.Models.Positioning;
 using item.FenriVo.Models.SidebarItems;
+using item.Products;
 
 namespace item.FenriVo.Services;
 
@@ -104,6 +107,108 @@ public interface IServiceInterface
     IOMonitor GetIOMonitor();
     AnalogMonitor GetAnalogMonitor();
     ActualValues GetActualValues();
+
+    #endregion
+
+    #region Parameters, subscriptions and fieldbus
+
+    event Action<RegisterChangedInfo> RegisterUpdated;
+    event Action<TelegramEventArgs> TelegramUpdated;
+    event Action<TelegramStructure> TelegramStructureChanged;
+
+    void Subscribe(DataObject dataObject, int intervalMs, bool sendHistory);
+    void Subscribe(ComObjectType id, int intervalMs, bool sendHistory);
+    void Unsubscribe(DataObject dataObject);
+    void Unsubscribe(ComObjectType id);
+    Task<CommandLineResult> ReadVariableObject(short index, byte subIndex);
+    Task WriteVariableObject(CommandLineInput input);
+    void SimulateAnalogInput(AnalogIn input, double voltage);
+    void SimulateDigitalInput(uint bitmask);
+    Task DeactivateAllBusSystems();
+    Task<LogErrorCodes> SetCANFeedConstant(double feedConstant);
+    Task<LogErrorCodes> SetProfibusFeedConstant(double feedConstant);
+    Task RefreshProfibus(bool hasProfinet);
+    void SubscribeTelegram();
+    void UnsubscribeTelegram();
+    Task<TelegramStructure> GetTelegramStructure(ProfiBusTelegramType telegram);
+    Task EditTelegramStructure(ProfiBusTelegramType telegram, ProfiBusDataSlot slot, ProfiBusPNU pnu, int subIndex);
+    IEnumerable<PNUDescription> GetPossiblePNUs();
+
+    #endregion
+
+    #region Movement and referencing
+
+    event Action ClearanceError;
+    event Action ClearanceNeeded;
+    event Action ReferenceNeeded;
+
+    Task<LogErrorCodes> SendMovementCommand(MovementMode mode, double position = 0, double speed = 0, double acceleration = 0,
+        bool sendAlways = false, bool sendWithBreak = false, bool run = false);
+    Task SetZeroPoint(double offset, ReferenceMethod method, bool correctWaypoints);
+    Task StartReferencingCurrentlySelected();
+    Task SaveNullPointInEncoder();
+    Task LoadNullPointFromEncoder();
+    Task DeleteNullPointFromEncoder();
+    MotorData GetCurrentMotor();
+
+    #endregion
+
+    #region Setup and initial operation
+
+    Task ApplySelectedComponents(string imdFile, bool isCantilever);
+    Task ApplyChangedComponents(int linearUnit, int gearBox, int motor, int limitSwitch, bool isCantilever);
+    Task ApplyLimitSwitch(int productNumber);
+    Task SetMotorConfiguration(ApplicationType type, int motorSpot, bool isDirectionInverted);
+    Task ApplySafetyModule();
+    Task CompleteInitialization();
+    Task ResetInitialization();
+    Task ResetAndOpenImdFile(string path);
+
+    #endregion
+
+    #region Positions
+
+    event Action<PositionInfo> PositionChanged;
+
+    Task<PositionData> GetPositionData(int index);
+    Task SetPositionData(PositionData position);
+    void MapPositionInfo(PositionInfo info, PositionData position);
+    Task DeletePosition(int index);
+    Task DeleteAllPositions();
+    Task ResetPosition(int index);
+
+    #endregion
+
+    #region Oscilloscope
+
+    Task<double> GetDoubleValueForOscilloscope(DataObject dataObject);
+    Task<uint> GetUintValueForOscilloscope(DataObject dataObject);
+
+    #endregion
+
+    #region Errors and files
+
+    event Action<List<string>> ErrorsReported;
+    event Action FileLoadingError;
+    event Action FileSavingError;
+    event Action UnsupportedFileVersion;
+
+    Task<ErrorBufferModel> GetErrors();
+    Task ClearAllErrors();
+    Task DumpErrors();
+    IEnumerable<string> GetCurrentErrorCodes();
+    Task OpenFromFile(string path, bool productInfo, bool controllerSettings, bool positions);
+    Task SaveToFile(string path);
+    Task ReadFromSDCard();
+    Task SaveToSDCard();
+
+    #endregion
+
+    #region Firmware
+
+    Task<int> StartFirmwareUpdate(string fileName);
+    int GetFirmwareUpdateProgress();
+    void CancelFirmwareUpdate();
 
     #endregion
 }

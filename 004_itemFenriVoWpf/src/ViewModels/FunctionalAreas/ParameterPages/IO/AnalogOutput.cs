@@ -1,5 +1,4 @@
 using item.FenriVo.Models.Parameters.IO;
-using item.FenriVo.Models.Standards;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
 using System.Collections.Generic;

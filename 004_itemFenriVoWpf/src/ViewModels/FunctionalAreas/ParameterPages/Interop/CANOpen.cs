@@ -1,9 +1,7 @@
 using item.FenriVo.Models.DataObjects;
-using item.FenriVo.Models.DataTypes;
 using item.FenriVo.Models.Enums;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using item.FenriVo.Wpf.Helpers;
 using System;
 using System.Linq;
 using TriniDat.AFW.Shared;

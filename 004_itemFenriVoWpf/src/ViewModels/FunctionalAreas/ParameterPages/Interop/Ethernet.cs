@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using item.EvsaLin;
 using item.FenriVo.Models.Parameters.Interop;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;

@@ -506,7 +506,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 var error = await _service.SetProfibusFeedConstant(value);
                 // Any error code other than None raises the write warning. A later successful
                 // write clears it again.
-                WriteWarning = error != LogErrorCodes.None;
+                WriteWarning = error != LogErrorCodes.OK;
                 InternalUpdate = false;
                 CalculateCurrentFeedConstant();
             }
@@ -1082,7 +1082,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
         {
             // Polling runs only while the page is active and the controller is connected. Both
             // events call this method again.
-            _refreshTimer.IsEnabled = IsActive && Model.ConnectionStatus.Value == (int)Models.Services.ConnectionState.Connected;
+            _refreshTimer.IsEnabled = IsActive && Model.ConnectionStatus.Value == (int)ComStatus.CONNECTED;
         }
 
         private async void RefreshTimerElapsed(object sender, EventArgs e)

@@ -372,7 +372,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
             // warning.
             if (Application.ShowMovementWarning() == MessageResult.Accept)
             {
-                _service.SendMovementCommand(MovementMode.AngleTransmitterOffset, 0, 0, 0, true);
+                _service.SendMovementCommand(MovementMode.CalibrateAngleEncoder, 0, 0, 0, true);
             }
         }
     }

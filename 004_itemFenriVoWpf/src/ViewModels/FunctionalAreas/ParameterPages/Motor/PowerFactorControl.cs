@@ -5,7 +5,6 @@ using item.FenriVo.Translation;
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
 {
     using System.ComponentModel;
-    using item.FenriVo.Wpf.ViewModels.Helper;
 
     /// <summary>
     /// ViewModel class for the parameter screen "Motor -> Power Factor Control".

@@ -100,7 +100,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
             {
                 // The three zero arguments are passed unchanged for this mode. The trailing true
                 // is the same as in the cancel command.
-                _service.SendMovementCommand(MovementMode.ApplyRegulatorParameters, 0, 0, 0, true);
+                _service.SendMovementCommand(MovementMode.CalibrateMotor, 0, 0, 0, true);
             }
         }
 
@@ -109,7 +109,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
         {
             // Switching the movement mode to Off ends the regulation. It is sent without a
             // warning, because stopping should not need confirmation.
-            _service.SendMovementCommand(MovementMode.Off, 0, 0, 0, true);
+            _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
                 // Regulation counts as running only when the mode is ApplyRegulatorParameters and
                 // the status is Active at the same time. Any other mode, or an inactive status,
                 // clears the flag.
-                IsRegulationInProgress = Model.Movement.Value == (int)MovementMode.ApplyRegulatorParameters && Model.MovementStatus.Value == (int)MovementStatusMode.Active;
+                IsRegulationInProgress = Model.Movement.Value == (int)MovementMode.CalibrateMotor && Model.MovementStatus.Value == (int)Models.InitialOperation.MovementStatus.GeneratorActive;
             }
         }
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using item.FenriVo.Models.Parameters.Motor;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using item.FenriVo.Wpf.ViewModels.Helper;
 using TriniDat.AFW.Wpf.Internal;
 using TriniDat.AFW.Shared;
 using TriniDat.AFW.Wpf;

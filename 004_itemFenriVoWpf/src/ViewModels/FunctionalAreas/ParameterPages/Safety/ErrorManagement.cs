@@ -4,7 +4,6 @@ using System.Linq;
 using item.FenriVo.Models.Parameters.Safety;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using item.FenriVo.Wpf.Views.ParameterPages.Safety;
 using TriniDat.AFW.Wpf;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety

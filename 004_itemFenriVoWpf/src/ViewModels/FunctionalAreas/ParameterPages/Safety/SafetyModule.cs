@@ -5,7 +5,6 @@ using System.Windows.Input;
 using item.FenriVo.Models.Parameters.Safety;
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
-using TD.Core.Model;
 using TriniDat.AFW.Wpf;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety

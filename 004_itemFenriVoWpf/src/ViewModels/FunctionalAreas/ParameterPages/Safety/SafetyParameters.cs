@@ -79,7 +79,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety
         {
             if (Application.ShowMovementWarning() == MessageResult.Accept)
             {
-               _service.SendMovementCommand(MovementMode.MOV_MODE_DEVICE_CALIBRATION, 0, 0, 0, true);
+               _service.SendMovementCommand(MovementMode.CalibrateExtents, 0, 0, 0, true);
             }
         }
 
@@ -88,7 +88,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety
         /// </summary>
         public void CancelCalibration()
         {
-           _service.SendMovementCommand(MovementMode.MOV_MODE_STOP, 0, 0, 0, true);
+           _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
         private void OnMovementStatusChanged(object sender, PropertyChangedEventArgs e)

@@ -1,0 +1,73 @@
+using System.Collections.Concurrent;
+using item.EvsaLin;
+using item.Products;
+using Xunit;
+
+namespace item.Tests.DriveJobs
+{
+    public class ProductTests : DriveCore
+    {
+        // The core appends Custom*.xml of the working directory to its product list.
+        static ProductTests()
+        {
+            var data = new itemProductData();
+            foreach (int n in new[] { 1, 2 })
+            {
+                data.MotorList.Add(new MotorData { Name = "M" + n, ProductNumbers = { 100 + n }, SensorName = "T" + n, PolePairs = 4, TorqueConstant = 0.5, MaximumSpeed = 3000 });
+                var sensor = new TempSensorData { Name = "T" + n, ProductNumbers = { 200 + n } };
+                for (int i = 0; i < TempSensorData.MAXTEMPPOINTS; i++) sensor.TempCurve[i] = new() { CurveResistance = 100 * i, CurveTemperature = 10 * i };
+                data.SensorList.Add(sensor);
+                data.LinearUnitList.Add(new LinearUnitData { Name = "L" + n, ProductNumbers = { 300 + n }, MaximumSpeed = 1000 });
+                data.GearboxUnitList.Add(new GearboxUnitData { Name = "G" + n, ProductNumbers = { 400 + n } });
+                data.LimitSwitchList.Add(new LimitSwitchData { Name = "S" + n, ProductNumbers = { 500 + n } });
+            }
+            foreach (var f in new[] { "Motor", "TempSensor", "LinearUnit", "Gearbox", "LimitSwitch" }) data.SerializeToXML($"Custom{f}.xml");
+        }
+
+        static readonly ConcurrentQueue<string> changed = new();
+
+        public ProductTests() : base((d, c) =>
+        {
+            changed.Clear();
+            c.MotorChanged += (_, x) => changed.Enqueue(x?.Name);
+            c.TempSensorChanged += (_, x) => changed.Enqueue(x?.Name);
+            c.LMUChanged += (_, x) => changed.Enqueue(x?.Name);
+            c.GearboxChanged += (_, x) => changed.Enqueue(x?.Name);
+            c.LimitSwitchChanged += (_, x) => changed.Enqueue(x?.Name);
+            c.ControllerChanged += (_, x) => changed.Enqueue(x?.Series);
+            (d[0x5E0, 0], d[0x5E3, 0], d[0x5E1, 0], d[0x5E2, 0], d[0x5EA, 0]) = (101, 201, 301, 401, 501);
+            (d[0x32A, 0], d[0x32C, 0], d[0x32D, 0]) = (0x7F000001, unchecked((int)0xFFFFFF00), 0x7F0000FE);
+        }) { }
+
+        [Fact]
+        public void ConnectLoadsProductsAndIPConfig()
+        {
+            Assert.Subset(changed.ToHashSet(), new HashSet<string> { "M1", "T1", "L1", "G1", "S1", "ILMU" });
+            Assert.Equal(("M1", "T1", "L1", "G1", "S1"), (core.GetCurrentMotorData().Name, core.GetCurrentTempSensorData().Name,
+                core.GetCurrentLMUData().Name, core.GetCurrentGearboxData().Name, core.GetCurrentLimitSwitchData().Name));
+            Assert.Equal("ILMU", core.GetCurrentControllerData().Series);
+            var ip = core.GetIPConfig();
+            Assert.Equal(("127.0.0.1", "255.255.255.0", "127.0.0.254"), (ip.Address, ip.SubnetMask, ip.Gateway));
+        }
+
+        [Fact]
+        public void ComponentSetupWritesProductNumbers()
+        {
+            Assert.Equal(LogErrorCodes.OK, core.SetBasicComponentSetup(402, 302, 102, 0, 502));
+            Assert.Equal((102, 202, 302, 402, 502), (drive[0x5E0, 0], drive[0x5E3, 0], drive[0x5E1, 0], drive[0x5E2, 0], drive[0x5EA, 0]));
+            Assert.Equal("M2", core.GetCurrentMotorData().Name);
+            changed.Clear();
+            Assert.Equal(LogErrorCodes.OK, core.SetNewLimitSwitch(501));
+            Assert.Equal(501, drive[0x5EA, 0]);
+            Assert.Contains("S1", changed);
+        }
+
+        [Fact]
+        public void SafetyModuleIsSavedOverReset()
+        {
+            Assert.Equal(LogErrorCodes.OK, core.ApplySafetyModule());
+            Assert.True(core.IsConnected);
+            Assert.Equal(1, drive[0x750, 0]);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using item.EvsaLin;
+using Xunit;
+
+namespace item.Tests.DriveJobs
+{
+    // Only BL controllers have the RAM cache (RAMIndex 0x5DE points into RAMRead 0x5DF).
+    public class RamCacheTests : DriveCore
+    {
+        public RamCacheTests() : base((d, _) =>
+        {
+            d.Type = "2046";
+            for (int i = 0; i < 256; i++) (d[0x5DE, 0], d[0x5DF, 0]) = (i, 3 * i);
+        }) { }
+
+        [Fact]
+        public void ReadsWritesAndDeletesCache()
+        {
+            Assert.Equal(15u, core.ReadRAMCache(5));
+            WaitFor(() => core.ReadRAMCache() != null);
+            Assert.Equal(new uint[] { 30, 33 }, core.ReadRAMCache(10, 2));
+            Assert.Equal(LogErrorCodes.OK, core.WriteRAMCache(new uint[] { 0, 7, 8 }, 10, 2, 1));
+            Assert.Equal(new uint[] { 7, 8 }, core.ReadRAMCache(10, 2));
+            Assert.Equal(LogErrorCodes.OK, core.DeleteRAMCache());
+            Assert.Equal(8u, core.ReadRAMCache(11));
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using item.EvsaLin;
+using Xunit;
+
+namespace item.Tests.Motion;
+
+public class ConfigFileTests : IDisposable
+{
+    readonly DriveFixture f = new();
+    readonly DriveStandIn.Drive second = new();
+    readonly string file = Path.GetTempFileName();
+    ControllerCore Core => f.Core;
+    public void Dispose() { f.Dispose(); second.Dispose(); File.Delete(file); }
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void FileSavedFromOneDriveLoadsIntoAnother(int version)
+    {
+        Core.WriteComObject(ComObjectType.REVDISTANCE, 2.5);
+        Core.WritePositionData(4, new PositionInfo { Endpos = 7.5, Name = "Four" });
+        Assert.Equal(LogErrorCodes.OK, Core.SaveiMSiMDFile(file, version));
+
+        second[0x33A, 0] = 1;
+        second[0x33B, 0] = 100;
+        second.Start();
+        Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file));
+        Assert.Equal(f.Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE
+        var p = f.Connect(second).ReadPosition(4);
+        Assert.Equal((7.5, "Four"), (Math.Round(p.Endpos, 3), p.Name));
+    }
+
+    [Fact]
+    public void UnknownVersionIsRefused()
+    {
+        Assert.Equal(LogErrorCodes.IMD_IMS_Write_UnsupportedVersion, Core.SaveiMSiMDFile(file, 3));
+        File.WriteAllText(file, "<other/>");
+        Assert.NotEqual(LogErrorCodes.OK, Core.LoadiMSiMDFile(file));
+    }
+}

@@ -1,0 +1,34 @@
+using item.EvsaLin;
+using Xunit;
+
+namespace item.Tests.Motion;
+
+// A drive stand-in on a free loopback port and a read/write core connected to it; Connect()
+// adds further cores (with empty caches) on the same drive.
+public class DriveFixture : IDisposable
+{
+    public readonly DriveStandIn.Drive Drive = new();
+    public readonly ControllerCore Core;
+    readonly List<ControllerCore> cores = new();
+
+    public DriveFixture()
+    {
+        Drive[0x33A, 0] = 1;     // POSNUMERATOR / POSDIVISOR: feed constant 100 mm per revolution
+        Drive[0x33B, 0] = 100;
+        Drive.Start();
+        Core = Connect(Drive);
+    }
+
+    public ControllerCore Connect(DriveStandIn.Drive drive = null)
+    {
+        var core = new ControllerCore(ControllerCoreMode.Parametrier_ReadWrite);
+        cores.Add(core);
+        using var started = new ManualResetEventSlim();    // Connect returns before OnStartConnection ends
+        core.Connected += _ => started.Set();
+        Assert.Equal(LogErrorCodes.OK, core.Connect($"udp://127.0.0.1:{(drive ?? Drive).Port}"));
+        Assert.True(started.Wait(5000));
+        return core;
+    }
+
+    public void Dispose() { cores.ForEach(c => c.Dispose()); Drive.Dispose(); }
+}
