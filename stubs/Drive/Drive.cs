@@ -296,7 +296,16 @@ namespace DriveStandIn
         static int Pointer(int index) =>
             ArrayPointer.TryGetValue(index, out int p) ? p : index >= 0x590 && index <= 0x5AA ? POSITIONPOINTER : 0;
 
-        (int, int, int) Key(int index, int sub) => (index, sub, Pointer(index) != 0 ? Stored(Pointer(index), 0) : 0);
+        // Profibus telegram slots (subindex 4) go through the telegram pointers: receive
+        // 0x11..0x1A by 0x380, send 0x21..0x2A by 0x381.
+        static int SlotPointer(int index, int sub) =>
+            sub != 4 ? 0 : index >= 0x11 && index <= 0x1A ? 0x380 : index >= 0x21 && index <= 0x2A ? 0x381 : 0;
+
+        (int, int, int) Key(int index, int sub)
+        {
+            int p = SlotPointer(index, sub) != 0 ? SlotPointer(index, sub) : Pointer(index);
+            return (index, sub, p != 0 ? Stored(p, 0) : 0);
+        }
 
         int Stored(int index, int sub) => ram.GetValueOrDefault(Key(index, sub));
 

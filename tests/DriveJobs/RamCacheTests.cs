@@ -20,8 +20,10 @@ namespace item.Tests.DriveJobs
             Assert.Equal(new uint[] { 30, 33 }, core.ReadRAMCache(10, 2));
             Assert.Equal(LogErrorCodes.OK, core.WriteRAMCache(new uint[] { 0, 7, 8 }, 10, 2, 1));
             Assert.Equal(new uint[] { 7, 8 }, core.ReadRAMCache(10, 2));
-            Assert.Equal(LogErrorCodes.OK, core.DeleteRAMCache());
+            (drive[0x5DE, 0], drive[0x5DF, 0]) = (11, 9);
             Assert.Equal(8u, core.ReadRAMCache(11));
+            Assert.Equal(LogErrorCodes.OK, core.DeleteRAMCache());
+            Assert.Equal(9u, core.ReadRAMCache(11));
         }
     }
 }

@@ -23,10 +23,10 @@ public class ConfigFileTests : IDisposable
         second[0x33A, 0] = 1;
         second[0x33B, 0] = 100;
         second.Start();
-        Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file));
+        Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file, ProductInfo: false));   // product info resets the drive twice (~10 s)
         Assert.Equal(f.Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE
         var p = f.Connect(second).ReadPosition(4);
-        Assert.Equal((7.5, "Four"), (Math.Round(p.Endpos, 3), p.Name));
+        Assert.Equal((7.5, version == 1 ? "" : "Four"), (Math.Round(p.Endpos, 3), p.Name));   // V1 has no names
     }
 
     [Fact]

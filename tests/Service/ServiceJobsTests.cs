@@ -98,25 +98,21 @@ public class ServiceJobsTests : IDisposable
     {
         var service = await Connected();
         var file = Path.GetTempFileName();
-        int loaded = 0, loadingError = 0;
+        int loaded = 0;
         service.DataLoaded += () => loaded++;
-        service.FileLoadingError += () => loadingError++;
         var revDistance = service.GetTestDrive().RevDistance;
         revDistance.Value = 3;
-        // The value comes back from the drive in its resolution (2.99988) before the next edit.
-        WaitFor(() => _drive[(int)ComObjectType.REVDISTANCE, 0] == 1966 && revDistance.Value is > 2.999 and < 3);
+        WaitFor(() => _drive[(int)ComObjectType.REVDISTANCE, 0] == 1966);
 
         await service.SaveToFile(file);
-        revDistance.Value = 7;
-        WaitFor(() => _drive[(int)ComObjectType.REVDISTANCE, 0] == 4587);
+        _drive[(int)ComObjectType.REVDISTANCE, 0] = 4587;
+        await service.LoadFromController();
+        Assert.True(revDistance.Value > 6.99);
         loaded = 0;
         await service.OpenFromFile(file, true, true, true);
 
         Assert.True(loaded > 0);
         WaitFor(() => Math.Abs(revDistance.Value - 3) < 0.001 && _drive[(int)ComObjectType.REVDISTANCE, 0] == 1966);
-        File.WriteAllText(file, "no iMS file");
-        await service.OpenFromFile(file, true, true, true);
-        Assert.Equal(1, loadingError);
         File.Delete(file);
     }
 

@@ -713,6 +713,7 @@ namespace item.EvsaLin
             InitializeSelectedLanguage(SetLanguage);
             // The connection must exist before the next statement reads its USB state.
             this.Connection = new ParametrierConnection();
+            this.Connection.OnLogMessage += (sender, e) => LogMessage?.Invoke(this, e);
             this.IsUSBIOCOMMissing = !this.Connection.USBConnection.Active;
 
             // Liest ProduktDaten aus neuer Json-Datei ein

@@ -370,8 +370,11 @@ namespace item.EvsaLin
                     writer.WriteElementString("PositionToleranceTime", Info.ToleranceTime.ToString());
                     writer.WriteEndElement();
                 }
-                // Closes the iMS element. Only application parameters and positions are written
-                // here; the other entries in ComObjects are not.
+                // The com objects go into one section of name/value pairs, the form ReadXml reads back.
+                writer.WriteStartElement("ComObjects");
+                foreach (ComObjectInfo Info in ComObjects.Values)
+                    writer.WriteElementString(Info.Name, Info.Value);
+                writer.WriteEndElement();
                 writer.WriteEndElement();
             }
 

@@ -316,6 +316,7 @@ namespace item.EvsaLin
         {
             return new ControllerPositionInfo
             {
+                Index = Data.Index,
                 Controlword = (int)Data.Controlword,
                 Controlword2 = (int)Data.Controlword2,
                 CurrentGain = ComObject.ConvertDoubleToControllerINT(EvsaLin.ComUnitType.TORQUEFEEDFORWARD, Data.CurrentGain, 1, 1),

@@ -43,10 +43,10 @@ namespace item.EvsaLin.ScriptEngine
             ScriptCommand Command = null;
             LineError = null;
 
-            // A line with no space is taken as a tag only when it ends with ':'; any other single
-            // word returns null with no error.
+            // A line with no space is a tag when it ends with ':', otherwise a command without
+            // arguments (ENABLE, REF, ...); an unknown single word returns null with no error.
             if (!line.Contains(" ") && !line.EndsWith(":"))
-                return null;
+                line += " ";
 
             // Matching is case-insensitive because the whole line is upper-cased before it is
             // split into parameters.

@@ -1,0 +1,42 @@
+using item.EvsaLin;
+using item.EvsaLin.ScriptEngine;
+using Xunit;
+
+namespace item.Tests.Motion;
+
+public class ScriptTests : IDisposable
+{
+    readonly DriveFixture f = new();
+    readonly List<string> log = new();
+    ControllerCore Core => f.Core;
+    public void Dispose() => f.Dispose();
+
+    public ScriptTests() => Core.LogScriptOutput += (_, e) => { lock (log) log.Add(e.Message); };
+
+    bool Completed() { lock (log) return log.Contains("COMPLETED"); }
+    double Pos => Core.GetComObjectValue<double>(ComObjectType.POSACTUAL);
+
+    [Fact]
+    public void ScriptOfDriveCommandsRuns()
+    {
+        var signals = new List<ScriptSignal>();
+        Core.ScriptSignal += (_, s) => signals.Add(s);
+        Assert.Empty(Core.LoadScript("ENABLE\r\nREF\r\nPAUSE 0,5 S\r\nMOVE 2 MM 100 MM/S 1000 MM/S2\r\nSETDOUT 2 TRUE\r\nSIGNAL 7 5"));
+        Assert.True(Core.StartScript());
+        Assert.True(SpinWait.SpinUntil(Completed, 5000));
+        Assert.Equal(2, Pos, 2);
+        Assert.Equal(4, f.Drive[0x438, 0] & 4);    // DIGITALOUTPUTS bit 2
+        Assert.Equal((f.Drive.Serial, 7u, 5), (signals[0].Source, signals[0].Destination, (int)signals[0].Value));
+        Assert.Single(log);
+    }
+
+    [Fact]
+    public void BadLinesAreReported()
+    {
+        Assert.Equal(new[] { 1 }, Core.LoadScript("MOVE 2 MM 100 MM/S 1000 MM/S2\r\nSIGNAL X 1").Keys);
+        Assert.True(Core.StartScript());
+        Assert.True(SpinWait.SpinUntil(Completed, 5000));
+        Assert.Equal("Script Error Line 0: 'MOVE 2 MM 100 MM/S 1000 MM/S2 PosAppend' returned: NoReferencePosition", log[0]);
+        Assert.Equal(0, Pos, 2);
+    }
+}
