@@ -24,7 +24,8 @@ namespace DriveStandIn
             ERRORS_SUB_ERROR_0_9 = 0x275, BETRIEBSDAUER = 0x2C0, AUTOPARAM = 0x2C8, SERIALNUMBER = 0x2D8,
             SIMULATEDDIN = 0x424, DIGITALOUTPUTS = 0x438, DIGITALOUTFUNCTIONS = 0x444, DIGITALINPUTS = 0x44C,
             ACTIVEWAYPOINT = 0x540, POSITIONPOINTER = 0x555, POSITIONENDH = 0x594, POSITIONENDL = 0x595,
-            POSITIONSPEED = 0x596, REVDISTANCE = 0x560, SDCARDCOMMAND = 0x6F0, IDENTCONTROL = 0x7E0, IDENTMOKSTATUS = 0x7E2;
+            POSITIONSPEED = 0x596, REVDISTANCE = 0x560, SDCARDCOMMAND = 0x6F0, IDENTCONTROL = 0x7E0, IDENTMOKSTATUS = 0x7E2,
+            OFFSETREFPOSH = 0x19D, REFERENZMETHODE = 0x23E;
 
         // Status word bits, as ControllerCore.5/.6/.13/.14 test them.
         public const uint Betriebsbereit = 0x1, EndstufeAktiv = 0x2, ReferenceFahrtAktiv = 0x800, Reglerfreigabe = 0x1000,
@@ -63,7 +64,9 @@ namespace DriveStandIn
         public uint Inputs;
         /// <summary>Profibus telegrams (hex) of the bus master; empty: the drive echoes the query.</summary>
         public string SendTelegram = "", ReadTelegram = "";
-        public double JogSpeed = 1.0;   // revolutions per second, for sets without a speed
+        public double JogSpeed = 1.0;   // revolutions per second, for sets without a speed and for homing
+        /// <summary>Revolutions between the two ends of the axis; the axis starts in the middle.</summary>
+        public double Stroke = 0.3;
         public int Port { get; private set; }
         public int LabPort { get; private set; }
         public int FirmwareRecords { get; private set; }
@@ -78,7 +81,7 @@ namespace DriveStandIn
 
         bool powerStage, referenced, firmwareStarted;
         Motion motion;
-        double position, speed, target, reversingStart, lastTick, timedEnd, flashEnd;
+        double position, speed, target, reversingStart, lastTick, timedEnd, flashEnd, origin;   // origin: the axis place of position 0
         int activeSet, identStatus, identDone;
 
         UdpClient udp;
@@ -96,6 +99,7 @@ namespace DriveStandIn
             lab.Start();
             LabPort = ((IPEndPoint)lab.LocalEndpoint).Port;
             lastTick = Now;
+            origin = Stroke / 2;
             timer = new Timer(_ => Tick(), null, 10, 10);
             new Thread(ServeUdp) { IsBackground = true }.Start(udp);
             new Thread(ServeLab) { IsBackground = true }.Start(lab);
@@ -209,6 +213,7 @@ namespace DriveStandIn
             string cmd = request.TrimEnd('\r');
             lock (gate)
             {
+                Tick();     // the movement model also advances on every message, so a late timer does not stall it
                 switch (cmd)
                 {
                     case "BOOT?": return "APPLICATION\r";
@@ -365,7 +370,12 @@ namespace DriveStandIn
                     speed = SetSpeed(activeSet);
                     motion = Motion.Positioning;
                     break;
-                case 34 when positioning: motion = Motion.Homing; timedEnd = Now + 200; speed = 0; break;
+                // Homing runs to the negative (methods 17, -17) or positive end (18, -18), or stays
+                // (other methods); the place found becomes the position OFFSETREFPOSH.
+                case 34 when positioning:
+                    int method = Math.Abs(Stored(REFERENZMETHODE, 0));
+                    target = method == 17 ? -origin : method == 18 ? Stroke - origin : position;
+                    motion = Motion.Homing; timedEnd = Now + 200; speed = 0; break;
                 case 35 when positioning && referenced:
                     reversingStart = position;
                     target = position + Stored(REVDISTANCE, 0) / 65536.0;
@@ -439,8 +449,15 @@ namespace DriveStandIn
                         if (motion == Motion.Reversing) (target, reversingStart) = (reversingStart, target);
                         else Halt();
                         break;
+                    case Motion.Homing when Math.Abs(target - position) > JogSpeed * dt:
+                        speed = Math.Sign(target - position) * JogSpeed;
+                        position += speed * dt;
+                        break;
                     case Motion.Homing when now >= timedEnd:
-                        position = 0;
+                        double offset = ((long)Stored(OFFSETREFPOSH, 0) << 32 | (uint)Stored(OFFSETREFPOSH + 1, 0)) / 4294967296.0;
+                        origin += target - offset;
+                        position = offset;
+                        speed = 0;
                         motion = Motion.None;
                         referenced = true;
                         break;

@@ -12,10 +12,10 @@ public class PositionTableTests : IDisposable
     [Fact]
     public void WrittenPositionReadsBackFromTheDrive()
     {
-        var changed = new List<int>();
-        Core.PositionChanged += (_, p) => changed.Add(p.Index);
+        bool changed = false;    // the idle work raises PositionChanged too, on its own thread
+        Core.PositionChanged += (_, p) => changed |= p?.Index == 5 && p.Name == "Five";
         Assert.Equal(LogErrorCodes.OK, Core.WritePositionData(5, new PositionInfo { Endpos = 12.5, Speed = 50, Name = "Five", Successor = 7 }));
-        Assert.Equal(new[] { 5 }, changed);
+        Assert.True(changed);
 
         var other = f.Connect();
         var p = other.ReadPosition(5);
@@ -43,7 +43,7 @@ public class PositionTableTests : IDisposable
         Assert.Equal((0.001, 0x3Fu), (Math.Round(reset.Endpos, 3), (uint)reset.Controlword));
         Assert.Equal(31.5, other.ReadPosition(3).Endpos, 3);
 
-        Assert.Equal(LogErrorCodes.OK, Core.DeleteAllPositions());
+        Assert.Equal(LogErrorCodes.OK, other.DeleteAllPositions());
         Assert.False(f.Connect().IsPositionValid(3));
     }
 

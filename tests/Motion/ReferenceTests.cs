@@ -42,4 +42,13 @@ public class ReferenceTests : IDisposable
         Assert.Equal(95.0, Core.GetComObjectValue<double>(ComObjectType.SWENDSWITCHMAXIMUMH), 3);
         Assert.Equal(-15.0, Core.GetComObjectValue<double>(ComObjectType.SWENDSWITCHMINIMUMH), 3);
     }
+
+    [Fact]
+    public void CalibrateExtentsMeasuresTheAxis()
+    {
+        Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.EnableController));
+        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.CalibrateExtents));
+        Assert.Equal(MovementStatus.NORMALEND, Core.MovementStatus);
+        Assert.InRange(Core.GetComObjectValue<double>(ComObjectType.TOTALDISTANCE), 30, 35);   // stroke 0.3 rev at 100 mm/rev
+    }
 }
