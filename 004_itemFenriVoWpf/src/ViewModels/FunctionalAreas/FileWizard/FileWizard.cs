@@ -326,9 +326,10 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard
 
             TranslatedString message = new TranslatedString(key);
 
-            // A missing translation comes back as the key wrapped in '!', so that text means no
-            // message exists for this code and the generic unknown-error text is used instead.
-            if (message.Text == $"!{key}!")
+            // A missing translation comes back as the part of the key after its last underscore,
+            // so that text means no message exists for this code and the generic unknown-error
+            // text is used instead.
+            if (message.Text == key.Substring(key.LastIndexOf('_') + 1))
             {
                 message = new TranslatedString("Error_UnknownError");
             }
