@@ -71,9 +71,12 @@ namespace DriveStandIn
         public int LabPort { get; private set; }
         public int FirmwareRecords { get; private set; }
 
+        // Factory state: POSNUMERATOR/POSDIVISOR = 1/100 (feed constant 100), as the core defaults them.
+        static readonly Dictionary<(int, int, int), int> Factory = new() { [(0x33A, 0, 0)] = 1, [(0x33B, 0, 0)] = 100 };
+
         readonly object gate = new();
         readonly Stopwatch clock = Stopwatch.StartNew();
-        Dictionary<(int, int, int), int> ram = new(), flash = new(), sd;
+        Dictionary<(int, int, int), int> ram = new(Factory), flash = new(Factory), sd;
         readonly Dictionary<(int, int), int> canDigits = new();
         readonly Dictionary<(int, int), (int Min, int Max)> limits = new();
         readonly Dictionary<int, int> activeErrors = new();
@@ -222,7 +225,7 @@ namespace DriveStandIn
                     case "VERSSOFT?": return $"VERSSOFT:{Version}\r";
                     case "SAVE!": flash = new(ram); return "DONE.\r";
                     case "RESET!": Restart(); return null;
-                    case "INIT!": flash.Clear(); canDigits.Clear(); Restart(); return null;
+                    case "INIT!": flash = new(Factory); canDigits.Clear(); Restart(); return null;
                     case "DS:4:01": return SendTelegram == "" ? request : $"DS:4:01:{SendTelegram}\r";
                     case "DR:4:01": return ReadTelegram == "" ? request : $"DR:4:01:{ReadTelegram}\r";
                     case "FWDC": firmwareStarted = false; FirmwareRecords = 0; return "OK!\r";

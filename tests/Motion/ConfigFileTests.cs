@@ -20,8 +20,6 @@ public class ConfigFileTests : IDisposable
         Core.WritePositionData(4, new PositionInfo { Endpos = 7.5, Name = "Four" });
         Assert.Equal(LogErrorCodes.OK, Core.SaveiMSiMDFile(file, version));
 
-        second[0x33A, 0] = 1;
-        second[0x33B, 0] = 100;
         second.Start();
         Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file, ProductInfo: false));   // product info resets the drive twice (~10 s)
         Assert.Equal(f.Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE

@@ -14,8 +14,6 @@ public class DriveFixture : IDisposable
 
     public DriveFixture()
     {
-        Drive[0x33A, 0] = 1;     // POSNUMERATOR / POSDIVISOR: feed constant 100 mm per revolution
-        Drive[0x33B, 0] = 100;
         Drive.Start();
         Core = Connect(Drive);
     }

@@ -20,9 +20,6 @@ public class ServiceJobsTests : IDisposable
     public ServiceJobsTests()
     {
         _drive.Start();
-        // A drive whose scaling (POSDIVISOR / POSNUMERATOR) matches the feed constant 100 of its linear unit.
-        _drive[(int)ComObjectType.POSDIVISOR, 0] = 100;
-        _drive[(int)ComObjectType.POSNUMERATOR, 0] = 1;
     }
 
     public void Dispose()
