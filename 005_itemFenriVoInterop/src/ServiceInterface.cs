@@ -251,7 +251,8 @@ public partial class ServiceInterface : IServiceInterface
             {
                 if (e.PropertyName == changedProperty && wrapper.HasChanged && !wrapper.IsRefreshing)
                 {
-                    Task.Run(() => wrapper.WriteChanges(_core));
+                    // A drive refresh that lands first clears HasChanged: its value is not sent back.
+                    Task.Run(() => { if (wrapper.HasChanged) wrapper.WriteChanges(_core); });
                 }
             };
         }
