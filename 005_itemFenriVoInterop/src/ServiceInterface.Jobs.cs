@@ -79,13 +79,9 @@ public partial class ServiceInterface
     public async Task WriteVariableObject(CommandLineInput input)
     {
         var known = FindObject(input.Index, input.SubIndex);
-        var result = input.WriteDirectly || known == null
-            ? await _core.WriteComObjectAsync(input.Index, input.SubIndex, (int)input.Size, (int)input.Value)
-            : await _core.WriteComObjectAsync(known.ID, Convert.ChangeType(input.Value, known.VariableType));
-        if (result != LogErrorCodes.OK)
-        {
-            Raise(() => TransmissionError?.Invoke($"0x{input.Index:X4}:{input.SubIndex}", result, null, known?.ID));
-        }
+        await Report($"0x{input.Index:X4}:{input.SubIndex}", input.WriteDirectly || known == null
+            ? _core.WriteComObjectAsync(input.Index, input.SubIndex, (int)input.Size, (int)input.Value)
+            : _core.WriteComObjectAsync(known.ID, Convert.ChangeType(input.Value, known.VariableType)), known?.ID);
 
         var info = new RegisterChangedInfo { Index = input.Index, SubIndex = input.SubIndex, Data = await ReadVariableObject(input.Index, input.SubIndex) };
         Raise(() => RegisterUpdated?.Invoke(info));
@@ -248,14 +244,14 @@ public partial class ServiceInterface
     }
 
     /// <summary>
-    /// Awaits a core job; a failure is reported as a transmission error.
+    /// Awaits a core job; a failure is reported as a transmission error (with the object, if one).
     /// </summary>
-    private async Task<LogErrorCodes> Report(string job, Task<LogErrorCodes> task)
+    private async Task<LogErrorCodes> Report(string job, Task<LogErrorCodes> task, ComObjectType? objectType = null)
     {
         var result = await task;
         if (result != LogErrorCodes.OK)
         {
-            Raise(() => TransmissionError?.Invoke(job, result, null, null));
+            Raise(() => TransmissionError?.Invoke(job, result, null, objectType));
         }
 
         return result;

@@ -207,16 +207,8 @@ public partial class ServiceInterface : IServiceInterface
     /// <summary>
     /// Sends a device command; a failure is reported as a transmission error.
     /// </summary>
-    private async Task<bool> Command(IlmuCmd command)
-    {
-        var result = await _core.SendDeviceCommandToControllerAsync(command);
-        if (result != LogErrorCodes.OK)
-        {
-            Raise(() => TransmissionError?.Invoke(command.ToString(), result, null, null));
-        }
-
-        return result == LogErrorCodes.OK;
-    }
+    private async Task<bool> Command(IlmuCmd command) =>
+        await Report(command.ToString(), _core.SendDeviceCommandToControllerAsync(command)) == LogErrorCodes.OK;
 
     #endregion
 
