@@ -374,7 +374,7 @@ public partial class ServiceInterface
     public async Task<ErrorBufferModel> GetErrors()
     {
         var dump = await _core.ReadErrorDumpAsync();
-        return new ErrorBufferModel { SystemTime = U(ComObjectType.BETRIEBSDAUER), Errors = dump.Errors, Warnings = dump.Warnings };
+        return new ErrorBufferModel { SystemTime = WrapUInt(ComObjectType.BETRIEBSDAUER), Errors = dump.Errors, Warnings = dump.Warnings };
     }
 
     public Task ClearAllErrors() => Report("ClearErrors", _core.ClearWarningsAndErrorsAsync());

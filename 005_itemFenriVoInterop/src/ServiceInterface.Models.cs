@@ -128,19 +128,23 @@ public partial class ServiceInterface
     {
         _statusModel = new StatusModel
         {
-            ProductData = _productData, StatusWord = U(STATUSWORD), DigitalInputs = U(DIGITALINPUTS),
-            ConfigWord224 = U(CONFIGWORD224), OperationMode = U(BETRIEBSART), ControllerLockStatus = U(CONTROLLERLOCKSTATUS),
+            ProductData = _productData, StatusWord = WrapUInt(STATUSWORD), DigitalInputs = WrapUInt(DIGITALINPUTS),
+            ConfigWord224 = WrapUInt(CONFIGWORD224), OperationMode = WrapUInt(BETRIEBSART),
+            ControllerLockStatus = WrapUInt(CONTROLLERLOCKSTATUS),
             MovementStatus = _movementStatus, Movement = _movement, ConnectionStatus = _connectionStatus,
-            ClearanceTypeSelector = U(REGLERFREIGABESELECTOR), HasValidData = _hasValidData
+            ClearanceTypeSelector = WrapUInt(REGLERFREIGABESELECTOR), HasValidData = _hasValidData
         };
         _driveConfiguration = new DriveConfiguration
         {
-            SecurityDistance = D(SECURITYDISTANCE), TotalDistance = D(TOTALDISTANCE), UsableDistance = D(USABLEDISTANCE),
-            OffsetPosition = D(OFFSETREFPOSH), ReferenceMethod = I(REFERENZMETHODE), CurrentLimitSwitch = I(PRODNOLIMITSWITCH)
+            SecurityDistance = WrapDouble(SECURITYDISTANCE), TotalDistance = WrapDouble(TOTALDISTANCE),
+            UsableDistance = WrapDouble(USABLEDISTANCE),
+            OffsetPosition = WrapDouble(OFFSETREFPOSH), ReferenceMethod = WrapInt(REFERENZMETHODE),
+            CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH)
         };
         _basicConfiguration = new Models.BasicConfiguration
         {
-            CurrentProductData = _productData, MaximumSpeedSystem = D(DREHZAHLGRENZEPOSITIV), ControlBits = U(IOHCONTROLBITS),
+            CurrentProductData = _productData, MaximumSpeedSystem = WrapDouble(DREHZAHLGRENZEPOSITIV),
+            ControlBits = WrapUInt(IOHCONTROLBITS),
             SelectedLinearUnit = _selectedLinearUnit, SelectedGearBox = _selectedGearBox, SelectedMotor = _selectedMotor,
             SelectedLimitSwitch = _selectedLimitSwitch
         };
@@ -148,206 +152,260 @@ public partial class ServiceInterface
         {
             ProductData = new ProductData(), CurrentProductData = _productData,
             SelectedLinearUnit = _selectedLinearUnit, SelectedGearBox = _selectedGearBox, SelectedMotor = _selectedMotor,
-            SelectedLimitSwitch = _selectedLimitSwitch, TechModule = I(TYPTECHMODUL1), FsmType = I(FSMTYP),
-            AxisApplicationType = I(AXISAPPLICATIONTYPE), ProdnosNotSaved = new BoolData()
+            SelectedLimitSwitch = _selectedLimitSwitch, TechModule = WrapInt(TYPTECHMODUL1), FsmType = WrapInt(FSMTYP),
+            AxisApplicationType = WrapInt(AXISAPPLICATIONTYPE), ProdnosNotSaved = new BoolData()
         };
-        _dashboardWizard = new DashboardWizard { InitializationState = U(INBETRIEBNAHMESTATUS), ConnectionStatus = _connectionStatus };
-        _fileWizard = new Models.FileWizard.FileWizard { HasValidData = _hasValidData, StatusWord = U(STATUSWORD) };
+        _dashboardWizard = new DashboardWizard { InitializationState = WrapUInt(INBETRIEBNAHMESTATUS), ConnectionStatus = _connectionStatus };
+        _fileWizard = new Models.FileWizard.FileWizard { HasValidData = _hasValidData, StatusWord = WrapUInt(STATUSWORD) };
         _systemReport = new Models.FileWizard.SystemReport
         {
-            FirmwareVersion = I(FWVERSION), FirmwareRevision = I(FWREVISION), FirmwareSubRevision = I(FWSUBREVISION), SerialNumber = I(SERIALNUMBER)
+            FirmwareVersion = WrapInt(FWVERSION), FirmwareRevision = WrapInt(FWREVISION), FirmwareSubRevision = WrapInt(FWSUBREVISION),
+            SerialNumber = WrapInt(SERIALNUMBER)
         };
         _connection = new Connection { ConnectionStatus = _connectionStatus, ConnectionDevice = _connectionDevice };
-        _controllerEnableSettings = new ControllerEnableSettings { ProductData = _productData, UnlockSelector = U(REGLERFREIGABESELECTOR) };
+        _controllerEnableSettings = new ControllerEnableSettings { ProductData = _productData, UnlockSelector = WrapUInt(REGLERFREIGABESELECTOR) };
         _drivePrerequisites = new DrivePrerequisites
         {
-            ProductData = _productData, StatusWord = U(STATUSWORD), ControllerLockStatus = U(CONTROLLERLOCKSTATUS),
-            DigitalInputs = U(DIGITALINPUTS), FsmStatus = U(FSMSTATUS), FsmInputs = U(FSMINPUTS), FsmType = I(FSMTYP)
+            ProductData = _productData, StatusWord = WrapUInt(STATUSWORD), ControllerLockStatus = WrapUInt(CONTROLLERLOCKSTATUS),
+            DigitalInputs = WrapUInt(DIGITALINPUTS), FsmStatus = WrapUInt(FSMSTATUS), FsmInputs = WrapUInt(FSMINPUTS),
+            FsmType = WrapInt(FSMTYP)
         };
         _finalizeWizard = new FinalizeWizard
         {
-            ConnectionStatus = _connectionStatus, ReferenceMethod = I(REFERENZMETHODE), TechModule = I(TYPTECHMODUL1),
-            FsmType = I(FSMTYP), ReferenceTrigger = I(REFERENZFLAGS), CurrentLimitSwitch = I(PRODNOLIMITSWITCH),
-            OffsetPosition = D(OFFSETREFPOSH), ActualPosition = D(POSACTUAL), SecurityDistance = D(SECURITYDISTANCE),
-            UsableDistance = D(USABLEDISTANCE)
+            ConnectionStatus = _connectionStatus, ReferenceMethod = WrapInt(REFERENZMETHODE), TechModule = WrapInt(TYPTECHMODUL1),
+            FsmType = WrapInt(FSMTYP), ReferenceTrigger = WrapInt(REFERENZFLAGS), CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH),
+            OffsetPosition = WrapDouble(OFFSETREFPOSH), ActualPosition = WrapDouble(POSACTUAL),
+            SecurityDistance = WrapDouble(SECURITYDISTANCE),
+            UsableDistance = WrapDouble(USABLEDISTANCE)
         };
         _initializationWizard = new InitializationWizard
         {
-            InitializationState = U(INBETRIEBNAHMESTATUS), MetronixInitializationState = U(INBETRIEBNAHMESTATUSITEM)
+            InitializationState = WrapUInt(INBETRIEBNAHMESTATUS), MetronixInitializationState = WrapUInt(INBETRIEBNAHMESTATUSITEM)
         };
         _limitSwitchConfiguration = new LimitSwitchConfiguration
         {
-            ConnectionStatus = _connectionStatus, CurrentLimitSwitch = I(PRODNOLIMITSWITCH), DigitalInputs = U(DIGITALINPUTS),
-            ControlBits = U(IOHCONTROLBITS), StatusWord = U(STATUSWORD), ErrorHandling = IA(ERRORACTIONINDEX, ERRORACTION, ErrorNumbers)
+            ConnectionStatus = _connectionStatus, CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH), DigitalInputs = WrapUInt(DIGITALINPUTS),
+            ControlBits = WrapUInt(IOHCONTROLBITS), StatusWord = WrapUInt(STATUSWORD),
+            ErrorHandling = WrapIntArray(ERRORACTIONINDEX, ERRORACTION, ErrorNumbers)
         };
         _motorConfiguration = new MotorConfiguration
         {
-            PossibleTransmissionPositions = I(AXISTYPE), TransmissionPosition = I(TRANSMISSIONPOSITION),
-            AxisApplicationType = I(AXISAPPLICATIONTYPE), IsDirectionInverted = new BoolData()
+            PossibleTransmissionPositions = WrapInt(AXISTYPE), TransmissionPosition = WrapInt(TRANSMISSIONPOSITION),
+            AxisApplicationType = WrapInt(AXISAPPLICATIONTYPE), IsDirectionInverted = new BoolData()
         };
         _nullPointSelection = new NullPointSelection
         {
-            ReferenceMethod = I(REFERENZMETHODE), CurrentLimitSwitch = I(PRODNOLIMITSWITCH), OffsetPosition = D(OFFSETREFPOSH),
-            ActualPosition = D(POSACTUAL), SecurityDistance = D(SECURITYDISTANCE), UsableDistance = D(USABLEDISTANCE)
+            ReferenceMethod = WrapInt(REFERENZMETHODE), CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH),
+            OffsetPosition = WrapDouble(OFFSETREFPOSH),
+            ActualPosition = WrapDouble(POSACTUAL), SecurityDistance = WrapDouble(SECURITYDISTANCE),
+            UsableDistance = WrapDouble(USABLEDISTANCE)
         };
         _referenceDriveSettings = new ReferenceDriveSettings
         {
-            ProductData = _productData, ReferenceTrigger = I(REFERENZFLAGS), ReferenceMethod = I(REFERENZMETHODE),
-            CurrentLimitSwitch = I(PRODNOLIMITSWITCH), ConfigWord224 = U(CONFIGWORD224), IOPinUsed = U(IOPINSUSED)
+            ProductData = _productData, ReferenceTrigger = WrapInt(REFERENZFLAGS), ReferenceMethod = WrapInt(REFERENZMETHODE),
+            CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH), ConfigWord224 = WrapUInt(CONFIGWORD224), IOPinUsed = WrapUInt(IOPINSUSED)
         };
         _regulatorCalibration = new Models.InitialOperationNew.RegulatorCalibration
         {
-            UsableDistance = D(USABLEDISTANCE), MovementStatus = _movementStatus, IdentMOKStatus = I(IDENTMOKSTATUS)
+            UsableDistance = WrapDouble(USABLEDISTANCE), MovementStatus = _movementStatus, IdentMOKStatus = WrapInt(IDENTMOKSTATUS)
         };
         _digitalInput = new DigitalInput
         {
-            ProductData = _productData, DigitalInputs = U(DIGITALINPUTS), Start = I(DIGINSTART), Stop = I(DIGINSTOP),
-            StartStop = I(DIGINSTARTSTOP), Next1 = I(DIGINNEXT1), Next2 = I(DIGINNEXT2), Home = I(DIGINHOME),
-            ReferenceSwitch = I(DIGINREFSWITCH), ReferenceStart = I(DIGINREFSTART), StartPositioning = I(DIGINSTARTPOS),
-            DigitalSample = I(DIGINSAMPLE), DigitalHalt = I(DIGINDIGITALHALT), Forward = I(DIGINTIPPVOR),
-            Backward = I(DIGINTIPPZURUECK), OperationSettingMode = I(DIGINEINRICHTEN)
+            ProductData = _productData, DigitalInputs = WrapUInt(DIGITALINPUTS), Start = WrapInt(DIGINSTART), Stop = WrapInt(DIGINSTOP),
+            StartStop = WrapInt(DIGINSTARTSTOP), Next1 = WrapInt(DIGINNEXT1), Next2 = WrapInt(DIGINNEXT2), Home = WrapInt(DIGINHOME),
+            ReferenceSwitch = WrapInt(DIGINREFSWITCH), ReferenceStart = WrapInt(DIGINREFSTART), StartPositioning = WrapInt(DIGINSTARTPOS),
+            DigitalSample = WrapInt(DIGINSAMPLE), DigitalHalt = WrapInt(DIGINDIGITALHALT), Forward = WrapInt(DIGINTIPPVOR),
+            Backward = WrapInt(DIGINTIPPZURUECK), OperationSettingMode = WrapInt(DIGINEINRICHTEN)
         };
-        _digitalOutput = new DigitalOutput { ProductData = _productData, DigitalOutputs = U(DIGITALOUTPUTS), DigitalOutputUsage = U(DIGITALOUTFUNCTIONS) };
+        _digitalOutput = new DigitalOutput { ProductData = _productData, DigitalOutputs = WrapUInt(DIGITALOUTPUTS), DigitalOutputUsage = WrapUInt(DIGITALOUTFUNCTIONS) };
         _analogInput = new AnalogInput
         {
-            ProductData = _productData, TorqueScaleIn0 = D(TORQUESCALEAIN0), SpeedScaleIn0 = D(SPEEDSCALEAIN0),
-            PositionScaleIn0 = D(POSITIONSCALEAIN0), FilterTimeIn0 = D(FILTERTIMEAIN0), OffsetIn0 = D(OFFSETAIN0),
-            SaveZeroIn0 = D(SAVEZEROAIN0), TorqueScaleIn1 = D(TORQUESCALEAIN1), SpeedScaleIn1 = D(SPEEDSCALEAIN1),
-            OffsetIn1 = D(OFFSETAIN1), TorqueScaleIn2 = D(TORQUESCALEAIN2), SpeedScaleIn2 = D(SPEEDSCALEAIN2), OffsetIn2 = D(OFFSETAIN2)
+            ProductData = _productData, TorqueScaleIn0 = WrapDouble(TORQUESCALEAIN0), SpeedScaleIn0 = WrapDouble(SPEEDSCALEAIN0),
+            PositionScaleIn0 = WrapDouble(POSITIONSCALEAIN0), FilterTimeIn0 = WrapDouble(FILTERTIMEAIN0),
+            OffsetIn0 = WrapDouble(OFFSETAIN0),
+            SaveZeroIn0 = WrapDouble(SAVEZEROAIN0), TorqueScaleIn1 = WrapDouble(TORQUESCALEAIN1),
+            SpeedScaleIn1 = WrapDouble(SPEEDSCALEAIN1),
+            OffsetIn1 = WrapDouble(OFFSETAIN1), TorqueScaleIn2 = WrapDouble(TORQUESCALEAIN2), SpeedScaleIn2 = WrapDouble(SPEEDSCALEAIN2),
+            OffsetIn2 = WrapDouble(OFFSETAIN2)
         };
         _analogOutput = new AnalogOutput
         {
-            ProductData = _productData, AnalogOut0 = U(FUNCTIONAOUT0), AnalogOut1 = U(FUNCTIONAOUT1), ScaleOut0 = D(SCALEAOUT0),
-            ScaleOut1 = D(SCALEAOUT1), FixedVoltage0 = D(FIXEDVOLTAGEAOUT0), FixedVoltage1 = D(FIXEDVOLTAGEAOUT1)
+            ProductData = _productData, AnalogOut0 = WrapUInt(FUNCTIONAOUT0), AnalogOut1 = WrapUInt(FUNCTIONAOUT1),
+            ScaleOut0 = WrapDouble(SCALEAOUT0),
+            ScaleOut1 = WrapDouble(SCALEAOUT1), FixedVoltage0 = WrapDouble(FIXEDVOLTAGEAOUT0), FixedVoltage1 = WrapDouble(FIXEDVOLTAGEAOUT1)
         };
         _canOpen = new CANOpen
         {
-            ProductData = _productData, CANOpenActive = U(CANOPENCOMM), EtherCatActive = U(ACTIVATEETHERCAT), ProfibusActive = U(PROFICOMM),
-            TechModule = I(TYPTECHMODUL1), PositionUnit = U(CANPOSUNITS), FeedConstantNumerator = I(CANFEEDCONSTANTNUMERATOR),
-            FeedConstantDivisor = I(CANFEEDCONSTANTDIVISOR)
+            ProductData = _productData, CANOpenActive = WrapUInt(CANOPENCOMM), EtherCatActive = WrapUInt(ACTIVATEETHERCAT),
+            ProfibusActive = WrapUInt(PROFICOMM),
+            TechModule = WrapInt(TYPTECHMODUL1), PositionUnit = WrapUInt(CANPOSUNITS),
+            FeedConstantNumerator = WrapInt(CANFEEDCONSTANTNUMERATOR),
+            FeedConstantDivisor = WrapInt(CANFEEDCONSTANTDIVISOR)
         };
-        _ethernet = new Ethernet { EthernetConfig = U(ETHCONFIG) };
+        _ethernet = new Ethernet { EthernetConfig = WrapUInt(ETHCONFIG) };
         _profibus = new Profibus
         {
-            ProductData = _productData, ConnectionStatus = _connectionStatus, TechModule = I(TYPTECHMODUL1), PROFIBus = U(PROFICOMM),
-            CANOpenActive = U(CANOPENCOMM), EtherCatActive = U(ACTIVATEETHERCAT), OperationMode = U(BETRIEBSART),
-            ProfibusControlWord = I(PROFIBUSCONTROLWORD), ProfibusStatusWord = I(PROFIBUSSTATUSWORD),
-            ProfinetInterface = I(PROFINETPROTOCOLL), ProfinetPort = I(PROFINETPROFIENERGY), ProfinetName = S(PROFINETDEVICENAME),
-            PositionBaseUnit = I(PROFIBUSPOSITIONINDEX), PositionUnitScale = I(PROFIBUSPOSITIONCONVERTINDEX),
-            SpeedBaseUnit = I(PROFIBUSSPEEDINDEX), SpeedUnitScale = I(PROFIBUSSPEEDCONVERTINDEX),
-            AccelerationBaseUnit = I(PROFIBUSACCELINDEX), AccelerationUnitScale = I(PROFIBUSACCELCONVERTINDEX),
-            FeedConstantBaseUnit = I(PROFIBUSFEEDCONSTANTINDEX), FeedConstantUnitScale = I(PROFIBUSFEEDCONSTANTCONVERTINDEX),
-            FeedConstantNumerator = I(PROFIBUSFEEDCONSTANTNUMERATOR), FeedConstantDivisor = I(PROFIBUSFEEDCONSTANTDIVISOR)
+            ProductData = _productData, ConnectionStatus = _connectionStatus, TechModule = WrapInt(TYPTECHMODUL1),
+            PROFIBus = WrapUInt(PROFICOMM),
+            CANOpenActive = WrapUInt(CANOPENCOMM), EtherCatActive = WrapUInt(ACTIVATEETHERCAT), OperationMode = WrapUInt(BETRIEBSART),
+            ProfibusControlWord = WrapInt(PROFIBUSCONTROLWORD), ProfibusStatusWord = WrapInt(PROFIBUSSTATUSWORD),
+            ProfinetInterface = WrapInt(PROFINETPROTOCOLL), ProfinetPort = WrapInt(PROFINETPROFIENERGY),
+            ProfinetName = WrapString(PROFINETDEVICENAME),
+            PositionBaseUnit = WrapInt(PROFIBUSPOSITIONINDEX), PositionUnitScale = WrapInt(PROFIBUSPOSITIONCONVERTINDEX),
+            SpeedBaseUnit = WrapInt(PROFIBUSSPEEDINDEX), SpeedUnitScale = WrapInt(PROFIBUSSPEEDCONVERTINDEX),
+            AccelerationBaseUnit = WrapInt(PROFIBUSACCELINDEX), AccelerationUnitScale = WrapInt(PROFIBUSACCELCONVERTINDEX),
+            FeedConstantBaseUnit = WrapInt(PROFIBUSFEEDCONSTANTINDEX), FeedConstantUnitScale = WrapInt(PROFIBUSFEEDCONSTANTCONVERTINDEX),
+            FeedConstantNumerator = WrapInt(PROFIBUSFEEDCONSTANTNUMERATOR), FeedConstantDivisor = WrapInt(PROFIBUSFEEDCONSTANTDIVISOR)
         };
         _angleTransmitter = new AngleTransmitter
         {
-            ProductData = _productData, AngleEncoderOffset = D(RESOLVEROFFSET), SyncModus = U(SYNCMODE), EncoderLines = U(RESOLVER_RESOLUTION_X10),
-            X10Modus = U(RESOLVER_SETUP_X10), TimeConstantSynchronousFilter = D(TIMECONSTANTSYNCHRONFILTER), X1Modus = U(RESOLVER_MODUS_EMU),
-            OutputResolution = U(RESOLVER_RESOLUTION_EMU), OutputOffset = D(RESOLVER_OFFSET_EMU),
-            ActualPosition = U(RESOLVER_SELECTION_ACTUALPOSITION), SyncSource = U(RESOLVER_SYNCHRONIZATION_SOURCE),
-            SynchronousPosition = D(SYNCHRONOUSPOS)
+            ProductData = _productData, AngleEncoderOffset = WrapDouble(RESOLVEROFFSET), SyncModus = WrapUInt(SYNCMODE),
+            EncoderLines = WrapUInt(RESOLVER_RESOLUTION_X10),
+            X10Modus = WrapUInt(RESOLVER_SETUP_X10), TimeConstantSynchronousFilter = WrapDouble(TIMECONSTANTSYNCHRONFILTER),
+            X1Modus = WrapUInt(RESOLVER_MODUS_EMU),
+            OutputResolution = WrapUInt(RESOLVER_RESOLUTION_EMU), OutputOffset = WrapDouble(RESOLVER_OFFSET_EMU),
+            ActualPosition = WrapUInt(RESOLVER_SELECTION_ACTUALPOSITION), SyncSource = WrapUInt(RESOLVER_SYNCHRONIZATION_SOURCE),
+            SynchronousPosition = WrapDouble(SYNCHRONOUSPOS)
         };
-        _brakingResistance = new BrakingResistance { ProductData = _productData, ExternalBrakingResistance = I(BREMSWIDERSTAND) };
+        _brakingResistance = new BrakingResistance { ProductData = _productData, ExternalBrakingResistance = WrapInt(BREMSWIDERSTAND) };
         _commandLine = new CommandLine { Objects = new List<CommandLineObject>() };
         _motorBrake = new MotorBrake
         {
-            ProductData = _productData, DelayBrakeUnlocked = D(BREAKUNLOCKTIME), DelayBrakeLocked = D(BREAKLOCKTIME), AutomaticBrake = D(BREAKAUTOTIME)
+            ProductData = _productData, DelayBrakeUnlocked = WrapDouble(BREAKUNLOCKTIME), DelayBrakeLocked = WrapDouble(BREAKLOCKTIME),
+            AutomaticBrake = WrapDouble(BREAKAUTOTIME)
         };
         _platform = new Platform
         {
-            TorqueRise = D(TORQUEACCELPOS), TorqueNegativeRise = D(TORQUEACCELNEG), TorqueReduction = D(TORQUEDECELPOS),
-            TorqueNegativeReduction = D(TORQUEDECELNEG), SpeedRegulationAcceleration = D(DREHZAHLACCELPOS),
-            SpeedRegulationDeceleration = D(DREHZAHLDECELPOS), SpeedRegulationNegativeAcceleration = D(DREHZAHLACCELNEG),
-            SpeedRegulationNegativeDeceleration = D(DREHZAHLDECELNEG)
+            TorqueRise = WrapDouble(TORQUEACCELPOS), TorqueNegativeRise = WrapDouble(TORQUEACCELNEG),
+            TorqueReduction = WrapDouble(TORQUEDECELPOS),
+            TorqueNegativeReduction = WrapDouble(TORQUEDECELNEG), SpeedRegulationAcceleration = WrapDouble(DREHZAHLACCELPOS),
+            SpeedRegulationDeceleration = WrapDouble(DREHZAHLDECELPOS), SpeedRegulationNegativeAcceleration = WrapDouble(DREHZAHLACCELNEG),
+            SpeedRegulationNegativeDeceleration = WrapDouble(DREHZAHLDECELNEG)
         };
-        _powerFactorControl = new PowerFactorControl { ProductData = _productData, IsPfcActive = I(PFCOPERATION) };
+        _powerFactorControl = new PowerFactorControl { ProductData = _productData, IsPfcActive = WrapInt(PFCOPERATION) };
         _regulator = new Regulator
         {
-            ProductData = _productData, CurrentGain = D(CURRENTGAIN), CurrentTime = D(CURRENTTIME), SpeedControlGain = D(SPEEDCONTROLGAIN),
-            SpeedControlTime = D(SPEEDCONTROLTIME), SpeedActualFilter = D(SPEEDACTUALFILTER), PositionControlGain = D(POSCONTROLGAIN),
-            DeadRangePositive = D(POSCONTROLDEADRANGEPOSH), DeadRangeNegative = D(POSCONTROLDEADRANGENEGH),
-            MaxCorrectionSpeed = D(POSCONTROLPOSSPEED), MaximumAcceleration = D(DREHZAHLACCEL), Movement = _movement,
-            MovementStatus = _movementStatus, MaximumSpeed = D(DREHZAHLGRENZEPOSITIV),
-            PositionSpeed = DA(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
-            PositionAcceleration = DA(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
-            PositionDeceleration = DA(POSITIONPOINTER, POSITIONDECEL, SpecialPositions), MaximumDistance = D(USABLEDISTANCE),
-            CurrentCycleTime = D(CURRENTCYCLETIME), CurrentCycleFactor = new UIntData(), SpeedCycleTime = D(SPEEDCYCLETIME),
-            SpeedCycleFactor = U(SPEEDCYCLEFACTOR), PositionCycleTime = D(POSCYCLETIME), PositionCycleFactor = U(POSCYCLEFACTOR),
-            InterpolatorCycleTime = D(INTERPOLATORCYCLETIME), InterpolatorCycleFactor = U(INTERPOLATORCYCLEFACTOR)
+            ProductData = _productData, CurrentGain = WrapDouble(CURRENTGAIN), CurrentTime = WrapDouble(CURRENTTIME),
+            SpeedControlGain = WrapDouble(SPEEDCONTROLGAIN),
+            SpeedControlTime = WrapDouble(SPEEDCONTROLTIME), SpeedActualFilter = WrapDouble(SPEEDACTUALFILTER),
+            PositionControlGain = WrapDouble(POSCONTROLGAIN),
+            DeadRangePositive = WrapDouble(POSCONTROLDEADRANGEPOSH), DeadRangeNegative = WrapDouble(POSCONTROLDEADRANGENEGH),
+            MaxCorrectionSpeed = WrapDouble(POSCONTROLPOSSPEED), MaximumAcceleration = WrapDouble(DREHZAHLACCEL), Movement = _movement,
+            MovementStatus = _movementStatus, MaximumSpeed = WrapDouble(DREHZAHLGRENZEPOSITIV),
+            PositionSpeed = WrapDoubleArray(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
+            PositionAcceleration = WrapDoubleArray(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
+            PositionDeceleration = WrapDoubleArray(POSITIONPOINTER, POSITIONDECEL, SpecialPositions),
+            MaximumDistance = WrapDouble(USABLEDISTANCE),
+            CurrentCycleTime = WrapDouble(CURRENTCYCLETIME), CurrentCycleFactor = new UIntData(),
+            SpeedCycleTime = WrapDouble(SPEEDCYCLETIME),
+            SpeedCycleFactor = WrapUInt(SPEEDCYCLEFACTOR), PositionCycleTime = WrapDouble(POSCYCLETIME),
+            PositionCycleFactor = WrapUInt(POSCYCLEFACTOR),
+            InterpolatorCycleTime = WrapDouble(INTERPOLATORCYCLETIME), InterpolatorCycleFactor = WrapUInt(INTERPOLATORCYCLEFACTOR)
         };
-        _regulatorUnlock = new RegulatorUnlock { ProductData = _productData, UnlockSelector = U(REGLERFREIGABESELECTOR) };
+        _regulatorUnlock = new RegulatorUnlock { ProductData = _productData, UnlockSelector = WrapUInt(REGLERFREIGABESELECTOR) };
         _errorManagement = new ErrorManagement
         {
-            ImportantErrors = IA(ERRORACTIONINDEX, ERRORACTION, ErrorNumbers), MinimalActions = IA(ERRORMINACTIONINDEX, ERRORMINACTION, ErrorNumbers)
+            ImportantErrors = WrapIntArray(ERRORACTIONINDEX, ERRORACTION, ErrorNumbers),
+            MinimalActions = WrapIntArray(ERRORMINACTIONINDEX, ERRORMINACTION, ErrorNumbers)
         };
         _safetyModule = new SafetyModule
         {
-            ProductData = _productData, ConnectionStatus = _connectionStatus, Type = I(FSMTYP), Revision = I(FSMSWREVISION),
-            Serial = S(FSMSERIALNR), Status = U(FSMSTATUS), Inputs = I(FSMINPUTS), Tolerance = D(FSMDISKREPANZZEIT)
+            ProductData = _productData, ConnectionStatus = _connectionStatus, Type = WrapInt(FSMTYP), Revision = WrapInt(FSMSWREVISION),
+            Serial = WrapString(FSMSERIALNR), Status = WrapUInt(FSMSTATUS), Inputs = WrapInt(FSMINPUTS),
+            Tolerance = WrapDouble(FSMDISKREPANZZEIT)
         };
         _safetyMonitoring = new SafetyMonitoring
         {
-            ControlBits = U(IOHCONTROLBITS), WarnTemperature = D(TEMPWARNSCHWELLE), OverTemperature = D(TEMPSCHWELLE), Undervoltage = D(UNDERVOLTAGE)
+            ControlBits = WrapUInt(IOHCONTROLBITS), WarnTemperature = WrapDouble(TEMPWARNSCHWELLE),
+            OverTemperature = WrapDouble(TEMPSCHWELLE), Undervoltage = WrapDouble(UNDERVOLTAGE)
         };
         _safetyParameters = new SafetyParameters
         {
-            EmergencyDeceleration = D(NOTHALTDECEL), EndSwitchDeceleration = D(HWENDSWITCHDECEL), PositionAreaDeceleration = D(SWENDSWITCHMINDECEL),
-            DriveLimitPositive = D(DREHZAHLGRENZEPOSITIV), DriveLimitNegative = D(DREHZAHLGRENZENEGATIV), OverrunProtectionLimit = D(DURCHDREHSCHUTZ),
-            ContouringErrorLimit = D(SCHLEPPFEHLERGRENZEH), PositionAreaMinimum = D(SWENDSWITCHMINIMUMH), PositionAreaMaximum = D(SWENDSWITCHMAXIMUMH),
-            TorqueSetup = D(DREHMOMENTBEGRENZUNG), TorqueOverride = D(OVERRIDE), MovementStatus = _movementStatus, Movement = _movement
+            EmergencyDeceleration = WrapDouble(NOTHALTDECEL), EndSwitchDeceleration = WrapDouble(HWENDSWITCHDECEL),
+            PositionAreaDeceleration = WrapDouble(SWENDSWITCHMINDECEL),
+            DriveLimitPositive = WrapDouble(DREHZAHLGRENZEPOSITIV), DriveLimitNegative = WrapDouble(DREHZAHLGRENZENEGATIV),
+            OverrunProtectionLimit = WrapDouble(DURCHDREHSCHUTZ),
+            ContouringErrorLimit = WrapDouble(SCHLEPPFEHLERGRENZEH), PositionAreaMinimum = WrapDouble(SWENDSWITCHMINIMUMH),
+            PositionAreaMaximum = WrapDouble(SWENDSWITCHMAXIMUMH),
+            TorqueSetup = WrapDouble(DREHMOMENTBEGRENZUNG), TorqueOverride = WrapDouble(OVERRIDE), MovementStatus = _movementStatus,
+            Movement = _movement
         };
         _referenceDrive = new Models.Positioning.ReferenceDrive
         {
             ProductData = _productData, ConnectionStatus = _connectionStatus,
-            PositionSpeed = DA(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
-            PositionAcceleration = DA(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
-            PositionJoltFree = DA(POSITIONPOINTER, POSITIONRUCKFREI, SpecialPositions), MaximalSearchSection = D(REFSUCHBEREICHH),
-            OffsetPosition = D(OFFSETREFPOSH), TorqueThreshold = DA(POSITIONPOINTER, POSITIONDREHMOMENTSCHWELLE, SpecialPositions),
-            ToleranceTime = DA(POSITIONPOINTER, POSITIONTOLERANZZEIT, SpecialPositions), ZeroPulseDistance = D(NULLIMPULSDISTANCE),
-            ZeroPulseMinimumDistance = D(NULLIMPULSMINDISTANCE), ReferenceMethod = I(REFERENZMETHODE), ReferenceSwitchType = U(HWREFSWITCH),
-            ThresholdActive = UA(POSITIONPOINTER, POSITIONCONTROLWORD2, SpecialPositions), ConfigWord224 = U(CONFIGWORD224),
-            EncoderStatus = U(RESOLVER_ENCODERSTATUS), Movement = _movement, TotalDistance = D(TOTALDISTANCE), UsableDistance = D(USABLEDISTANCE),
-            SecurityDistance = D(SECURITYDISTANCE), MinimumPosition = D(SWENDSWITCHMINIMUMH), MaximumPosition = D(SWENDSWITCHMAXIMUMH),
-            CurrentPosition = D(POSACTUAL), IsDirectionInverted = _motorConfiguration.IsDirectionInverted
+            PositionSpeed = WrapDoubleArray(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
+            PositionAcceleration = WrapDoubleArray(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
+            PositionJoltFree = WrapDoubleArray(POSITIONPOINTER, POSITIONRUCKFREI, SpecialPositions),
+            MaximalSearchSection = WrapDouble(REFSUCHBEREICHH),
+            OffsetPosition = WrapDouble(OFFSETREFPOSH),
+            TorqueThreshold = WrapDoubleArray(POSITIONPOINTER, POSITIONDREHMOMENTSCHWELLE, SpecialPositions),
+            ToleranceTime = WrapDoubleArray(POSITIONPOINTER, POSITIONTOLERANZZEIT, SpecialPositions),
+            ZeroPulseDistance = WrapDouble(NULLIMPULSDISTANCE),
+            ZeroPulseMinimumDistance = WrapDouble(NULLIMPULSMINDISTANCE), ReferenceMethod = WrapInt(REFERENZMETHODE),
+            ReferenceSwitchType = WrapUInt(HWREFSWITCH),
+            ThresholdActive = WrapUIntArray(POSITIONPOINTER, POSITIONCONTROLWORD2, SpecialPositions),
+            ConfigWord224 = WrapUInt(CONFIGWORD224),
+            EncoderStatus = WrapUInt(RESOLVER_ENCODERSTATUS), Movement = _movement, TotalDistance = WrapDouble(TOTALDISTANCE),
+            UsableDistance = WrapDouble(USABLEDISTANCE),
+            SecurityDistance = WrapDouble(SECURITYDISTANCE), MinimumPosition = WrapDouble(SWENDSWITCHMINIMUMH),
+            MaximumPosition = WrapDouble(SWENDSWITCHMAXIMUMH),
+            CurrentPosition = WrapDouble(POSACTUAL), IsDirectionInverted = _motorConfiguration.IsDirectionInverted
         };
         _testDrive = new TestDrive
         {
-            ConnectionStatus = _connectionStatus, ProductData = _productData, RevDistance = D(REVDISTANCE), MaximumSpeed = D(DREHZAHLGRENZEPOSITIV),
-            MaximumDistance = D(USABLEDISTANCE), MaximalSpeed = D(EINRICHTDREHZAHL), Speed = D(DREHZAHL), SpeedAcceleration = D(DREHZAHLACCEL),
-            StartingTorque = D(ANFAHRMOMENT), Torque = D(DREHMOMENT), TorqueLimit = D(DREHMOMENTBEGRENZUNG), ActualTorque = D(TORQUEACTUAL),
-            TargetPosition = DA(POSITIONPOINTER, POSITIONENDH, SpecialPositions), PositionSpeed = DA(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
-            PositionSpeedMaximum = D(POSCONTROLPOSSPEED), PositionControlword = U(POSITIONCONTROLWORD), PositionEndSpeed = D(POSITIONENDSPEED),
-            PositionAcceleration = DA(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
-            PositionDeceleration = DA(POSITIONPOINTER, POSITIONDECEL, SpecialPositions),
-            PositionJerkFree = DA(POSITIONPOINTER, POSITIONRUCKFREI, SpecialPositions), Movement = _movement, MovementStatus = _movementStatus,
-            MinimumPosition = D(SWENDSWITCHMINIMUMH), MaximumPosition = D(SWENDSWITCHMAXIMUMH), CurrentPosition = D(POSACTUAL),
+            ConnectionStatus = _connectionStatus, ProductData = _productData, RevDistance = WrapDouble(REVDISTANCE),
+            MaximumSpeed = WrapDouble(DREHZAHLGRENZEPOSITIV),
+            MaximumDistance = WrapDouble(USABLEDISTANCE), MaximalSpeed = WrapDouble(EINRICHTDREHZAHL), Speed = WrapDouble(DREHZAHL),
+            SpeedAcceleration = WrapDouble(DREHZAHLACCEL),
+            StartingTorque = WrapDouble(ANFAHRMOMENT), Torque = WrapDouble(DREHMOMENT), TorqueLimit = WrapDouble(DREHMOMENTBEGRENZUNG),
+            ActualTorque = WrapDouble(TORQUEACTUAL),
+            TargetPosition = WrapDoubleArray(POSITIONPOINTER, POSITIONENDH, SpecialPositions),
+            PositionSpeed = WrapDoubleArray(POSITIONPOINTER, POSITIONSPEED, SpecialPositions),
+            PositionSpeedMaximum = WrapDouble(POSCONTROLPOSSPEED), PositionControlword = WrapUInt(POSITIONCONTROLWORD),
+            PositionEndSpeed = WrapDouble(POSITIONENDSPEED),
+            PositionAcceleration = WrapDoubleArray(POSITIONPOINTER, POSITIONACCEL, SpecialPositions),
+            PositionDeceleration = WrapDoubleArray(POSITIONPOINTER, POSITIONDECEL, SpecialPositions),
+            PositionJerkFree = WrapDoubleArray(POSITIONPOINTER, POSITIONRUCKFREI, SpecialPositions), Movement = _movement,
+            MovementStatus = _movementStatus,
+            MinimumPosition = WrapDouble(SWENDSWITCHMINIMUMH), MaximumPosition = WrapDouble(SWENDSWITCHMAXIMUMH),
+            CurrentPosition = WrapDouble(POSACTUAL),
             IsDirectionInverted = _motorConfiguration.IsDirectionInverted
         };
         _courseProgram = new CourseProgram
         {
-            ProductData = _productData, HomePosition = I(HOMEPOSITIONDATA), StartPosition = I(STARTPOSITIONDATA), ApproachPosition = I(DIGINPOSSEL0),
-            Next1 = I(DIGINNEXT1), Next2 = I(DIGINNEXT2), DigitalInputs = U(DIGITALINPUTS), OperationMode = U(BETRIEBSART),
-            ConfigWord224 = U(CONFIGWORD224), PositionCachePercentage = _positionCachePercentage, ActiveWaypoint = U(ACTIVEWAYPOINT),
-            IsMovingToWaypoint = new BoolData(), CurrentPosition = D(POSACTUAL), MinimumPosition = D(SWENDSWITCHMINIMUMH),
-            MaximumPosition = D(SWENDSWITCHMAXIMUMH)
+            ProductData = _productData, HomePosition = WrapInt(HOMEPOSITIONDATA), StartPosition = WrapInt(STARTPOSITIONDATA),
+            ApproachPosition = WrapInt(DIGINPOSSEL0),
+            Next1 = WrapInt(DIGINNEXT1), Next2 = WrapInt(DIGINNEXT2), DigitalInputs = WrapUInt(DIGITALINPUTS),
+            OperationMode = WrapUInt(BETRIEBSART),
+            ConfigWord224 = WrapUInt(CONFIGWORD224), PositionCachePercentage = _positionCachePercentage,
+            ActiveWaypoint = WrapUInt(ACTIVEWAYPOINT),
+            IsMovingToWaypoint = new BoolData(), CurrentPosition = WrapDouble(POSACTUAL), MinimumPosition = WrapDouble(SWENDSWITCHMINIMUMH),
+            MaximumPosition = WrapDouble(SWENDSWITCHMAXIMUMH)
         };
         _oscilloscope = new Oscilloscope
         {
-            ProductData = _productData, TargetRotation = D(DREHZAHLSOLLWERT), CurrentRotation = D(SPEEDACTUAL), TargetTorque = D(DREHMOMENTSOLLWERT),
-            CurrentTorque = D(TORQUEACTUAL), TargetPosition = D(LAGESOLLWERT), CurrentPosition = D(POSACTUAL),
-            ContouringError = D(DREHZAHLSCHLEPPFEHLER), AnalogIn0 = D(AIN0ACTUALVALUE), AnalogIn1 = D(AIN1ACTUALVALUE),
-            AnalogIn2 = D(AIN2ACTUALVALUE), NominalCurrent = D(MOTORNOMINALCURRENT), PositionAreaMaximum = D(SWENDSWITCHMAXIMUMH),
-            DigitalInputs = U(DIGITALINPUTS)
+            ProductData = _productData, TargetRotation = WrapDouble(DREHZAHLSOLLWERT), CurrentRotation = WrapDouble(SPEEDACTUAL),
+            TargetTorque = WrapDouble(DREHMOMENTSOLLWERT),
+            CurrentTorque = WrapDouble(TORQUEACTUAL), TargetPosition = WrapDouble(LAGESOLLWERT), CurrentPosition = WrapDouble(POSACTUAL),
+            ContouringError = WrapDouble(DREHZAHLSCHLEPPFEHLER), AnalogIn0 = WrapDouble(AIN0ACTUALVALUE),
+            AnalogIn1 = WrapDouble(AIN1ACTUALVALUE),
+            AnalogIn2 = WrapDouble(AIN2ACTUALVALUE), NominalCurrent = WrapDouble(MOTORNOMINALCURRENT),
+            PositionAreaMaximum = WrapDouble(SWENDSWITCHMAXIMUMH),
+            DigitalInputs = WrapUInt(DIGITALINPUTS)
         };
         _ioMonitor = new IOMonitor
         {
-            ProductData = _productData, UnlockSelector = U(REGLERFREIGABESELECTOR), Positioning = I(DIGINSTARTPOS), Home = I(DIGINHOME),
-            Start = I(DIGINSTART), Next1 = I(DIGINNEXT1), Next2 = I(DIGINNEXT2), Stop = I(DIGINSTOP), StartStop = I(DIGINSTARTSTOP),
-            ReferenceSwitch = I(DIGINREFSWITCH), ReferenceStart = I(DIGINREFSTART), OperationSettingMode = I(DIGINEINRICHTEN),
-            DigitalHalt = I(DIGINDIGITALHALT), Forward = I(DIGINTIPPVOR), Backward = I(DIGINTIPPZURUECK), DigitalSample = I(DIGINSAMPLE),
-            DigitalOutputUsage = U(DIGITALOUTFUNCTIONS)
+            ProductData = _productData, UnlockSelector = WrapUInt(REGLERFREIGABESELECTOR), Positioning = WrapInt(DIGINSTARTPOS),
+            Home = WrapInt(DIGINHOME),
+            Start = WrapInt(DIGINSTART), Next1 = WrapInt(DIGINNEXT1), Next2 = WrapInt(DIGINNEXT2), Stop = WrapInt(DIGINSTOP),
+            StartStop = WrapInt(DIGINSTARTSTOP),
+            ReferenceSwitch = WrapInt(DIGINREFSWITCH), ReferenceStart = WrapInt(DIGINREFSTART),
+            OperationSettingMode = WrapInt(DIGINEINRICHTEN),
+            DigitalHalt = WrapInt(DIGINDIGITALHALT), Forward = WrapInt(DIGINTIPPVOR), Backward = WrapInt(DIGINTIPPZURUECK),
+            DigitalSample = WrapInt(DIGINSAMPLE),
+            DigitalOutputUsage = WrapUInt(DIGITALOUTFUNCTIONS)
         };
-        _analogMonitor = new AnalogMonitor { AnalogIn0 = D(AIN0ACTUALVALUE), AnalogIn1 = D(AIN1ACTUALVALUE), AnalogIn2 = D(AIN2ACTUALVALUE) };
-        _actualValues = new ActualValues { CurrentPosition = D(POSACTUAL), CurrentRotation = D(SPEEDACTUAL), CurrentTorque = D(TORQUEACTUAL) };
+        _analogMonitor = new AnalogMonitor { AnalogIn0 = WrapDouble(AIN0ACTUALVALUE), AnalogIn1 = WrapDouble(AIN1ACTUALVALUE), AnalogIn2 = WrapDouble(AIN2ACTUALVALUE) };
+        _actualValues = new ActualValues { CurrentPosition = WrapDouble(POSACTUAL), CurrentRotation = WrapDouble(SPEEDACTUAL), CurrentTorque = WrapDouble(TORQUEACTUAL) };
     }
 }

@@ -214,15 +214,6 @@ public partial class ServiceInterface : IServiceInterface
 
     #region Wrappers
 
-    internal DoubleWrapper GetDoubleWrapper(ComObjectType id) => Find<DoubleWrapper>(id);
-
-    internal IntWrapper GetIntWrapper(ComObjectType id) => Find<IntWrapper>(id);
-
-    internal UIntWrapper GetUIntWrapper(ComObjectType id) => Find<UIntWrapper>(id);
-
-    private T Find<T>(ComObjectType id) where T : class, IDataWrapper =>
-        _wrappers.TryGetValue(id, out var list) ? list.OfType<T>().FirstOrDefault() : null;
-
     /// <summary>
     /// Returns the shared wrapper of the object, made on first use. A value the user changes is
     /// written to the controller.
@@ -252,22 +243,22 @@ public partial class ServiceInterface : IServiceInterface
         return wrapper;
     }
 
-    private DoubleData D(ComObjectType id) => Wrap(id, () => new DoubleWrapper(id));
+    private DoubleData WrapDouble(ComObjectType id) => Wrap(id, () => new DoubleWrapper(id));
 
-    private IntData I(ComObjectType id) => Wrap(id, () => new IntWrapper(id));
+    private IntData WrapInt(ComObjectType id) => Wrap(id, () => new IntWrapper(id));
 
-    private UIntData U(ComObjectType id) => Wrap(id, () => new UIntWrapper(id));
+    private UIntData WrapUInt(ComObjectType id) => Wrap(id, () => new UIntWrapper(id));
 
-    private StringData S(ComObjectType id) => Wrap(id, () => new StringWrapper(id));
+    private StringData WrapString(ComObjectType id) => Wrap(id, () => new StringWrapper(id));
 
-    private DoubleArrayData DA(ComObjectType index, ComObjectType id, params int[] indices) =>
-        Wrap(id, () => new DoubleArrayWrapper(U(index), new DoubleWrapper(id), indices));
+    private DoubleArrayData WrapDoubleArray(ComObjectType index, ComObjectType id, params int[] indices) =>
+        Wrap(id, () => new DoubleArrayWrapper(WrapUInt(index), new DoubleWrapper(id), indices));
 
-    private IntArrayData IA(ComObjectType index, ComObjectType id, params int[] indices) =>
-        Wrap(id, () => new IntArrayWrapper(U(index), new IntWrapper(id), indices));
+    private IntArrayData WrapIntArray(ComObjectType index, ComObjectType id, params int[] indices) =>
+        Wrap(id, () => new IntArrayWrapper(WrapUInt(index), new IntWrapper(id), indices));
 
-    private UIntArrayData UA(ComObjectType index, ComObjectType id, params int[] indices) =>
-        Wrap(id, () => new UIntArrayWrapper(U(index), new UIntWrapper(id), indices));
+    private UIntArrayData WrapUIntArray(ComObjectType index, ComObjectType id, params int[] indices) =>
+        Wrap(id, () => new UIntArrayWrapper(WrapUInt(index), new UIntWrapper(id), indices));
 
     private void OnRegisterChanged(ControllerCore core, ComObjectValue value)
     {
