@@ -29,7 +29,6 @@ namespace TriniDat.AFW.Wpf
         public void RegisterGlobal(ICommand command, Action execute) => Add(GlobalBindings, command, null, x => execute());
         public void RegisterGlobal(ICommand command, Func<bool> canExecute, Action execute) => Add(GlobalBindings, command, x => canExecute(), x => execute());
         public void RegisterGlobal<T>(ICommand command, Action<T> execute) => Add(GlobalBindings, command, null, x => execute(Convert<T>(x)));
-        public void RegisterGlobal<T>(ICommand command, Func<T, bool> canExecute, Action<T> execute) => Add(GlobalBindings, command, x => canExecute(Convert<T>(x)), x => execute(Convert<T>(x)));
 
         public void DeregisterGlobal(ICommand command)
         {

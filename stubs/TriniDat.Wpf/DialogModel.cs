@@ -7,8 +7,7 @@ namespace TriniDat.AFW.Wpf
     public enum DialogResult
     {
         None,
-        Yes,
-        No
+        Yes
     }
 
     public class DialogModel<T> : ViewModel<T>
@@ -67,7 +66,7 @@ namespace TriniDat.AFW.Wpf
 
         protected virtual void OnDialogCanceled()
         {
-            Result = DialogResult.No;
+            Result = DialogResult.None;
             OnCloseRequested();
         }
 

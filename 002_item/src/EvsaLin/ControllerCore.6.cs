@@ -332,8 +332,9 @@ namespace item.EvsaLin
         /// </summary>
         public LogErrorCodes StopMotor()
         {
-            // If the status word cannot be read, the fallback value 0xFFFFFFFF has every bit set,
-            // so the conditional stop commands below are sent anyway.
+            // GetValue's argument is the number of decimals, which only a string value uses. If the
+            // status word cannot be read, the object keeps the last value read, and the conditional
+            // stop commands below follow that value.
             uint StatusWord = ReadComObjectFromController_Internal(ComObjectType.STATUSWORD).GetValue<uint>(-1);
 
             // The stop command depends on the mode that is still active, so this must run before

@@ -1,7 +1,10 @@
 namespace item.EvsaLin;
 
-// Enums the core uses and no file of the first commit holds. Values follow how the code reads and
-// writes them (bit tests, casts, register values); names the GUI spells differently are aliases.
+// Enums of the core: movement modes and status, measuring-run steps, the bits of the status word and
+// the position controlwords, position merge and successor modes, homing methods and directions, and
+// the codes of registers, drive commands, Profibus, XML categories, logging, SD card, tech modules
+// and CAN units. Values follow how the code reads and writes them (bit tests, casts, register
+// values); names the GUI spells differently are aliases.
 
 /// <summary>
 /// How a new position or waypoint is merged into the position table (bits 0-4 of the position controlword).

@@ -206,8 +206,8 @@ namespace item.FenriVo.Wpf.ViewModels
         {
             if (e.PropertyName == nameof(Model.AxisApplicationType.Value))
             {
-                // Any axis type other than Cantilever clears the flag, which revalidates through
-                // OnPropertyChanged.
+                // Only the axis application type Motor sets the flag; any other type clears it,
+                // which revalidates through OnPropertyChanged.
                 IsCantileverAxis = Model.AxisApplicationType.Value == (int)ApplicationType.Motor;
             }
         }

@@ -7,8 +7,7 @@ namespace SimpleTcp
 {
     public class DataReceivedFromServerEventArgs : EventArgs
     {
-        internal DataReceivedFromServerEventArgs(string ipPort, byte[] data) { IpPort = ipPort; Data = data; }
-        public string IpPort { get; }
+        internal DataReceivedFromServerEventArgs(byte[] data) { Data = data; }
         public byte[] Data { get; }
     }
 
@@ -64,7 +63,7 @@ namespace SimpleTcp
             {
                 int read;
                 while ((read = await _stream.ReadAsync(buffer, token).ConfigureAwait(false)) > 0)
-                    Events.HandleDataReceived(this, new DataReceivedFromServerEventArgs($"{_ip}:{_port}", buffer[..read]));
+                    Events.HandleDataReceived(this, new DataReceivedFromServerEventArgs(buffer[..read]));
             }
             catch (Exception ex) when (ex is IOException || ex is SocketException || ex is OperationCanceledException || ex is ObjectDisposedException)
             {

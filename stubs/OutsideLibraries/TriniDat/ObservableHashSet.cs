@@ -2,19 +2,16 @@
 // reports its changes like an ObservableCollection. Only the members 004 calls.
 using System.Collections;
 using System.Collections.Specialized;
-using System.ComponentModel;
 
 namespace TriniDat.AFW.Shared
 {
-    public class ObservableHashSet<T> : ICollection<T>, INotifyCollectionChanged, INotifyPropertyChanged
+    public class ObservableHashSet<T> : IEnumerable<T>, INotifyCollectionChanged
     {
         private readonly HashSet<T> _items = new HashSet<T>();
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public int Count => _items.Count;
-        public bool IsReadOnly => false;
 
         public bool Add(T item)
         {
@@ -25,8 +22,6 @@ namespace TriniDat.AFW.Shared
             OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T> { item }));
             return true;
         }
-
-        void ICollection<T>.Add(T item) => Add(item);
 
         public void UnionWith(IEnumerable<T> items)
         {
@@ -58,14 +53,12 @@ namespace TriniDat.AFW.Shared
         }
 
         public bool Contains(T item) => _items.Contains(item);
-        public void CopyTo(T[] array, int arrayIndex) => _items.CopyTo(array, arrayIndex);
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
 
         private void OnChanged(NotifyCollectionChangedEventArgs e)
         {
             CollectionChanged?.Invoke(this, e);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count)));
         }
     }
 }

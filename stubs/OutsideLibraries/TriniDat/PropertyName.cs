@@ -20,11 +20,6 @@ namespace TriniDat.AFW.Shared
         {
             return Name == LinqAnalyzer.ResolveMember(property).Name;
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public static class PropertyChangedEventArgsExtensions

@@ -7,8 +7,6 @@ namespace item.Shared.Logger
         public static void Debug(string _Message) => logger.Debug(_Message);
         public static void Info(string _Message) => logger.Info(_Message);
         public static void Warn(string _Message) => logger.Warn(_Message);
-        public static void Error(string _Message) => logger.Error(_Message);
-        public static void Fatal(string _Message) => logger.Fatal(_Message);
 
         public static void DebugE(string _Message, Exception ex) => logger.Debug(_Message, ex);
         public static void InfoE(string _Message, Exception ex) => logger.Info(_Message, ex);

@@ -156,7 +156,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
                     }
                     else if ( SelectedLimitSwitchType == LimitSwitchType.None ) {
                         Model.ControlBits.Values[2] = false;
-                        // Undefined always clears the limit switch, even when an item is set.
+                        // None always clears the limit switch, even when an item is set.
                         _service.ApplyLimitSwitch(0);
                     }
                 });
@@ -189,7 +189,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas {
         }
         private void SetSelectedLimitSwitch() {
             ExclusiveRefreshLock.LockExecute(this, () => {
-                // With no item set (null or item number 0), the result is Undefined regardless of
+                // With no item set (null or item number 0), the result is None regardless of
                 // bit 2.
                 if( (Model.CurrentProductData.LimitSwitch?.ItemNumber ?? 0) == 0 )
                     SelectedLimitSwitchType = LimitSwitchType.None;

@@ -644,7 +644,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 
         private void ReferenceDriveStop()
         {
-            // Stopping sends NoMovement through the same call used for starting.
+            // Stopping sends NormalStop through the same call used for starting.
             _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 

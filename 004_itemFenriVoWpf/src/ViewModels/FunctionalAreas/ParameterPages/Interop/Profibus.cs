@@ -504,7 +504,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 _FeedConstant = value;
                 InternalUpdate = true;
                 var error = await _service.SetProfibusFeedConstant(value);
-                // Any error code other than None raises the write warning. A later successful
+                // Any error code other than OK raises the write warning. A later successful
                 // write clears it again.
                 WriteWarning = error != LogErrorCodes.OK;
                 InternalUpdate = false;

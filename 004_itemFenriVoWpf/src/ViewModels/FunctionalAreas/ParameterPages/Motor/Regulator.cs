@@ -107,8 +107,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
         /// <summary>Stops the currently running algorithm.</summary>
         private void CancelAutomaticRegulation()
         {
-            // Switching the movement mode to Off ends the regulation. It is sent without a
-            // warning, because stopping should not need confirmation.
+            // A NormalStop ends the regulation. It is sent without a warning, because stopping
+            // should not need confirmation.
             _service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
         }
 
@@ -123,9 +123,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
             // objects are ignored.
             if (e.PropertyName.Equals("Value"))
             {
-                // Regulation counts as running only when the mode is ApplyRegulatorParameters and
-                // the status is Active at the same time. Any other mode, or an inactive status,
-                // clears the flag.
+                // Regulation counts as running only when the mode is CalibrateMotor and the status
+                // is GeneratorActive at the same time. Any other mode or status clears the flag.
                 IsRegulationInProgress = Model.Movement.Value == (int)MovementMode.CalibrateMotor && Model.MovementStatus.Value == (int)Models.InitialOperation.MovementStatus.GeneratorActive;
             }
         }
