@@ -150,29 +150,29 @@ public partial class ServiceInterface
         };
         _componentSelection = new ComponentSelection
         {
-            ProductData = new ProductData(), CurrentProductData = _productData,
+            ProductData = _productData, CurrentProductData = _productData,
             SelectedLinearUnit = _selectedLinearUnit, SelectedGearBox = _selectedGearBox, SelectedMotor = _selectedMotor,
-            SelectedLimitSwitch = _selectedLimitSwitch, TechModule = WrapInt(TYPTECHMODUL1), FsmType = WrapInt(FSMTYP),
+            SelectedLimitSwitch = _selectedLimitSwitch, TechModule = WrapUInt(TYPTECHMODUL1), FsmType = WrapInt(FSMTYP),
             AxisApplicationType = WrapInt(AXISAPPLICATIONTYPE), ProdnosNotSaved = new BoolData()
         };
         _dashboardWizard = new DashboardWizard { InitializationState = WrapUInt(INBETRIEBNAHMESTATUS), ConnectionStatus = _connectionStatus };
         _fileWizard = new Models.FileWizard.FileWizard { HasValidData = _hasValidData, StatusWord = WrapUInt(STATUSWORD) };
         _systemReport = new Models.FileWizard.SystemReport
         {
-            FirmwareVersion = WrapInt(FWVERSION), FirmwareRevision = WrapInt(FWREVISION), FirmwareSubRevision = WrapInt(FWSUBREVISION),
-            SerialNumber = WrapInt(SERIALNUMBER)
+            FirmwareVersion = WrapUInt(FWVERSION), FirmwareRevision = WrapUInt(FWREVISION), FirmwareSubRevision = WrapUInt(FWSUBREVISION),
+            SerialNumber = WrapUInt(SERIALNUMBER)
         };
         _connection = new Connection { ConnectionStatus = _connectionStatus, ConnectionDevice = _connectionDevice };
         _controllerEnableSettings = new ControllerEnableSettings { ProductData = _productData, UnlockSelector = WrapUInt(REGLERFREIGABESELECTOR) };
         _drivePrerequisites = new DrivePrerequisites
         {
             ProductData = _productData, StatusWord = WrapUInt(STATUSWORD), ControllerLockStatus = WrapUInt(CONTROLLERLOCKSTATUS),
-            DigitalInputs = WrapUInt(DIGITALINPUTS), FsmStatus = WrapUInt(FSMSTATUS), FsmInputs = WrapUInt(FSMINPUTS),
+            DigitalInputs = WrapUInt(DIGITALINPUTS), FsmStatus = WrapUInt(FSMSTATUS), FsmInputs = WrapInt(FSMINPUTS),
             FsmType = WrapInt(FSMTYP)
         };
         _finalizeWizard = new FinalizeWizard
         {
-            ConnectionStatus = _connectionStatus, ReferenceMethod = WrapInt(REFERENZMETHODE), TechModule = WrapInt(TYPTECHMODUL1),
+            ConnectionStatus = _connectionStatus, ReferenceMethod = WrapInt(REFERENZMETHODE), TechModule = WrapUInt(TYPTECHMODUL1),
             FsmType = WrapInt(FSMTYP), ReferenceTrigger = WrapInt(REFERENZFLAGS), CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH),
             OffsetPosition = WrapDouble(OFFSETREFPOSH), ActualPosition = WrapDouble(POSACTUAL),
             SecurityDistance = WrapDouble(SECURITYDISTANCE),
@@ -203,7 +203,7 @@ public partial class ServiceInterface
         _referenceDriveSettings = new ReferenceDriveSettings
         {
             ProductData = _productData, ReferenceTrigger = WrapInt(REFERENZFLAGS), ReferenceMethod = WrapInt(REFERENZMETHODE),
-            CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH), ConfigWord224 = WrapUInt(CONFIGWORD224), IOPinUsed = WrapUInt(IOPINSUSED)
+            CurrentLimitSwitch = WrapInt(PRODNOLIMITSWITCH), ConfigWord224 = WrapUInt(CONFIGWORD224), IOPinUsed = WrapInt(IOPINSUSED)
         };
         _regulatorCalibration = new Models.InitialOperationNew.RegulatorCalibration
         {
@@ -238,11 +238,11 @@ public partial class ServiceInterface
         {
             ProductData = _productData, CANOpenActive = WrapUInt(CANOPENCOMM), EtherCatActive = WrapUInt(ACTIVATEETHERCAT),
             ProfibusActive = WrapUInt(PROFICOMM),
-            TechModule = WrapInt(TYPTECHMODUL1), PositionUnit = WrapUInt(CANPOSUNITS),
-            FeedConstantNumerator = WrapInt(CANFEEDCONSTANTNUMERATOR),
-            FeedConstantDivisor = WrapInt(CANFEEDCONSTANTDIVISOR)
+            TechModule = WrapUInt(TYPTECHMODUL1), PositionUnit = WrapUInt(CANPOSUNITS),
+            FeedConstantNumerator = WrapUInt(CANFEEDCONSTANTNUMERATOR),
+            FeedConstantDivisor = WrapUInt(CANFEEDCONSTANTDIVISOR)
         };
-        _ethernet = new Ethernet { EthernetConfig = WrapUInt(ETHCONFIG) };
+        _ethernet = new Ethernet { EthernetConfig = WrapInt(ETHCONFIG) };
         _profibus = new Profibus
         {
             ProductData = _productData, ConnectionStatus = _connectionStatus, TechModule = WrapInt(TYPTECHMODUL1),
@@ -261,6 +261,9 @@ public partial class ServiceInterface
         {
             ProductData = _productData, AngleEncoderOffset = WrapDouble(RESOLVEROFFSET), SyncModus = WrapUInt(SYNCMODE),
             EncoderLines = WrapUInt(RESOLVER_RESOLUTION_X10),
+            ResolverNumerator_X2A = WrapInt(RESOLVER_NUMERATOR_X2A), ResolverDenominator_X2A = WrapUInt(RESOLVER_DENOMINATOR_X2A),
+            ResolverNumerator_X2B = WrapInt(RESOLVER_NUMERATOR_X2B), ResolverDenominator_X2B = WrapUInt(RESOLVER_DENOMINATOR_X2B),
+            ResolverNumerator_X10 = WrapInt(RESOLVER_NUMERATOR_X10), ResolverDenominator_X10 = WrapUInt(RESOLVER_DENOMINATOR_X10),
             X10Modus = WrapUInt(RESOLVER_SETUP_X10), TimeConstantSynchronousFilter = WrapDouble(TIMECONSTANTSYNCHRONFILTER),
             X1Modus = WrapUInt(RESOLVER_MODUS_EMU),
             OutputResolution = WrapUInt(RESOLVER_RESOLUTION_EMU), OutputOffset = WrapDouble(RESOLVER_OFFSET_EMU),
@@ -379,7 +382,7 @@ public partial class ServiceInterface
             OperationMode = WrapUInt(BETRIEBSART),
             ConfigWord224 = WrapUInt(CONFIGWORD224), PositionCachePercentage = _positionCachePercentage,
             ActiveWaypoint = WrapUInt(ACTIVEWAYPOINT),
-            IsMovingToWaypoint = new BoolData(), CurrentPosition = WrapDouble(POSACTUAL), MinimumPosition = WrapDouble(SWENDSWITCHMINIMUMH),
+            IsMovingToWaypoint = _isMovingToWaypoint, CurrentPosition = WrapDouble(POSACTUAL), MinimumPosition = WrapDouble(SWENDSWITCHMINIMUMH),
             MaximumPosition = WrapDouble(SWENDSWITCHMAXIMUMH)
         };
         _oscilloscope = new Oscilloscope

@@ -3,6 +3,7 @@ using item.FenriVo.Interop.DataWrapper;
 using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Services;
 using item.Shared.Logger;
+using PageMovementStatus = item.FenriVo.Models.InitialOperation.MovementStatus;
 
 namespace item.FenriVo.Interop;
 
@@ -29,6 +30,7 @@ public partial class ServiceInterface : IServiceInterface
     private readonly IntData _movement = new();
     private readonly IntData _positionCachePercentage = new();
     private readonly BoolData _hasValidData = new();
+    private readonly BoolData _isMovingToWaypoint = new();
 
     public event Action Connected;
     public event Action Disconnected;
@@ -58,8 +60,9 @@ public partial class ServiceInterface : IServiceInterface
         });
         _core.MovementStatusChanged += core => Raise(() =>
         {
-            _movementStatus.Value = (int)core.MovementStatus;
+            _movementStatus.Value = (int)ToPageStatus(core.MovementStatus);
             _movement.Value = (int)core.MovementMode;
+            _isMovingToWaypoint.Value = core.MovementMode == MovementMode.MoveToWaypoint && core.MovementStatus == MovementStatus.STARTED;
         });
         _core.PositionCachePercentageChanged += (_, percentage) => Raise(() => _positionCachePercentage.Value = percentage);
         _core.MotorChanged += (_, motor) => Raise(() => _productData.Motor = motor);
@@ -288,6 +291,21 @@ public partial class ServiceInterface : IServiceInterface
     }
 
     #endregion
+
+    /// <summary>
+    /// The core's movement status in the numbering the pages test: 1 running, 2 finished, 3 stopped,
+    /// 4 failed, 7 no reference, 8 not enabled; idle and offline are 0.
+    /// </summary>
+    private static PageMovementStatus ToPageStatus(MovementStatus status) => status switch
+    {
+        MovementStatus.STARTED => PageMovementStatus.GeneratorActive,
+        MovementStatus.NORMALEND => PageMovementStatus.Finished,
+        MovementStatus.STOPPED => PageMovementStatus.Aborted,
+        MovementStatus.NOREFERENCE => PageMovementStatus.OperationEnabledNotReferenced,
+        MovementStatus.NOENABLE => PageMovementStatus.OperationEnabledNotHoming,
+        MovementStatus.NOSWITCH or MovementStatus.ERROR or MovementStatus.EXCEPTION => PageMovementStatus.Failed,
+        _ => PageMovementStatus.None
+    };
 
     private void Raise(Action action) => _dispatcher.BeginInvoke(action);
 }

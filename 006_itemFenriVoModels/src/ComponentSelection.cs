@@ -10,7 +10,7 @@ public class ComponentSelection
     public IntData SelectedMotor { get; set; }
     public IntData SelectedGearBox { get; set; }
     public IntData SelectedLimitSwitch { get; set; }
-    public IntData TechModule { get; set; }
+    public UIntData TechModule { get; set; }
     public IntData FsmType { get; set; }
     public IntData AxisApplicationType { get; set; }
     public BoolData ProdnosNotSaved { get; set; }

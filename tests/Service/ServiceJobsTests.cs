@@ -1,11 +1,14 @@
+using System.Reflection;
 using DriveStandIn;
 using item.EvsaLin;
 using item.FenriVo.Interop;
 using item.FenriVo.Models.CommandLine;
+using item.FenriVo.Models.DataObjects;
 using item.FenriVo.Models.Positioning;
 using item.FenriVo.Services;
 using Xunit;
 using static item.Tests.Service.ServiceInterfaceTests;
+using PageMovementStatus = item.FenriVo.Models.InitialOperation.MovementStatus;
 
 namespace item.Tests.Service;
 
@@ -175,5 +178,58 @@ public class ServiceJobsTests : IDisposable
         Assert.Equal(0x6u, await service.GetUintValueForOscilloscope(oscilloscope.DigitalInputs));
         Assert.NotEqual(0, await service.GetDoubleValueForOscilloscope(oscilloscope.AnalogIn0));
         service.Unsubscribe(oscilloscope.DigitalInputs);
+    }
+
+    [Fact]
+    public async Task EveryModelValueIsSetAndReadsItsObject()
+    {
+        var service = CreateService();
+        _services.Add(service);
+        var values = typeof(IServiceInterface).GetMethods()
+            .Where(m => m.Name.StartsWith("Get") && m.GetParameters().Length == 0 && m.ReturnType.Namespace.StartsWith("item.FenriVo.Models"))
+            .SelectMany(m => m.ReturnType.GetProperties().Where(p => typeof(DataObject).IsAssignableFrom(p.PropertyType))
+                .Select(p => (Name: $"{m.Name}().{p.Name}", Value: (DataObject)p.GetValue(m.Invoke(service, null)))))
+            .ToList();
+        Assert.Empty(values.Where(v => v.Value == null).Select(v => v.Name));
+
+        // A value shown as another type than its object's must still read the object: the drive holds one.
+        using var core = new ControllerCore(ControllerCoreMode.Parametrier_ReadWrite);
+        var objects = core.GetComObjectList().ToDictionary(o => o.ID);
+        var others = values
+            .Select(v => (v.Name, v.Value, Id: v.Value.GetType().GetProperty("ObjectId", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(v.Value)))
+            .Where(v => v.Id != null && v.Value switch
+            {
+                DoubleData => typeof(double), IntData => typeof(int), UIntData => typeof(uint), _ => objects[(ComObjectType)v.Id].VariableType
+            } != objects[(ComObjectType)v.Id].VariableType)
+            .ToList();
+        others.ForEach(v => _drive[objects[(ComObjectType)v.Id].Index, objects[(ComObjectType)v.Id].SubIndex] = 0x10000000);
+
+        int loaded = 0;
+        service.DataLoaded += () => loaded++;
+        await service.Connect($"udp://127.0.0.1:{_drive.Port}", true);
+
+        WaitFor(() => loaded > 0);
+        Assert.Empty(others.Where(v => (double)((dynamic)v.Value).Value == 0).Select(v => v.Name));
+        Assert.All(values.Where(v => v.Value is ProductData), v => Assert.NotNull(((ProductData)v.Value).Controller));
+    }
+
+    [Fact]
+    public async Task MovementStatusReadsInThePagesNumbering()
+    {
+        var service = await Connected();
+        var status = service.GetStatusModel().MovementStatus;
+        var programRunning = service.GetCourseProgram().IsMovingToWaypoint;
+        await service.EnableController();
+
+        await service.SendMovementCommand(MovementMode.StartReferencingProcess, 0, 0, 0, true);
+        Assert.Equal((int)PageMovementStatus.Finished, status.Value);
+
+        await service.SendMovementCommand(MovementMode.MoveToWaypoint, 0, 0, 0, false);
+        Assert.Equal((int)PageMovementStatus.GeneratorActive, status.Value);
+        Assert.True(programRunning.Value);
+
+        await service.SendMovementCommand(MovementMode.NormalStop, 0, 0, 0, true);
+        Assert.Equal((int)PageMovementStatus.Aborted, status.Value);
+        Assert.False(programRunning.Value);
     }
 }

@@ -37,7 +37,8 @@ namespace item.FenriVo.Interop.DataWrapper
         void IDataWrapper.ReadValues(ComObjectValue source)
         {
             IsRefreshing = true;
-            Value = source.GetValue<double>();
+            // The object's value in its own registered type, converted: a page may show it as another type.
+            Value = (double)(dynamic)source.GetValue();
             VolatileValue = Value;
             ControllerMinimum = source.MinValue;
             ControllerMaximum = source.MaxValue;

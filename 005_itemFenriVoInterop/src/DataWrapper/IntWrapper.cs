@@ -38,7 +38,8 @@ namespace item.FenriVo.Interop.DataWrapper
         void IDataWrapper.ReadValues(ComObjectValue source)
         {
             IsRefreshing = true;
-            Value = source.GetValue<int>();
+            // The object's value in its own registered type, converted: a page may show it as another type.
+            Value = (int)(dynamic)source.GetValue();
             VolatileValue = Value;
             ControllerMinimum = (int)source.iMinValue;
             ControllerMaximum = (int)source.iMaxValue;

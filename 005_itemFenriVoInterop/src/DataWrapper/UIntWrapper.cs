@@ -37,7 +37,8 @@ namespace item.FenriVo.Interop.DataWrapper
         void IDataWrapper.ReadValues(ComObjectValue source)
         {
             IsRefreshing = true;
-            Value = source.GetValue<uint>();
+            // The object's value in its own registered type, converted: a page may show it as another type.
+            Value = (uint)(dynamic)source.GetValue();
             VolatileValue = Value;
             ControllerMinimum = (uint)source.iMinValue;
             ControllerMaximum = (uint)source.iMaxValue;

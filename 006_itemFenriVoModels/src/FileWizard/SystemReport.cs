@@ -4,8 +4,8 @@ namespace item.FenriVo.Models.FileWizard;
 
 public class SystemReport
 {
-    public IntData FirmwareVersion { get; set; }
-    public IntData FirmwareRevision { get; set; }
-    public IntData FirmwareSubRevision { get; set; }
-    public IntData SerialNumber { get; set; }
+    public UIntData FirmwareVersion { get; set; }
+    public UIntData FirmwareRevision { get; set; }
+    public UIntData FirmwareSubRevision { get; set; }
+    public UIntData SerialNumber { get; set; }
 }

@@ -9,6 +9,6 @@ public class DrivePrerequisites
     public UIntData ControllerLockStatus { get; set; }
     public UIntData DigitalInputs { get; set; }
     public UIntData FsmStatus { get; set; }
-    public UIntData FsmInputs { get; set; }
+    public IntData FsmInputs { get; set; }
     public IntData FsmType { get; set; }
 }

@@ -6,7 +6,7 @@ public class FinalizeWizard
 {
     public IntData ConnectionStatus { get; set; }
     public IntData ReferenceMethod { get; set; }
-    public IntData TechModule { get; set; }
+    public UIntData TechModule { get; set; }
     public IntData FsmType { get; set; }
     public IntData ReferenceTrigger { get; set; }
     public IntData CurrentLimitSwitch { get; set; }

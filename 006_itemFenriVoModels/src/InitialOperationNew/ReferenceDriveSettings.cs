@@ -9,5 +9,5 @@ public class ReferenceDriveSettings
     public IntData ReferenceMethod { get; set; }
     public IntData CurrentLimitSwitch { get; set; }
     public UIntData ConfigWord224 { get; set; }
-    public UIntData IOPinUsed { get; set; }
+    public IntData IOPinUsed { get; set; }
 }

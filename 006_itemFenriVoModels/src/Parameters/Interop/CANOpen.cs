@@ -8,8 +8,8 @@ public class CANOpen
     public UIntData CANOpenActive { get; set; }
     public UIntData EtherCatActive { get; set; }
     public UIntData ProfibusActive { get; set; }
-    public IntData TechModule { get; set; }
+    public UIntData TechModule { get; set; }
     public UIntData PositionUnit { get; set; }
-    public IntData FeedConstantNumerator { get; set; }
-    public IntData FeedConstantDivisor { get; set; }
+    public UIntData FeedConstantNumerator { get; set; }
+    public UIntData FeedConstantDivisor { get; set; }
 }

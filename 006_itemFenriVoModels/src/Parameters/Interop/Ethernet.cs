@@ -4,5 +4,5 @@ namespace item.FenriVo.Models.Parameters.Interop;
 
 public class Ethernet
 {
-    public UIntData EthernetConfig { get; set; }
+    public IntData EthernetConfig { get; set; }
 }
