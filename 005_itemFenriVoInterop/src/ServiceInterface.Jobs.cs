@@ -420,13 +420,13 @@ public partial class ServiceInterface
 
     public async Task ReadFromSDCard()
     {
-        var ok = await _core.ReadFromSDCardAsync() == LogErrorCodes.OK;
+        var ok = await _core.ReadFromSDCardAsync() == LogErrorCodes.LoadFromSDCompleted;
         Raise(() => ActionCompleted?.Invoke(new ActionEventArgs(ok ? ControllerAction.LoadFromSD : ControllerAction.LoadSDCardParameterFail)));
     }
 
     public async Task SaveToSDCard()
     {
-        var ok = await _core.SaveToSDCardAsync() == LogErrorCodes.OK;
+        var ok = await _core.SaveToSDCardAsync() == LogErrorCodes.SaveToSDCompleted;
         Raise(() => ActionCompleted?.Invoke(new ActionEventArgs(ok ? ControllerAction.SaveSDCard : ControllerAction.SaveSDCardParameterFail)));
     }
 

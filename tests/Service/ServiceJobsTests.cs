@@ -232,4 +232,16 @@ public class ServiceJobsTests : IDisposable
         Assert.Equal((int)PageMovementStatus.Aborted, status.Value);
         Assert.False(programRunning.Value);
     }
+
+    [Fact]
+    public async Task SaveToSDCardReportsSuccess()
+    {
+        var service = await Connected();
+        var actions = new List<ControllerAction>();
+        service.ActionCompleted += e => actions.Add(e.Action);
+
+        await service.SaveToSDCard();
+
+        Assert.Equal(new[] { ControllerAction.SaveSDCard }, actions);
+    }
 }
