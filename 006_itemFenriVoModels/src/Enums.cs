@@ -22,5 +22,5 @@ public enum X10Modus
 /// </summary>
 public enum EStatusWord
 {
-    RegulatorActive = 0
+    RegulatorActive = 12
 }
