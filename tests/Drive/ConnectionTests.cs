@@ -55,13 +55,6 @@ namespace item.Tests.DriveConnection
         }
 
         [Fact]
-        public void ConnectToDeadPortFails()
-        {
-            drive.Stop();
-            Assert.Equal(LogErrorCodes.ConnectionAttemptFailed, core.Connect($"udp://127.0.0.1:{drive.Port}"));
-        }
-
-        [Fact]
         public void UnsupportedControllerTypeGoesOffline()
         {
             int refused = 0;

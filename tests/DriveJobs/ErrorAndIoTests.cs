@@ -7,23 +7,6 @@ namespace item.Tests.DriveJobs
     public class ErrorAndIoTests : DriveCore
     {
         [Fact]
-        public void RaisedErrorIsReportedDumpedAndCleared()
-        {
-            var reports = new ConcurrentQueue<List<string>>();
-            core.ErrorsReported += (_, l) => reports.Enqueue(l);
-            drive.RaiseError(3, 5);
-            WaitFor(() => reports.Any(l => l.Any(e => e.StartsWith("03-05 "))));
-            Assert.Contains(core.CurrentErrorCodes, e => e.StartsWith("03-05 "));
-            Assert.Equal("03-05", Assert.Single(core.ReadErrorDump().Errors).Code);
-            File.Delete("ErrorDumpLog.xml");
-            Assert.Equal(LogErrorCodes.OK, core.DumpErrors());
-            Assert.Equal("03-05", Assert.Single(ErrorDump.DeserializeFromXML("ErrorDumpLog.xml").Errors).Code);
-            Assert.Equal(LogErrorCodes.OK, core.ClearWarningsAndErrors());
-            Assert.Empty(core.CurrentErrorCodes);
-            Assert.Equal(0, drive[0x25C, 0]);
-        }
-
-        [Fact]
         public void SimulatesInputs()
         {
             Assert.Equal(LogErrorCodes.OK, core.SimulateDigitalInput(DigitalIn.Din2, true));

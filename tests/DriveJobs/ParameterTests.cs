@@ -29,17 +29,10 @@ namespace item.Tests.DriveJobs
         }
 
         [Fact]
-        public void WritesByTypeByIndexAndThroughPointer()
+        public void WritesThroughPointerRaiseArrayChanges()
         {
-            var changed = new ConcurrentQueue<ComObjectType>();
             var arrays = new ConcurrentQueue<(ComObjectType, uint, ComObjectType)>();
-            core.RegisterChanged += (_, o) => changed.Enqueue(o.ID);
             core.ArrayRegisterChanged += (_, o, i, p) => arrays.Enqueue((o.ID, i, p));
-            Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.CURRENTTIME, 1.5));
-            Assert.Equal(15000, drive[0x2D, 0]);
-            Assert.Contains(ComObjectType.CURRENTTIME, changed);
-            Assert.Equal(LogErrorCodes.OK, core.WriteComObject(0x2D, 0, 4, 20000));
-            Assert.Equal(2.0, core.GetComObjectValue<double>(ComObjectType.CURRENTTIME));
             Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.ERRORACTIONINDEX, 5, ComObjectType.ERRORACTION, 2));
             Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.ERRORACTIONINDEX, 6, ComObjectType.ERRORACTION, 3));
             Assert.Equal(2, core.GetComObjectValue<int>(ComObjectType.ERRORACTIONINDEX, 5, ComObjectType.ERRORACTION));

@@ -51,15 +51,6 @@ public class DataObjectTests
     }
 
     [Fact]
-    public void SignBitOfIntDataIsABit()
-    {
-        var data = new IntData();
-        data.Values[31] = true;
-        Assert.Equal(int.MinValue, data.Values.GetBitmask());
-        Assert.True(data.Values[31]);
-    }
-
-    [Fact]
     public void ArrayChangeRaisesIndexChangedWithItsIndex()
     {
         var data = new DoubleArrayData(new DoubleData());

@@ -11,20 +11,19 @@ public class ConfigFileTests : IDisposable
     ControllerCore Core => f.Core;
     public void Dispose() { f.Dispose(); second.Dispose(); File.Delete(file); }
 
-    [Theory]
-    [InlineData(1)]
-    [InlineData(2)]
-    public void FileSavedFromOneDriveLoadsIntoAnother(int version)
+    // The service saves version 2 (ServiceJobsTests); version 1 has its own writer and reader.
+    [Fact]
+    public void Version1FileSavedFromOneDriveLoadsIntoAnother()
     {
         Core.WriteComObject(ComObjectType.REVDISTANCE, 2.5);
         Core.WritePositionData(4, new PositionInfo { Endpos = 7.5, Name = "Four" });
-        Assert.Equal(LogErrorCodes.OK, Core.SaveiMSiMDFile(file, version));
+        Assert.Equal(LogErrorCodes.OK, Core.SaveiMSiMDFile(file, 1));
 
         second.Start();
         Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file, ProductInfo: false));   // product info resets the drive twice (~10 s)
         Assert.Equal(f.Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE
         var p = f.Connect(second).ReadPosition(4);
-        Assert.Equal((7.5, version == 1 ? "" : "Four"), (Math.Round(p.Endpos, 3), p.Name));   // V1 has no names
+        Assert.Equal((7.5, ""), (Math.Round(p.Endpos, 3), p.Name));   // V1 has no names
     }
 
     [Fact]

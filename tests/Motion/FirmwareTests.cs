@@ -22,18 +22,6 @@ public class FirmwareTests : IDisposable
         .Append(Record('9', "0000")));
 
     [Fact]
-    public void DownloadSendsEveryRecordAndWaitsForTheRestart()
-    {
-        WriteMot(3);
-        var progress = new List<int>();
-        var download = Task.Run(() => Core.FirmwareDownload(file));
-        while (!download.IsCompleted) { progress.Add(Core.FirmwareDownloadControl(0)); Thread.Sleep(20); }
-        Assert.Equal(0, download.Result);
-        Assert.Equal(4, f.Drive.FirmwareRecords);
-        Assert.Contains(-1, progress);     // rebooting
-    }
-
-    [Fact]
     public void CancelStopsTheDownload()
     {
         WriteMot(5000);

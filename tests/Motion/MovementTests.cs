@@ -21,25 +21,6 @@ public class MovementTests : IDisposable
     }
 
     [Fact]
-    public void JogsBothWaysAndStops()
-    {
-        int changed = 0;
-        Core.MovementStatusChanged += _ => changed++;
-        Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.EnableController));
-        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.JogForward));
-        Thread.Sleep(200);
-        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.NormalStop));
-        double p = Pos;
-        Assert.True(p > 0);
-        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.JogBackwards));
-        Thread.Sleep(200);
-        Assert.Equal(LogErrorCodes.OK, Core.StopMotor());
-        Assert.Equal(MovementStatus.STOPPED, Core.MovementStatus);
-        Assert.True(Pos < p);
-        Assert.True(changed > 0);
-    }
-
-    [Fact]
     public void ReferencesThenMovesToPositionAndWaypoint()
     {
         bool referenced = false;

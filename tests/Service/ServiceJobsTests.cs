@@ -117,7 +117,7 @@ public class ServiceJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task ErrorBufferHoldsTheErrorTheDriveRaised()
+    public async Task ErrorBufferHoldsAndDumpsTheErrorTheDriveRaised()
     {
         var service = await Connected();
         var reported = new List<List<string>>();
@@ -129,6 +129,9 @@ public class ServiceJobsTests : IDisposable
         Assert.NotEmpty(service.GetCurrentErrorCodes());
         var buffer = await service.GetErrors();
         Assert.Equal(0x03020000u, buffer.Errors[0].ErrorValue);
+        File.Delete("ErrorDumpLog.xml");
+        await service.DumpErrors();
+        Assert.Equal("03-02", Assert.Single(ErrorDump.DeserializeFromXML("ErrorDumpLog.xml").Errors).Code);
         await service.ClearAllErrors();
         Assert.Equal(0, _drive[0x25C, 0]);
     }
