@@ -707,8 +707,8 @@ namespace item.FenriVo.Wpf
         private void OnDataLoaded()
         {
             // An unsupported controller is disconnected at once, before any clearance question is
-            // asked.
-            if (Model.ProductData.Controller.IsNotSupported)
+            // asked. Data from a file with no controller connected has no controller to check.
+            if (_service.IsConnected && Model.ProductData.Controller.IsNotSupported)
             {
                 _service.Disconnect();
                 Message.Show("Error_ControllerNotSupported", "Title_Information", MessageButton.OK, false);

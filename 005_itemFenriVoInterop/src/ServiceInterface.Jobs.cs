@@ -7,6 +7,7 @@ using item.FenriVo.Models.Parameters.Interop;
 using item.FenriVo.Models.Positioning;
 using item.FenriVo.Services;
 using item.Products;
+using System.Xml;
 
 namespace item.FenriVo.Interop;
 
@@ -385,12 +386,20 @@ public partial class ServiceInterface
 
     /// <summary>
     /// Loads an iMS/iMD file into the controller (or, offline, into the core) and reports a file
-    /// the core cannot read.
+    /// the core cannot open or read.
     /// </summary>
     public async Task OpenFromFile(string path, bool productInfo, bool controllerSettings, bool positions)
     {
         Raise(() => LoadingStarted?.Invoke(null));
-        var result = await _core.LoadiMSiMDFileAsync(path, productInfo, controllerSettings, positions);
+        LogErrorCodes result;
+        try
+        {
+            result = await _core.LoadiMSiMDFileAsync(path, productInfo, controllerSettings, positions);
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or XmlException)
+        {
+            result = LogErrorCodes.IMD_IMS_Read_BadFormat;
+        }
         Raise(() =>
         {
             LoadingEnded?.Invoke();
@@ -404,6 +413,7 @@ public partial class ServiceInterface
             }
             else
             {
+                _productData.Controller = _core.GetCurrentControllerData();
                 _hasValidData.Value = true;
                 DataLoaded?.Invoke();
             }

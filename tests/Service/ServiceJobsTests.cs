@@ -114,6 +114,29 @@ public class ServiceJobsTests : IDisposable
     }
 
     [Fact]
+    public async Task FileOpenedOfflineLoadsWithControllerAndFileNotXmlReportsError()
+    {
+        var service = CreateService();
+        _services.Add(service);
+        var file = Path.GetTempFileName();
+        int failed = 0, ended = 0;
+        object controller = null;
+        service.FileLoadingError += () => failed++;
+        service.LoadingEnded += () => ended++;
+        service.DataLoaded += () => controller = service.GetStatusModel().ProductData.Controller;
+
+        await service.OpenFromFile(file, false, false, true);
+        Assert.Equal((1, 1), (failed, ended));
+
+        File.WriteAllText(file, "<iMDFile FileVersion=\"2\"/>");
+        await service.OpenFromFile(file, false, false, true);
+
+        Assert.NotNull(controller);
+        Assert.Equal((1, 2), (failed, ended));
+        File.Delete(file);
+    }
+
+    [Fact]
     public async Task ErrorBufferHoldsTheErrorTheDriveRaised()
     {
         var service = await Connected();
