@@ -78,10 +78,10 @@ public abstract class FunctionalPage : FunctionalArea
     {
         base.OnPropertyChanged(property);
 
-        if (property.Equals(() => IsAvailable) || property.Equals(() => VisibilityMode))
+        if (property.Equals(() => IsAvailable) || property.Equals(() => VisibilityMode) || property.Equals(() => Options))
         {
-            // Visibility is derived from availability and the mode, so it is recomputed whenever
-            // either of them changes.
+            // Visibility is derived from availability, the mode and the options, so it is
+            // recomputed whenever one of them changes (the options are injected after construction).
             RefreshVisibility();
         }
 
@@ -103,6 +103,10 @@ public abstract class FunctionalPage : FunctionalArea
             // Availability depends on god mode, and raising its notification also reruns
             // RefreshVisibility.
             OnPropertyChanged(() => IsAvailable);
+        }
+        else if (property.Equals(() => Options.IsExpertModeActive))
+        {
+            RefreshVisibility();
         }
     }
 
