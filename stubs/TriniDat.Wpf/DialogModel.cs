@@ -38,7 +38,6 @@ namespace TriniDat.AFW.Wpf
         public void Run()
         {
             WindowManager.ShowDialog(this);
-            OnDialogClosed();
         }
 
         /// <summary>
@@ -73,6 +72,14 @@ namespace TriniDat.AFW.Wpf
 
         protected virtual void OnDialogClosed()
         {
+        }
+
+        /// <summary>
+        /// A dialog's window closed, shown modally or not: its close handling runs.
+        /// </summary>
+        internal override void OnWindowClosed()
+        {
+            OnDialogClosed();
         }
     }
 }

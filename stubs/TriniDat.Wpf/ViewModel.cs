@@ -66,6 +66,13 @@ namespace TriniDat.AFW.Wpf
             CloseRequested?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Called by the window manager when the window that shows this view model has closed.
+        /// </summary>
+        internal virtual void OnWindowClosed()
+        {
+        }
+
         public void Dispose()
         {
             Dispose(true);
