@@ -18,7 +18,7 @@ namespace item.EvsaLin
         /// The time.
         /// </summary>
         [XmlAttribute]
-        public String Time;
+        public String Time { get; set; }
         /// <summary>
         /// The betriebsdauer.
         /// </summary>
@@ -33,12 +33,12 @@ namespace item.EvsaLin
         /// The code.
         /// </summary>
         [XmlAttribute]
-        public String Code;
+        public String Code { get; set; }
         /// <summary>
         /// The msg.
         /// </summary>
         [XmlAttribute]
-        public String Msg;
+        public String Msg { get; set; }
 
         /// <summary>
         /// Not stored. Code and Time are the persisted forms, so this must be rebuilt after
@@ -84,7 +84,7 @@ namespace item.EvsaLin
         /// The time.
         /// </summary>
         [XmlAttribute]
-        public String Time;
+        public String Time { get; set; }
         /// <summary>
         /// The betriebsdauer.
         /// </summary>
@@ -99,12 +99,12 @@ namespace item.EvsaLin
         /// The code.
         /// </summary>
         [XmlAttribute]
-        public String Code;
+        public String Code { get; set; }
         /// <summary>
         /// The msg.
         /// </summary>
         [XmlAttribute]
-        public String Msg;
+        public String Msg { get; set; }
 
         /// <summary>
         /// Not stored, like the matching fields in ErrorDescription.
