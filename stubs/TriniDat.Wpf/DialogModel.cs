@@ -37,7 +37,6 @@ namespace TriniDat.AFW.Wpf
         public void Run()
         {
             WindowManager.ShowDialog(this);
-            OnDialogClosed();
         }
 
         /// <summary>
@@ -72,6 +71,14 @@ namespace TriniDat.AFW.Wpf
 
         protected virtual void OnDialogClosed()
         {
+        }
+
+        /// <summary>
+        /// A dialog's window closed, shown modally or not: its close handling runs.
+        /// </summary>
+        internal override void OnWindowClosed()
+        {
+            OnDialogClosed();
         }
     }
 }
