@@ -238,7 +238,8 @@ public partial class ServiceInterface
         {
             ProductData = _productData, CANOpenActive = WrapUInt(CANOPENCOMM), EtherCatActive = WrapUInt(ACTIVATEETHERCAT),
             ProfibusActive = WrapUInt(PROFICOMM),
-            TechModule = WrapUInt(TYPTECHMODUL1), PositionUnit = WrapUInt(CANPOSUNITS),
+            TechModule = WrapUInt(TYPTECHMODUL1), BaudRate = WrapUInt(CANOPENBAUDRATE), PositionUnit = WrapUInt(CANPOSUNITS),
+            SpeedUnit = WrapUInt(CANSPEEDUNITS), AccelerationUnit = WrapUInt(CANACCELUNITS),
             FeedConstantNumerator = WrapUInt(CANFEEDCONSTANTNUMERATOR),
             FeedConstantDivisor = WrapUInt(CANFEEDCONSTANTDIVISOR)
         };

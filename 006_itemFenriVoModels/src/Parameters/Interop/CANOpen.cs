@@ -9,7 +9,10 @@ public class CANOpen
     public UIntData EtherCatActive { get; set; }
     public UIntData ProfibusActive { get; set; }
     public UIntData TechModule { get; set; }
+    public UIntData BaudRate { get; set; }
     public UIntData PositionUnit { get; set; }
+    public UIntData SpeedUnit { get; set; }
+    public UIntData AccelerationUnit { get; set; }
     public UIntData FeedConstantNumerator { get; set; }
     public UIntData FeedConstantDivisor { get; set; }
 }
