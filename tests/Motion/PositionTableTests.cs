@@ -30,15 +30,16 @@ public class PositionTableTests : IDisposable
     [Fact]
     public void OffsetDeleteAndResetChangeTheDriveTable()
     {
-        Core.WritePositionData(1, new PositionInfo { Endpos = 10 });
+        Core.WritePositionData(1, new PositionInfo { Endpos = 10, Name = "One" });
         Core.WritePositionData(2, new PositionInfo { Endpos = 20, Controlword = (PositionControlword)0x1FF });
         Core.WritePositionData(3, new PositionInfo { Endpos = 30 });
         Assert.Equal(LogErrorCodes.OK, Core.OffsetAllPositions(1.5));
-        Core.DeletePosition(1);     // both report CommandFailed: the default name is empty and is not written
-        Core.ResetPosition(2);
+        Assert.Equal(LogErrorCodes.OK, Core.DeletePosition(1));
+        Assert.Equal(LogErrorCodes.OK, Core.ResetPosition(2));
 
         var other = f.Connect();
         Assert.False(other.IsPositionValid(1));
+        Assert.Equal("", other.ReadPosition(1).Name);
         var reset = other.ReadPosition(2);
         Assert.Equal((0.001, 0x3Fu), (Math.Round(reset.Endpos, 3), (uint)reset.Controlword));
         Assert.Equal(31.5, other.ReadPosition(3).Endpos, 3);

@@ -928,10 +928,6 @@ namespace item.EvsaLin
         return LogErrorCodes.OK;
       }
 
-      if (string.IsNullOrWhiteSpace(Name))
-      {
-        return LogErrorCodes.CommandFailed;
-      }
       //Fix for 12+0 bytes block
       int[] vals;
       // Only the first 12 chars are converted, which fills the three 4-byte name objects. Name
