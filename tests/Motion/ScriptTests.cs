@@ -39,4 +39,17 @@ public class ScriptTests : IDisposable
         Assert.Equal("Script Error Line 0: 'MOVE 2 MM 100 MM/S 1000 MM/S2 PosAppend' returned: NoReferencePosition", log[0]);
         Assert.Equal(0, Pos, 2);
     }
+
+    [Fact]
+    public void StopEndsTheScriptDuringAPause()
+    {
+        Thread script = null;
+        Core.ScriptSignal += (_, _) => script = Thread.CurrentThread;
+        Assert.Empty(Core.LoadScript("SIGNAL 1 1\r\nPAUSE 1 MIN\r\nSETDOUT 2 TRUE"));
+        Assert.True(Core.StartScript());
+        Assert.True(SpinWait.SpinUntil(() => script != null, 5000));
+        Core.StopScript();
+        Assert.False(script.IsAlive);
+        Assert.Equal(0, f.Drive[0x438, 0] & 4);
+    }
 }

@@ -402,7 +402,7 @@ namespace item.EvsaLin.ScriptEngine
             do
             {
                 TimeSpan t = DateTime.UtcNow - CommandStarted;
-                if (t.TotalMilliseconds >= DurationMS)
+                if (t.TotalMilliseconds >= DurationMS || !ScriptEngine.ScriptRunning)
                     break;
             }
             while (true);
@@ -754,7 +754,7 @@ namespace item.EvsaLin.ScriptEngine
 
             // A timeout of zero or less waits without limit; the input is polled in a busy loop
             // with no delay.
-            while (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS)
+            while (ScriptEngine.ScriptRunning && (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS))
             {
                 if (ScriptEngine.GetDigitalIn(DIN))
                 {
@@ -821,11 +821,10 @@ namespace item.EvsaLin.ScriptEngine
 
             // A zero or negative timeout waits forever. The signal is consumed by setting it back
             // to false, so each SIGNAL releases exactly one wait.
-            while (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS)
+            while (ScriptEngine.ScriptRunning && (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS))
             {
-                if (ScriptEngine.Signals.ContainsKey(SignalID) && ScriptEngine.Signals[SignalID])
+                if (ScriptEngine.Signals.TryUpdate(SignalID, false, true))
                 {
-                    ScriptEngine.Signals[SignalID] = false;
                     IsRunning = false;
                     return LogErrorCodes.OK;
                 }

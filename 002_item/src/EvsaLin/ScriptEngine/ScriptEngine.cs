@@ -19,7 +19,7 @@ internal class ScriptEngine
     internal IControllerCore                      Service;
     internal Thread?                               ScriptEngineThread;
 
-    internal Dictionary<int, bool> Signals = new();
+    internal System.Collections.Concurrent.ConcurrentDictionary<int, bool> Signals = new();
 
     #endregion Fields
 
@@ -100,8 +100,8 @@ internal class ScriptEngine
             var command = Script[CurrentCommand];
             var result = command.Execute();
             // A failed command is reported but does not stop the script; execution carries on with
-            // the next command.
-            if (result != LogErrorCodes.OK)
+            // the next command. A wait cut short by StopScript is not reported.
+            if (result != LogErrorCodes.OK && ScriptRunning)
             {
                 //! EVENT
                 LogMessage?.Invoke(this, new
@@ -168,10 +168,8 @@ internal class ScriptEngine
         Signals.Clear();
         if (ScriptEngineThread != null)
         {
-            // Waits up to 250 ms for the loop to notice ScriptRunning is false before forcing the
-            // thread down.
-            if (!ScriptEngineThread.Join(250))
-                ScriptEngineThread.Abort();
+            // Waits for the loop, and a running PAUSE or WAIT, to notice ScriptRunning is false.
+            ScriptEngineThread.Join();
             ScriptEngineThread = null;
         }
     }
