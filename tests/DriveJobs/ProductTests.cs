@@ -46,6 +46,8 @@ namespace item.Tests.DriveJobs
             Assert.Equal(("M1", "T1", "L1", "G1", "S1"), (core.GetCurrentMotorData().Name, core.GetCurrentTempSensorData().Name,
                 core.GetCurrentLMUData().Name, core.GetCurrentGearboxData().Name, core.GetCurrentLimitSwitchData().Name));
             Assert.Equal("ILMU", core.GetCurrentControllerData().Series);
+            Assert.Equal((core.GetTempSensorData(20).Name, 10, 30, 40, 50), (core.GetMotorData(10).SensorName, core.GetTempSensorData(20).TempCurve.Count,    // shipped list
+                core.GetLinearUnitData(30)?.ItemNumber, core.GetGearboxUnitData(40)?.ItemNumber, core.GetLimitSwitchData(50)?.ItemNumber));
             var ip = core.GetIPConfig();
             Assert.Equal(("127.0.0.1", "255.255.255.0", "127.0.0.254"), (ip.Address, ip.SubnetMask, ip.Gateway));
         }
