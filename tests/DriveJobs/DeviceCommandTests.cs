@@ -3,30 +3,30 @@ using Xunit;
 
 namespace item.Tests.DriveJobs
 {
-    public class DeviceCommandTests : DriveCore
+    public class DeviceCommandTests : DriveFixture
     {
-        double Time() => core.GetComObjectValue<double>(ComObjectType.CURRENTTIME);
+        double Time() => Core.GetComObjectValue<double>(ComObjectType.CURRENTTIME);
 
         [Fact]
         public void SaveResetAndFactoryReset()
         {
-            core.WriteComObject(ComObjectType.CURRENTTIME, 1.0);
-            Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.SaveData));
-            core.WriteComObject(ComObjectType.CURRENTTIME, 2.0);
-            Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.DeviceReset));
+            Core.WriteComObject(ComObjectType.CURRENTTIME, 1.0);
+            Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.SaveData));
+            Core.WriteComObject(ComObjectType.CURRENTTIME, 2.0);
+            Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.DeviceReset));
             Assert.Equal(1.0, Time());
-            Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.DeviceSetFactoryValuesAndReset));
-            Assert.True(core.IsConnected);
+            Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.DeviceSetFactoryValuesAndReset));
+            Assert.True(Core.IsConnected);
             Assert.Equal(0.0, Time());
         }
 
         [Fact]
         public void SavesToAndLoadsFromSDCard()
         {
-            core.WriteComObject(ComObjectType.CURRENTTIME, 1.0);
-            Assert.Equal(LogErrorCodes.SaveToSDCompleted, core.SaveToSDCard());
-            core.WriteComObject(ComObjectType.CURRENTTIME, 2.0);
-            Assert.Equal(LogErrorCodes.LoadFromSDCompleted, core.ReadFromSDCard());
+            Core.WriteComObject(ComObjectType.CURRENTTIME, 1.0);
+            Assert.Equal(LogErrorCodes.SaveToSDCompleted, Core.SaveToSDCard());
+            Core.WriteComObject(ComObjectType.CURRENTTIME, 2.0);
+            Assert.Equal(LogErrorCodes.LoadFromSDCompleted, Core.ReadFromSDCard());
             Assert.Equal(1.0, Time());
         }
     }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace item.Tests.DriveJobs
 {
-    public class ProductTests : DriveCore
+    public class ProductTests : DriveFixture
     {
         // The core appends Custom*.xml of the working directory to its product list.
         static ProductTests()
@@ -43,33 +43,33 @@ namespace item.Tests.DriveJobs
         public void ConnectLoadsProductsAndIPConfig()
         {
             Assert.Subset(changed.ToHashSet(), new HashSet<string> { "M1", "T1", "L1", "G1", "S1", "ILMU" });
-            Assert.Equal(("M1", "T1", "L1", "G1", "S1"), (core.GetCurrentMotorData().Name, core.GetCurrentTempSensorData().Name,
-                core.GetCurrentLMUData().Name, core.GetCurrentGearboxData().Name, core.GetCurrentLimitSwitchData().Name));
-            Assert.Equal("ILMU", core.GetCurrentControllerData().Series);
-            Assert.Equal((core.GetTempSensorData(20).Name, 10, 30, 40, 50), (core.GetMotorData(10).SensorName, core.GetTempSensorData(20).TempCurve.Count,    // shipped list
-                core.GetLinearUnitData(30)?.ItemNumber, core.GetGearboxUnitData(40)?.ItemNumber, core.GetLimitSwitchData(50)?.ItemNumber));
-            var ip = core.GetIPConfig();
+            Assert.Equal(("M1", "T1", "L1", "G1", "S1"), (Core.GetCurrentMotorData().Name, Core.GetCurrentTempSensorData().Name,
+                Core.GetCurrentLMUData().Name, Core.GetCurrentGearboxData().Name, Core.GetCurrentLimitSwitchData().Name));
+            Assert.Equal("ILMU", Core.GetCurrentControllerData().Series);
+            Assert.Equal((Core.GetTempSensorData(20).Name, 10, 30, 40, 50), (Core.GetMotorData(10).SensorName, Core.GetTempSensorData(20).TempCurve.Count,    // shipped list
+                Core.GetLinearUnitData(30)?.ItemNumber, Core.GetGearboxUnitData(40)?.ItemNumber, Core.GetLimitSwitchData(50)?.ItemNumber));
+            var ip = Core.GetIPConfig();
             Assert.Equal(("127.0.0.1", "255.255.255.0", "127.0.0.254"), (ip.Address, ip.SubnetMask, ip.Gateway));
         }
 
         [Fact]
         public void ComponentSetupWritesProductNumbers()
         {
-            Assert.Equal(LogErrorCodes.OK, core.SetBasicComponentSetup(402, 302, 102, 0, 502));
-            Assert.Equal((102, 202, 302, 402, 502), (drive[0x5E0, 0], drive[0x5E3, 0], drive[0x5E1, 0], drive[0x5E2, 0], drive[0x5EA, 0]));
-            Assert.Equal("M2", core.GetCurrentMotorData().Name);
+            Assert.Equal(LogErrorCodes.OK, Core.SetBasicComponentSetup(402, 302, 102, 0, 502));
+            Assert.Equal((102, 202, 302, 402, 502), (Drive[0x5E0, 0], Drive[0x5E3, 0], Drive[0x5E1, 0], Drive[0x5E2, 0], Drive[0x5EA, 0]));
+            Assert.Equal("M2", Core.GetCurrentMotorData().Name);
             changed.Clear();
-            Assert.Equal(LogErrorCodes.OK, core.SetNewLimitSwitch(501));
-            Assert.Equal(501, drive[0x5EA, 0]);
+            Assert.Equal(LogErrorCodes.OK, Core.SetNewLimitSwitch(501));
+            Assert.Equal(501, Drive[0x5EA, 0]);
             Assert.Contains("S1", changed);
         }
 
         [Fact]
         public void SafetyModuleIsSavedOverReset()
         {
-            Assert.Equal(LogErrorCodes.OK, core.ApplySafetyModule());
-            Assert.True(core.IsConnected);
-            Assert.Equal(1, drive[0x750, 0]);
+            Assert.Equal(LogErrorCodes.OK, Core.ApplySafetyModule());
+            Assert.True(Core.IsConnected);
+            Assert.Equal(1, Drive[0x750, 0]);
         }
     }
 }

@@ -3,13 +3,11 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class ConfigFileTests : IDisposable
+public class ConfigFileTests : DriveFixture
 {
-    readonly DriveFixture f = new();
     readonly DriveStandIn.Drive second = new();
     readonly string file = Path.GetTempFileName();
-    ControllerCore Core => f.Core;
-    public void Dispose() { f.Dispose(); second.Dispose(); File.Delete(file); }
+    public override void Dispose() { base.Dispose(); second.Dispose(); File.Delete(file); }
 
     // The service saves version 2 (ServiceJobsTests); version 1 has its own writer and reader.
     [Fact]
@@ -20,9 +18,9 @@ public class ConfigFileTests : IDisposable
         Assert.Equal(LogErrorCodes.OK, Core.SaveiMSiMDFile(file, 1));
 
         second.Start();
-        Assert.Equal(LogErrorCodes.OK, f.Connect(second).LoadiMSiMDFile(file, ProductInfo: false));   // product info resets the drive twice (~10 s)
-        Assert.Equal(f.Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE
-        var p = f.Connect(second).ReadPosition(4);
+        Assert.Equal(LogErrorCodes.OK, Connect(second).LoadiMSiMDFile(file, ProductInfo: false));   // product info resets the drive twice (~10 s)
+        Assert.Equal(Drive[0x560, 0], second[0x560, 0]);     // REVDISTANCE
+        var p = Connect(second).ReadPosition(4);
         Assert.Equal((7.5, ""), (Math.Round(p.Endpos, 3), p.Name));   // V1 has no names
     }
 

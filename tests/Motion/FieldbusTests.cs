@@ -3,18 +3,14 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class FieldbusTests : IDisposable
+public class FieldbusTests : DriveFixture
 {
-    readonly DriveFixture f = new();
-    ControllerCore Core => f.Core;
-    public void Dispose() => f.Dispose();
-
     const ProfiBusDataSlot Slot0 = 0;
 
     void MapStatusWord(ProfiBusTelegramType telegram)
     {
-        f.Drive[0x388, 0] = (int)ProfiBusPNU.STATUSWORD1 << 16;    // the drive's length of PNU 968: 2 bytes
-        f.Drive[0x389, 0] = 2;
+        Drive[0x388, 0] = (int)ProfiBusPNU.STATUSWORD1 << 16;    // the drive's length of PNU 968: 2 bytes
+        Drive[0x389, 0] = 2;
         Assert.Equal(LogErrorCodes.OK, Core.EditTelegramStructure(telegram, Slot0, ProfiBusPNU.STATUSWORD1, 0));
     }
 
@@ -34,8 +30,8 @@ public class FieldbusTests : IDisposable
     public void SubscribedTelegramDataIsReadBySlot()
     {
         MapStatusWord(ProfiBusTelegramType.Receive0);
-        f.Drive.ReadTelegram = "E001F4";
-        f.Drive.SendTelegram = "F0";
+        Drive.ReadTelegram = "E001F4";
+        Drive.SendTelegram = "F0";
         TelegramPackage data = null;
         Core.TelegramDataSend += (_, p) => data = p;
         Core.SubscribeToTelegram();
@@ -46,13 +42,13 @@ public class FieldbusTests : IDisposable
     [Fact]
     public void FeedConstantsAndBusShutdownReachTheDrive()
     {
-        f.Drive[0x375, 0] = 0x10001;    // PROFICOMM on
-        f.Drive[0x355, 0] = 1;          // CANOPENCOMM on
+        Drive[0x375, 0] = 0x10001;    // PROFICOMM on
+        Drive[0x355, 0] = 1;          // CANOPENCOMM on
         Assert.Equal(LogErrorCodes.OK, Core.SetCANFeedConstant(2.5));
-        Assert.Equal(2.5, f.Drive[0x6092, 1] / (double)f.Drive[0x6092, 2]);
+        Assert.Equal(2.5, Drive[0x6092, 1] / (double)Drive[0x6092, 2]);
         Assert.Equal(LogErrorCodes.OK, Core.SetProfibusFeedConstant(12.5));
-        Assert.Equal(12.5, f.Drive[0x57, 4] / (double)f.Drive[0x58, 4]);
+        Assert.Equal(12.5, Drive[0x57, 4] / (double)Drive[0x58, 4]);
         Assert.Equal(LogErrorCodes.OK, Core.DeactivateAllBusSystems());
-        Assert.Equal((0x10000, 0), (f.Drive[0x375, 0], f.Drive[0x355, 0]));
+        Assert.Equal((0x10000, 0), (Drive[0x375, 0], Drive[0x355, 0]));
     }
 }

@@ -3,12 +3,10 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class FirmwareTests : IDisposable
+public class FirmwareTests : DriveFixture
 {
-    readonly DriveFixture f = new();
     readonly string file = Path.GetTempFileName();
-    ControllerCore Core => f.Core;
-    public void Dispose() { f.Dispose(); File.Delete(file); }
+    public override void Dispose() { base.Dispose(); File.Delete(file); }
 
     // An S-record: type, byte count, address and data, checksum (one's complement of the sum).
     static string Record(char type, string body)
@@ -30,6 +28,6 @@ public class FirmwareTests : IDisposable
         Core.FirmwareDownloadControl(-1);
         Assert.Equal(0, download.Result);
         Assert.InRange(Core.FirmwareDownloadControl(0), 11, 5000);
-        Assert.Equal(0, f.Drive.FirmwareRecords);
+        Assert.Equal(0, Drive.FirmwareRecords);
     }
 }

@@ -3,12 +3,8 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class MovementTests : IDisposable
+public class MovementTests : DriveFixture
 {
-    readonly DriveFixture f = new();
-    ControllerCore Core => f.Core;
-    public void Dispose() => f.Dispose();
-
     double Pos => Core.GetComObjectValue<double>(ComObjectType.POSACTUAL);
 
     [Fact]

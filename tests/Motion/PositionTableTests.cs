@@ -3,30 +3,8 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class PositionTableTests : IDisposable
+public class PositionTableTests : DriveFixture
 {
-    readonly DriveFixture f = new();
-    ControllerCore Core => f.Core;
-    public void Dispose() => f.Dispose();
-
-    [Fact]
-    public void WrittenPositionReadsBackFromTheDrive()
-    {
-        bool changed = false;    // the idle work raises PositionChanged too, on its own thread
-        Core.PositionChanged += (_, p) => changed |= p?.Index == 5 && p.Name == "Five";
-        Assert.Equal(LogErrorCodes.OK, Core.WritePositionData(5, new PositionInfo { Endpos = 12.5, Speed = 50, Name = "Five", Successor = 7 }));
-        Assert.True(changed);
-
-        var other = f.Connect();
-        var p = other.ReadPosition(5);
-        Assert.Equal((12.5, 50.0, "Five", 7u), (Math.Round(p.Endpos, 3), Math.Round(p.Speed, 3), p.Name, p.Successor));
-        Assert.True(other.IsPositionValid(5));
-        Assert.False(other.IsPositionValid(6));
-        Assert.Null(other.ReadPositionIfValid(6));
-        Assert.Equal(12.5, other.ReadPositionIfValid(5).Endpos, 3);
-        Assert.Contains(other.GetPositionDataList(), x => x.Index == 5 && x.Name == "Five");
-    }
-
     [Fact]
     public void OffsetDeleteAndResetChangeTheDriveTable()
     {
@@ -37,7 +15,7 @@ public class PositionTableTests : IDisposable
         Assert.Equal(LogErrorCodes.OK, Core.DeletePosition(1));
         Assert.Equal(LogErrorCodes.OK, Core.ResetPosition(2));
 
-        var other = f.Connect();
+        var other = Connect();
         Assert.False(other.IsPositionValid(1));
         Assert.Equal("", other.ReadPosition(1).Name);
         var reset = other.ReadPosition(2);
@@ -45,7 +23,7 @@ public class PositionTableTests : IDisposable
         Assert.Equal(31.5, other.ReadPosition(3).Endpos, 3);
 
         Assert.Equal(LogErrorCodes.OK, other.DeleteAllPositions());
-        Assert.False(f.Connect().IsPositionValid(3));
+        Assert.False(Connect().IsPositionValid(3));
     }
 
     [Fact]

@@ -3,12 +3,8 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class ReferenceTests : IDisposable
+public class ReferenceTests : DriveFixture
 {
-    readonly DriveFixture f = new();
-    ControllerCore Core => f.Core;
-    public void Dispose() => f.Dispose();
-
     bool Referenced => (Core.GetComObjectValue<uint>(ComObjectType.STATUSWORD) & (uint)StatusWord.ReferenceIsValid) != 0;
 
     [Theory]
@@ -19,7 +15,7 @@ public class ReferenceTests : IDisposable
     {
         Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(mode));
         Assert.Equal(MovementStatus.NORMALEND, Core.MovementStatus);
-        Assert.Equal(value, f.Drive[register, 0]);
+        Assert.Equal(value, Drive[register, 0]);
     }
 
     [Fact]
@@ -27,7 +23,7 @@ public class ReferenceTests : IDisposable
     {
         Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.EnableController));
         Assert.Equal(LogErrorCodes.OK, Core.StartReferencing(ReferenceDirection.NO_MOVEMENT));
-        Assert.Equal(34, f.Drive[0x23E, 0]);   // REFERENZMETHODE
+        Assert.Equal(34, Drive[0x23E, 0]);   // REFERENZMETHODE
         Assert.True(SpinWait.SpinUntil(() => Referenced, 2000));
     }
 
@@ -38,7 +34,7 @@ public class ReferenceTests : IDisposable
         Assert.Equal(LogErrorCodes.NoEncoderCommandIgnored, Core.SendEncoderCommand(EncoderCommand.SET_POSITION_OFFSET_AND_SAVE_PARAMETERS));
         Core.SetZeroPoint(10, ReferenceMethod.NegativeEndSwitchWithoutZeroPulse);
         Assert.True(Referenced);
-        Assert.Equal(17, f.Drive[0x23E, 0]);
+        Assert.Equal(17, Drive[0x23E, 0]);
         Assert.Equal(95.0, Core.GetComObjectValue<double>(ComObjectType.SWENDSWITCHMAXIMUMH), 3);
         Assert.Equal(-15.0, Core.GetComObjectValue<double>(ComObjectType.SWENDSWITCHMINIMUMH), 3);
     }

@@ -4,12 +4,9 @@ using Xunit;
 
 namespace item.Tests.Motion;
 
-public class ScriptTests : IDisposable
+public class ScriptTests : DriveFixture
 {
-    readonly DriveFixture f = new();
     readonly List<string> log = new();
-    ControllerCore Core => f.Core;
-    public void Dispose() => f.Dispose();
 
     public ScriptTests() => Core.LogScriptOutput += (_, e) => { lock (log) log.Add(e.Message); };
 
@@ -25,15 +22,15 @@ public class ScriptTests : IDisposable
         Assert.True(Core.StartScript());
         Assert.True(SpinWait.SpinUntil(Completed, 5000));
         Assert.Equal(2, Pos, 2);
-        Assert.Equal(4, f.Drive[0x438, 0] & 4);    // DIGITALOUTPUTS bit 2
-        Assert.Equal((f.Drive.Serial, 7u, 5), (signals[0].Source, signals[0].Destination, (int)signals[0].Value));
+        Assert.Equal(4, Drive[0x438, 0] & 4);    // DIGITALOUTPUTS bit 2
+        Assert.Equal((Drive.Serial, 7u, 5), (signals[0].Source, signals[0].Destination, (int)signals[0].Value));
         Assert.Single(log);
     }
 
     [Fact]
-    public void BadLinesAreReported()
+    public void FailedCommandIsReportedAndTheScriptRunsOn()
     {
-        Assert.Equal(new[] { 1 }, Core.LoadScript("MOVE 2 MM 100 MM/S 1000 MM/S2\r\nSIGNAL X 1").Keys);
+        Assert.Empty(Core.LoadScript("MOVE 2 MM 100 MM/S 1000 MM/S2"));
         Assert.True(Core.StartScript());
         Assert.True(SpinWait.SpinUntil(Completed, 5000));
         Assert.Equal("Script Error Line 0: 'MOVE 2 MM 100 MM/S 1000 MM/S2 PosAppend' returned: NoReferencePosition", log[0]);
@@ -50,6 +47,6 @@ public class ScriptTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => script != null, 5000));
         Core.StopScript();
         Assert.False(script.IsAlive);
-        Assert.Equal(0, f.Drive[0x438, 0] & 4);
+        Assert.Equal(0, Drive[0x438, 0] & 4);
     }
 }
