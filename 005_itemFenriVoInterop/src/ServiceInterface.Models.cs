@@ -346,7 +346,7 @@ public partial class ServiceInterface
             ToleranceTime = WrapDoubleArray(POSITIONPOINTER, POSITIONTOLERANZZEIT, SpecialPositions),
             ZeroPulseDistance = WrapDouble(NULLIMPULSDISTANCE),
             ZeroPulseMinimumDistance = WrapDouble(NULLIMPULSMINDISTANCE), ReferenceMethod = WrapInt(REFERENZMETHODE),
-            ReferenceSwitchType = WrapUInt(HWREFSWITCH),
+            ReferenceSwitchType = WrapUInt(IOHCONTROLBITS),
             ThresholdActive = WrapUIntArray(POSITIONPOINTER, POSITIONCONTROLWORD2, SpecialPositions),
             ConfigWord224 = WrapUInt(CONFIGWORD224),
             EncoderStatus = WrapUInt(RESOLVER_ENCODERSTATUS), Movement = _movement, TotalDistance = WrapDouble(TOTALDISTANCE),

@@ -64,7 +64,14 @@ public class ServiceJobsTests : IDisposable
     [Fact]
     public async Task ReferenceDriveMakesReferenceValid()
     {
+        _drive[(int)ComObjectType.IOHCONTROLBITS, 0] = 4;
         var service = await Connected();
+        var switchPosition = _drive[(int)ComObjectType.HWREFSWITCH, 0];
+        var switchType = service.GetReferenceDrive().ReferenceSwitchType;
+        WaitFor(() => switchType.Value == 4);
+        switchType.Values[3] = true;   // the page's "Opener"
+        WaitFor(() => _drive[(int)ComObjectType.IOHCONTROLBITS, 0] == 12);
+        Assert.Equal(switchPosition, _drive[(int)ComObjectType.HWREFSWITCH, 0]);
         await service.EnableController();
 
         Assert.Equal(LogErrorCodes.OK, await service.SendMovementCommand(MovementMode.StartReferencingProcess, 0, 0, 0, true));

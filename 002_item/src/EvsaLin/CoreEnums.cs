@@ -26,9 +26,9 @@ public enum MovementMode
 {
     NormalStop,
     NotAus,
+    CalibrateMotor,
     MoveToWaypoint,
     MoveToPosition,
-    CalibrateMotor,
     CalibrateAngleEncoder,
     CalibrateMotorVoltage,
     CalibrateExtents,
