@@ -382,7 +382,7 @@ namespace item.ControllerCore
           bool hasNewError = false;
           List<string> errors = null;
 
-          if (mainErrors1 > 0 || mainErrors2 > 0 || mainErrors3 > 0)
+          if (mainErrors1 != 0 || mainErrors2 != 0 || mainErrors3 != 0)
           {
               errors = new List<string>();
 
@@ -894,7 +894,7 @@ namespace item.ControllerCore
 
           //Check if new
           if ((ComStatus == ComStatus.CONNECTED && ConnectInfo.ConnectMethod != ConnectMethod) ||
-                ConnectInfo.ConnectMethod != ComDeviceType.NONE ||
+                ConnectInfo.ConnectMethod == ComDeviceType.NONE ||
                 (ConnectInfo.ConnectMethod == ComDeviceType.UDP && (ConnectInfo.IP != UDP_IPAddress || ConnectInfo.Port != UDP_Port)) ||
                 (ConnectInfo.ConnectMethod == ComDeviceType.RS232 && ConnectInfo.COMPort != COMPort) ||
                 (ConnectInfo.ConnectMethod == ComDeviceType.USB && ConnectInfo.USBIndex != USBIndex) ||
