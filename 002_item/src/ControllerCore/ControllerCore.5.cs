@@ -501,7 +501,7 @@ namespace item.ControllerCore
         public bool IsDinEnabled(int din)
         {
             uint? DIN = Get(ComObjectType.DIGITALINPUTS)?.GetValue<uint>();
-            return (((uint)DIN >> 1) & (1 << din)) != 0;
+            return DIN.HasValue && (((uint)DIN >> 1) & (1 << din)) != 0;
         }
 
 
@@ -658,7 +658,7 @@ namespace item.ControllerCore
             TechModuleType Tech2 = (TechModuleType)(int)GetComObjectValue<uint>(ComObjectType.TYPTECHMODUL2);
             string Tech2Serial = ReadASCIIObject(ComObjectType.TM2SERIALNRHI);
 
-            ModuleData TempFsm = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains("- " + Fsm.ToString().ToUpper()));
+            ModuleData TempFsm = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains("- " + Fsm.ToString().ToUpper()))?.Clone();
             if (TempFsm != null)
             {
                 TempFsm.Slot = ModuleSlot.FSM;
@@ -666,7 +666,7 @@ namespace item.ControllerCore
                 Temp.Add(TempFsm);
             }
 
-            ModuleData TempTech1 = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains(Tech1.ToString().ToUpper()));
+            ModuleData TempTech1 = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains(Tech1.ToString().ToUpper()))?.Clone();
             if (TempTech1 != null)
             {
                 TempTech1.Slot = ModuleSlot.Tech1;
@@ -674,7 +674,7 @@ namespace item.ControllerCore
                 Temp.Add(TempTech1);
             }
 
-            ModuleData TempTech2 = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains(Tech2.ToString().ToUpper()));
+            ModuleData TempTech2 = obraVels.ModuleList.Find(x => x.Name.ToUpper().Contains(Tech2.ToString().ToUpper()))?.Clone();
             if (TempTech2 != null)
             {
                 TempTech2.Slot = ModuleSlot.Tech2;
