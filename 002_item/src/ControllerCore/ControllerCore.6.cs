@@ -119,12 +119,13 @@ namespace item.ControllerCore
         {
             lock (DetectionLocker)
             {
+                ControllerCoreMode OldMode = ServiceMode;
                 try
                 {
                     // Always disconnect!
                     Disconnect();
                     // Switch to only watch mode...
-                    ControllerCoreMode OldMode = ServiceMode; ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
+                    OldMode = ServiceMode; ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     // Detect USB FIRST this is the best performing one...
                     {
                         ConnectionInfo cf = FindILMUDevice_USB(Serial);
@@ -148,7 +149,7 @@ namespace item.ControllerCore
                     ServiceMode = OldMode;
                     return ci;
                 }
-                catch (Exception) { /* absorb a pending connection request */ }
+                catch (Exception) { /* absorb a pending connection request */ ServiceMode = OldMode; }
             }
             return null;
         }
@@ -168,13 +169,14 @@ namespace item.ControllerCore
         {
             lock (DetectionLocker)
             {
+                ControllerCoreMode OldMode = ServiceMode;
                 try
                 {
                     bool ret = false;
                     // Always disconnect!
                     Disconnect();
                     // Switch to only watch mode...
-                    ControllerCoreMode OldMode = ServiceMode; ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
+                    OldMode = ServiceMode; ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     ConnectionURL URI = ConnectionURL.Parse(URL);
                     {
                         Connection.SetRS232Port(URI.COMPort);
@@ -186,7 +188,7 @@ namespace item.ControllerCore
                     ServiceMode = OldMode;
                     return ret;
                 }
-                catch (Exception) { /* absorb a pending connection request */ }
+                catch (Exception) { /* absorb a pending connection request */ ServiceMode = OldMode; }
             }
             return false;
         }
@@ -594,7 +596,7 @@ namespace item.ControllerCore
                 Result = SendMovementStopToController();
             }
             // Then check if the controller is enabled...
-            if (Movement != MovementMode.NormalStop)
+            if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
                 // We read the statusword direct, to check for anything else first...
                 UInt32 StatusWord = GetComObjectValue<UInt32>(ComObjectType.STATUSWORD);
@@ -660,6 +662,7 @@ namespace item.ControllerCore
                         ExecuteAndMergeError(ref Result, WaitForIdentStartAndEnd(2 * 60 * 1000));
                         LogEvent("Switching Movement: " + MovementMode.ToString() +
                             " -> " + item.ControllerCore.MovementMode.NormalStop.ToString(), 47);
+                        MovementMode = item.ControllerCore.MovementMode.NormalStop;
                         // Refresh all of the following parameters...
                         ReadComObjectFromController_Internal(
                             ComObjectType.IDENTSTATUS);
@@ -840,7 +843,8 @@ namespace item.ControllerCore
                     MovementMode.ToString() + " -> " + Movement.ToString(), 
                     47);
             MovementMode = Movement;
-            if (Movement != item.ControllerCore.MovementMode.NormalStop)
+            if (Movement != item.ControllerCore.MovementMode.NormalStop &&
+                    Movement != item.ControllerCore.MovementMode.NotAus)
             {
                 // Set the movement status...
                 MovementStatus = MovementStatus.STARTED;
