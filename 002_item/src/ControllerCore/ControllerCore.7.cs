@@ -348,6 +348,8 @@ namespace item.ControllerCore
             else
                 str = CachedTelegramStructure[type];
 
+            if (str == null)
+                return new TelegramStructure() { TelegramType = type };
             str.DataString = Data;
             int startIDX = 2;
             try
@@ -377,7 +379,7 @@ namespace item.ControllerCore
             }
             catch (Exception)
             {
-
+                return new TelegramStructure() { TelegramType = type };
             }
             return str;
         }
