@@ -131,7 +131,7 @@ namespace item.ControllerCore
             if (Error == 1)
             {
                 Object.ClearFlag(ComStatusFlags.MAXNOTREADABLE);
-                found = found && true;
+                found = true;
             }
             else if (Error == 0)
             {
@@ -705,7 +705,7 @@ namespace item.ControllerCore
         private string ReadProfinetDevicename(ComObjectType pointerId, ComObjectType dataId)
         {
             int maxIndex = (int)ReadComObjectFromController_Internal(pointerId).MaxValue;
-            int[] data = new int[Math.Max(maxIndex, 60)];
+            int[] data = new int[Math.Min(maxIndex, 60)];
             for (int i = 0; i < data.Length; i++)
             {
                 data[i] = GetComObjectValue<int>(pointerId, i, dataId);
