@@ -61,7 +61,11 @@ namespace item.ControllerCore
 
         private LogErrorCodes Movement_AnfahrenStart(bool ForceMode)
         {
-            DrehmomentPrepare(ForceMode);
+            LogErrorCodes prepareResult = DrehmomentPrepare(ForceMode);
+            if (prepareResult != LogErrorCodes.OK)
+            {
+                return prepareResult;
+            }
             Drehmoment = 0;
             Anfahrmoment = 0;
             AnfahrmomentTimer = 5; //Little time to make the motor move, around 50ms
@@ -75,7 +79,11 @@ namespace item.ControllerCore
 
         private LogErrorCodes Movement_DrehmomentStart(bool ForceMode)
         {
-            DrehmomentPrepare(ForceMode);
+            LogErrorCodes prepareResult = DrehmomentPrepare(ForceMode);
+            if (prepareResult != LogErrorCodes.OK)
+            {
+                return prepareResult;
+            }
             LogErrorCodes ret = WriteComObject(ComObjectType.DREHMOMENTSOLLWERT, SollDrehmoment);
 
             RaiseComObjectChangedEvent(ComObjectType.DREHMOMENTSOLLWERT);
@@ -284,6 +292,7 @@ namespace item.ControllerCore
                 int SuccessCounter = 0;
                 bool refPosPositiveHWActivated = false;
                 double CurrentSpeed;
+                bool messfahrtCompleted = false;
                 #endregion Variable creation
 
                 while (MessfahrtState != MessfahrtStep.None && !AbortMessfahrt)
@@ -362,6 +371,7 @@ namespace item.ControllerCore
                                 }
                                 else
                                 {
+                                    MessfahrtState = MessfahrtStep.None;
                                     return LogErrorCodes.MovementFailed_WrongMode;
                                 }
                                 WaitForOperatingModeToggle(500, BetriebsArt.Positioning);
@@ -624,6 +634,7 @@ namespace item.ControllerCore
                                     WriteComObject(ComObjectType.SWENDSWITCHMAXIMUMH, ScaleEnd - refPositiveDistance + 5);
                                     WriteComObject(ComObjectType.REFSUCHBEREICHH, AvgSollPos + 100);
                                     SendEncoderCommand(EncoderCommand.SET_POSITION_OFFSET_AND_SAVE_PARAMETERS);
+                                    messfahrtCompleted = true;
                                     MessfahrtStop(MovementStatus.NORMALEND);
                                     TotalTimer = DateTime.UtcNow; //We will be a little off because the real start is also in the function doing it, but meh.
                                     LogEvent($"DoMessfahrt - Completed with {CurrentErrorCodes.Count} errors.", 0, LogType.FILE_MAIN);
@@ -656,7 +667,7 @@ namespace item.ControllerCore
                 }
                 WriteComObject(ComObjectType.VERGLEICHSSCHLEPPFEHLERFILTERZEIT, OldDampingTime);
                 SetClearanceSelector((ReglerFreigabeSelector)ReglerFreigabe);
-                return LogErrorCodes.OK;
+                return messfahrtCompleted ? LogErrorCodes.OK : LogErrorCodes.MovementAbortedForError;
             }
             catch (Exception ex)
             {
@@ -765,12 +776,31 @@ namespace item.ControllerCore
             WriteComObject(ComObjectType.POSDIVISOR, Denominator);
 
             //Calculate for speed 60 times as much numerator
-            Numerator *= 60;
+            long SpeedNumerator = (long)Numerator * 60;
+            if (SpeedNumerator > int.MaxValue)
+            {
+                //Reduce the fraction so the numerator stays in range
+                long Divisor = GreatestCommonDivisor(SpeedNumerator, Denominator);
+                SpeedNumerator /= Divisor;
+                Denominator = (int)(Denominator / Divisor);
+            }
+            Numerator = (int)SpeedNumerator;
 
             WriteComObject(ComObjectType.SPEEDNUMERATOR, Numerator);
             WriteComObject(ComObjectType.SPEEDDIVISOR, Denominator);
             WriteComObject(ComObjectType.ACCELNUMERATOR, Numerator);
             WriteComObject(ComObjectType.ACCELDIVISOR, Denominator);
+        }
+
+        private static long GreatestCommonDivisor(long a, long b)
+        {
+            while (b != 0)
+            {
+                long t = a % b;
+                a = b;
+                b = t;
+            }
+            return a;
         }
 
         internal void CalculateTotalFeedConstant()
