@@ -170,7 +170,7 @@ namespace item.ControllerCore
                             return this.ComDevice;
                         }
                     }
-                    this.SerialConnection.Close();
+                    this.SerialConnection?.Close();
                 }
 
                 #endregion comPort handling
@@ -318,16 +318,16 @@ namespace item.ControllerCore
             lock (WriteReadLocker)
             {
                 if (_ComDevice != ComDeviceType.RS232)
-                    this.SerialConnection.Close();
+                    this.SerialConnection?.Close();
 
                 if (_ComDevice != ComDeviceType.UDP)
-                    this.UDPConnection.Close();
+                    this.UDPConnection?.Close();
 
                 if (_ComDevice != ComDeviceType.UDPRemote)
-                    this.UDPRemoteConnection.Close();
+                    this.UDPRemoteConnection?.Close();
 
                 if (_ComDevice != ComDeviceType.USB)
-                    this.USBConnection.Close();
+                    this.USBConnection?.Close();
             }
 
             this.ComDevice = _ComDevice;
@@ -664,7 +664,7 @@ namespace item.ControllerCore
                 if (res == -2)
                     res = GetFlashError();
 
-                if (res > 0)
+                if (res != 0)
                     return res;
                 else
                     return 0;
