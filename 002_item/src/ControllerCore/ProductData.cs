@@ -45,6 +45,10 @@ namespace item.Products
 					reader.Read();
 					reader.MoveToContent();
 				}
+				else
+				{
+					reader.Skip();
+				}
 			}
 
 			// Check for end element and move to next node.
@@ -131,13 +135,17 @@ namespace item.Products
 				if(reader.HasAttributes == true)
 				{
 					int index = int.Parse(reader.GetAttribute("Index"));
-					int rr = int.Parse(reader.GetAttribute("Resistance"));
-					int tt = int.Parse(reader.GetAttribute("Temperature"));
+					double rr = double.Parse(reader.GetAttribute("Resistance"));
+					double tt = double.Parse(reader.GetAttribute("Temperature"));
 
 					Add(index, new TempCurvePoint { CurveResistance = rr, CurveTemperature = tt });
 
 					reader.Read();
 					reader.MoveToContent();
+				}
+				else
+				{
+					reader.Skip();
 				}
 			}
 
@@ -166,9 +174,11 @@ namespace item.Products
 		{
 			T dst = new T()
 			{
-				ProductNumbers = ProductNumbers,
+				ProductNumbers = new ProductNumberTable(),
 				Name = Name,
 			};
+
+			dst.ProductNumbers.AddRange(ProductNumbers);
 
 			foreach (var x in Translations)
 				dst.Translations.Add(x.Key, x.Value);
@@ -235,6 +245,7 @@ namespace item.Products
 			dst.DrehzahlgrenzeNegativ = this.DrehzahlgrenzeNegativ;
 			dst.Durchdrehschutz = this.Durchdrehschutz;
 			dst.CalculatedMaximumCurrent_A = this.CalculatedMaximumCurrent_A;
+			dst.CalculatedNominalCurrent_A = this.CalculatedNominalCurrent_A;
 			return dst;
 		}
 
@@ -473,7 +484,11 @@ namespace item.Products
 			using (StreamWriter wr = new StreamWriter((filename)))
 			{
 				serializer.Serialize(wr, this);
-				return wr.ToString();
+			}
+			using (StringWriter sw = new StringWriter())
+			{
+				serializer.Serialize(sw, this);
+				return sw.ToString();
 			}
 		}
 
