@@ -40,7 +40,7 @@ namespace item.ControllerCore
                 this.IPAddr = IPAddress.Parse(IPAddr);
                 this.Port = _Port;
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
 
