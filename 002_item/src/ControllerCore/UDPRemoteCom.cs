@@ -38,7 +38,7 @@ namespace item.ControllerCore
             OnLogMessage?.Invoke(this, args);
         }
 
-        public bool Connected { get { return tcpClient.IsConnected; } }
+        public bool Connected { get { return tcpClient != null && tcpClient.IsConnected; } }
 
         public UDPRemoteCom()
         {
@@ -132,7 +132,6 @@ namespace item.ControllerCore
             {
                 tcpClient.Events.Disconnected += Events_Disconnected;
                 tcpClient.Events.DataReceived += Events_DataReceived;
-                tcpClient.Events.Disconnected += Events_Disconnected;
                 tcpClient.Logger = TcpClient_OnLogMessage;
             }
         }
@@ -280,7 +279,11 @@ namespace item.ControllerCore
                     if (IsEncrypted == true)
                     {
                         try { string ret = Encoding.ASCII.GetString(Encryptor.DeobfuscateDataStream(Data, ByteToken)); return ret; }
-                        catch { return null; }
+                        catch (Exception ex)
+                        {
+                            LogEvent("[ILMU LAB] Decryption of received data failed: " + ex.Message, 22, LogType.Error, ex);
+                            return null;
+                        }
                     }
                     else { return Encoding.ASCII.GetString(Data); }
                 }
