@@ -479,9 +479,9 @@ namespace item.EvsaLin
                         break;
 
                     default:
-                        // Convert.ToInt32 rounds to the nearest integer and throws on overflow,
-                        // unlike the truncating casts in the other cases.
-                        Result = (int)Convert.ToInt32(Value * 10000);
+                        // Convert.ToInt32 rounds to the nearest integer, unlike the truncating
+                        // casts in the other cases; values beyond the int range saturate.
+                        Result = (int)Convert.ToInt32(Math.Max(int.MinValue, Math.Min(int.MaxValue, Value * 10000)));
                         break;
 
 
@@ -1591,9 +1591,8 @@ namespace item.EvsaLin
                     string strKey = reader.GetAttribute("ID");
                     string strValue = reader.GetAttribute("Value");
 
-                    // ID is read as a number here, whereas WriteXml writes the enum name, so a
-                    // file written by WriteXml makes int.Parse throw.
-                    ID = (ComObjectType)int.Parse(strKey);
+                    // ID is accepted either as the enum name written by WriteXml or as a number.
+                    ID = (ComObjectType)Enum.Parse(typeof(ComObjectType), strKey);
 
                     switch (strFrom.ToLower())
                     {
