@@ -15,10 +15,11 @@ namespace item.EvsaLin
     /// Loads a version 2 project file into the connected controller. Each flag selects a section;
     /// all three false only updates the project name and comment and then clears errors and saves.
     /// Updating is paused for the whole run and resumed even if a step throws, because every
-    /// exception is swallowed.
+    /// exception is caught and logged; the caller then gets IMD_IMS_Read_BadFormat.
     /// </summary>
-    private void ProcessIMDv2Data(IMDFile_V2 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
+    private LogErrorCodes ProcessIMDv2Data(IMDFile_V2 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
     {
+      LogErrorCodes ret = LogErrorCodes.OK;
       PauseUpdating();
 
       try
@@ -183,11 +184,14 @@ namespace item.EvsaLin
           SendDeviceCommandToController(IlmuCmd.DeviceReset);
         }
       }
-      catch (Exception)
+      catch (Exception Ex)
       {
+        LogEvent("Exception while loading project file; remaining steps were skipped", 9, LogType.FATAL_ERROR, Ex);
+        ret = LogErrorCodes.IMD_IMS_Read_BadFormat;
       }
 
       ResumeUpdating();
+      return ret;
     }
     #endregion
 

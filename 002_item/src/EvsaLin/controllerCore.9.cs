@@ -579,7 +579,7 @@ namespace item.EvsaLin
 					{
 						BeforeConfigurationLoad?.Invoke(this, Doc);
 
-						ProcessIMDv2Data(Doc, ProductInfo, ControllerSettings, Positions);
+						ret = ProcessIMDv2Data(Doc, ProductInfo, ControllerSettings, Positions);
 					}
 				}
 			}
