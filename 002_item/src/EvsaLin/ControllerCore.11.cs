@@ -672,10 +672,10 @@ namespace item.EvsaLin
             bool ret = false;
 
             // Both limits start as not readable and are cleared only when their read succeeds.
-            // Unread limits keep the full int range as defaults.
+            // An unread min keeps the object's own min, an unread max the full int range.
             Object.SetFlag(ComStatusFlags.MINNOTREADABLE);
             Object.SetFlag(ComStatusFlags.MAXNOTREADABLE);
-            int min = int.MinValue;
+            int min = Object.iMinValue;
             int max = int.MaxValue;
 
             int returnvalue = Connection.ReadComObjectFromController(Object.RegisterType, 'N', Object.Index, Object.SubIndex, ref min);
@@ -706,7 +706,7 @@ namespace item.EvsaLin
             if (returnvalue == 1)
             {
                 Object.ClearFlag(ComStatusFlags.MAXNOTREADABLE);
-                ret = ret && true;
+                ret = true;
             }
             else if (returnvalue == 0)
             {
