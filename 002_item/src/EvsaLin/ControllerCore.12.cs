@@ -368,7 +368,7 @@ namespace item.EvsaLin
 
         private string ReadProfinetDevicename(ComObjectType pointerId, ComObjectType dataId)
         {
-            int[] data = new int[Math.Max((int)ReadComObjectFromController_Internal(pointerId).MaxValue, 60)]; // max. profinet_device name length is 60
+            int[] data = new int[Math.Min((uint)ReadComObjectFromController_Internal(pointerId).iMaxValue, 60)]; // max. profinet_device name length is 60
             for (int i = 0; i < data.Length; i++)
             {
                 data[i] = this.GetComObjectValue<int>(pointerId, i, dataId);
