@@ -165,9 +165,9 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
                                     else
                                     {
                                         // This returns without restoring the filter time or
-                                        // clearance selector. MessfahrtState is left at
-                                        // Preparation, so the next call is refused with
-                                        // MessfahrtAlreadyStarted.
+                                        // clearance selector. MessfahrtState is reset to
+                                        // None, so a later call can start again.
+                                        MessfahrtState = MessfahrtStep.None;
                                         return LogErrorCodes.MovementFailed_WrongMode;
                                     }
                                     WaitForOperatingModeToggle(ControllerCore.TRANSMISSION_TIMEOUT, BetriebsArt.Positioning);
