@@ -451,9 +451,9 @@ namespace item.EvsaLin
             int ErrorBits_65_96 = GetComObjectValue<int>(ComObjectType.ERRORS_MAIN_65_96);
             bool NewError = false;
             List<string> NewErrors = null;
-            // The > 0 tests treat a word with bit 31 set as negative, so such a word alone counts
-            // as no error.
-            if ((ErrorBits_1_32 > 0) || (ErrorBits_33_64 > 0) || (ErrorBits_65_96 > 0))
+            // The != 0 tests also count a word with bit 31 set, which is negative as an int, as
+            // an error.
+            if ((ErrorBits_1_32 != 0) || (ErrorBits_33_64 != 0) || (ErrorBits_65_96 != 0))
             {
                 NewErrors = new List<string>();
                 for (int i = 0; i < 32; i++)
