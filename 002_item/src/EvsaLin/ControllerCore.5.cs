@@ -44,10 +44,9 @@ namespace item.EvsaLin
             {
                 dt = (DateTime.UtcNow - starttime).TotalMilliseconds;
 
-                // A move that is already at the target counts as done right away. The absolute
-                // value of the actual position is compared against Endpos within 0.01, so a target
-                // of 100 also matches a position of -100.
-                if (Math.Abs(Math.Abs(this.ReadComObjectFromController_Internal(ComObjectType.POSACTUAL).GetValue<double>(-1)) - Endpos) < 0.01)
+                // A move that is already at the target counts as done right away. The actual
+                // position is compared against Endpos within 0.01.
+                if (Math.Abs(this.ReadComObjectFromController_Internal(ComObjectType.POSACTUAL).GetValue<double>(-1) - Endpos) < 0.01)
                 {
                     startok = true;
                     break;
@@ -148,13 +147,15 @@ namespace item.EvsaLin
             {
                 return null;
             }
+            ControllerCoreMode? restoreMode = null;
             try
             {
                 // The current link is dropped and the mode is forced to read-only while probing.
-                // If a probe throws, the earlier ServiceMode is not restored, because it is only
-                // set back on the success path.
+                // If a probe throws, the earlier ServiceMode is still restored before the lock is
+                // released.
                 Disconnect();
                 ControllerCoreMode sm = this.ServiceMode;
+                restoreMode = sm;
                 this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
                 // USB results are added first, then serial, then UDP, all into the same dictionary
@@ -169,6 +170,7 @@ namespace item.EvsaLin
             }
             finally
             {
+                if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
                 Monitor.Exit(DetectionLocker);
             }
         }
@@ -224,11 +226,13 @@ namespace item.EvsaLin
             // exception is swallowed and gives null.
             lock (DetectionLocker)
             {
+                ControllerCoreMode? restoreMode = null;
                 try
                 {
                     this.Disconnect();
                     ConnectionInfo usb = null;
                     ControllerCoreMode sm = this.ServiceMode;
+                    restoreMode = sm;
                     this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     // The search goes USB, then serial, then UDP, and stops at the first transport
                     // that finds the serial.
@@ -253,6 +257,7 @@ namespace item.EvsaLin
                 }
                 catch (Exception)
                 {
+                    if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
                 }
             }
             return null;
@@ -273,11 +278,13 @@ namespace item.EvsaLin
         {
             lock (DetectionLocker)
             {
+                ControllerCoreMode? restoreMode = null;
                 try
                 {
                     bool exists = false;
                     this.Disconnect();
                     ControllerCoreMode sm = this.ServiceMode;
+                    restoreMode = sm;
                     this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     ConnectionURL url = ConnectionURL.Parse(URL);
                     this.Connection.SetRS232Port(url.COMPort);
@@ -294,6 +301,7 @@ namespace item.EvsaLin
                 }
                 catch (Exception)
                 {
+                    if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
                 }
             }
             return false;
