@@ -46,9 +46,9 @@ namespace item.EvsaLin
             }
 
             #region Check controller status
-            // A normal stop skips every precondition check, so it can still be sent while the
-            // controller reports errors, has no reference or is not enabled.
-            if (Movement != MovementMode.NormalStop)
+            // A normal or emergency stop skips every precondition check, so it can still be sent
+            // while the controller reports errors, has no reference or is not enabled.
+            if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
                 // The status word is read once here and used for both the reference bit and the
                 // enable bit below, so both checks see the same snapshot.
@@ -128,9 +128,9 @@ namespace item.EvsaLin
                     // later OK result overwrite it.
                     ExecuteAndMergeError(ref Ret, WaitForIdentStartAndEnd(TimeoutMS: 120000));
 
-                    // This logs a switch to NormalStop but MovementMode is not changed here, so it
-                    // still reads CalibrateMotor after the method returns.
+                    // The mode is switched back to NormalStop once identification has ended.
                     LogEvent("Switching Movement: " + MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, LogType.NORMAL);
+                    MovementMode = MovementMode.NormalStop;
 
                     // The control loop parameters found during identification are read back so the
                     // local values match the controller.
@@ -310,7 +310,7 @@ namespace item.EvsaLin
             // MovementActive.
             LogEvent("Switching Movement: " + MovementMode.ToString() + " -> " + Movement.ToString(), 47, LogType.NORMAL);
             MovementMode = Movement;
-            if (Movement != MovementMode.NormalStop)
+            if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
                 MovementStatus = MovementStatus.STARTED;
 
