@@ -34,6 +34,10 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
         {
             result = CachedTelegramStructure[type];
         }
+        if (result == null)
+        {
+            return null;
+        }
 
         // The cached instance itself is changed here, so every holder of a structure returned
         // earlier for this type sees the new DataString and Values.
