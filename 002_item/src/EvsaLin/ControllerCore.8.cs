@@ -333,7 +333,7 @@ namespace item.EvsaLin
             {
                 lock (PointerAccessLocker)
                 {
-                    OffsetPositionPosition(positionIndex, Offset);
+                    ExecuteAndMergeError(ref Error, OffsetPositionPosition(positionIndex, Offset));
                 }
                 // Progress as a whole percent clamped to 0..100; with 256 entries, index 127 gives
                 // 50.
@@ -341,7 +341,7 @@ namespace item.EvsaLin
             }
 
             // persist on controller
-            SendDeviceCommandToController(IlmuCmd.SaveData);
+            ExecuteAndMergeError(ref Error, SendDeviceCommandToController(IlmuCmd.SaveData));
             return Error;
         }
 
