@@ -183,7 +183,7 @@ namespace item.EvsaLin
 
                     // Release the serial port before falling through to UDP so that a port opened
                     // by a failed probe is not left held.
-                    SerialConnection.Close();
+                    SerialConnection?.Close();
                 }
 
 
@@ -342,10 +342,10 @@ namespace item.EvsaLin
         {
             lock (WriteReadLocker)
             {
-                if (_ComDevice != ComDeviceType.RS232) SerialConnection.Close();
-                if (_ComDevice != ComDeviceType.UDP) UDPConnection.Close();
-                if (_ComDevice != ComDeviceType.UDPRemote) UDPRemoteConnection.Close();
-                if (_ComDevice != ComDeviceType.USB) USBConnection.Close();
+                if (_ComDevice != ComDeviceType.RS232) SerialConnection?.Close();
+                if (_ComDevice != ComDeviceType.UDP) UDPConnection?.Close();
+                if (_ComDevice != ComDeviceType.UDPRemote) UDPRemoteConnection?.Close();
+                if (_ComDevice != ComDeviceType.USB) USBConnection?.Close();
             }
 
             ComDevice = _ComDevice;
@@ -669,9 +669,8 @@ namespace item.EvsaLin
                 if (Result == -2)
                     Result = GetFlashError();
 
-                // Negative codes (unrecognised reply, -1) are reported as success 0; only positive
-                // error codes are passed on.
-                if (Result > 0) return Result;
+                // Negative codes (unrecognised reply or flash error, -1) are passed on as well.
+                if (Result != 0) return Result;
 
                 return 0;
             }
