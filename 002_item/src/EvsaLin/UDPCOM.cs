@@ -47,6 +47,9 @@ namespace item.EvsaLin
             }
             catch (Exception)
             {
+                // A malformed address clears the target, so connecting fails instead of reaching
+                // the old one.
+                this.IPAddr = null;
             }
         }
 
