@@ -32,7 +32,7 @@ namespace item.EvsaLin
         {
             get
             {
-                return tcpClient.IsConnected;
+                return tcpClient != null && tcpClient.IsConnected;
             }
         }
         // Default IP.
@@ -118,7 +118,6 @@ namespace item.EvsaLin
                 // set events handler
                 tcpClient.Events.Disconnected += Events_Disconnected;
                 tcpClient.Events.DataReceived += Events_DataReceived;
-                tcpClient.Events.Disconnected += Events_Disconnected;
                 // let simple TCP use my logger
                 tcpClient.Logger = TcpClient_OnLogMessage;
             }
