@@ -211,11 +211,14 @@ namespace item.EvsaLin
                 // The whole 64-byte buffer is decoded and then cut at the first NUL, because the
                 // read callback writes a terminator only when the packet is shorter than the
                 // buffer.
-                data = System.Text.Encoding.ASCII.GetString(receiveBuf);
-                int end = data.IndexOf('\0');
-                if (end >= 0)
-                    data = data.Substring(0, end);
-                return receivecnt;
+                lock (receiveBuf)
+                {
+                    data = System.Text.Encoding.ASCII.GetString(receiveBuf);
+                    int end = data.IndexOf('\0');
+                    if (end >= 0)
+                        data = data.Substring(0, end);
+                    return receivecnt;
+                }
             }
             else
                 return 0;
@@ -233,16 +236,19 @@ namespace item.EvsaLin
 
             if (lStatus == 0)
             {
-                for (int lIdx = 0; lIdx < bSize; ++lIdx)
+                lock (receiveBuf)
                 {
-                    receiveBuf[lIdx] = (byte)buf.GetValue(lIdx);
-                }
-                // A full 64-byte packet has no room for a terminator, so ReadFromUSBPort then
-                // returns all 64 bytes.
-                if (bSize < receiveBuf.Length)
-                    receiveBuf[bSize] = 0;
+                    for (int lIdx = 0; lIdx < bSize; ++lIdx)
+                    {
+                        receiveBuf[lIdx] = (byte)buf.GetValue(lIdx);
+                    }
+                    // A full 64-byte packet has no room for a terminator, so ReadFromUSBPort then
+                    // returns all 64 bytes.
+                    if (bSize < receiveBuf.Length)
+                        receiveBuf[bSize] = 0;
 
-                receivecnt = bSize;
+                    receivecnt = bSize;
+                }
                 receiveEvent.Set();
             }
         }
@@ -254,15 +260,19 @@ namespace item.EvsaLin
             {
                 // The driver lines are read from pnputil's /enum-drivers output; any failure
                 // leaves DriverInfo empty.
-                Process process = Process.Start(new ProcessStartInfo()
+                string pnpUtilOutput;
+                using (Process process = Process.Start(new ProcessStartInfo()
                 {
                     FileName = @"C:\Windows\System32\pnputil.exe",
                     Arguments = "/enum-drivers",
                     UseShellExecute = false,
                     CreateNoWindow = true,
                     RedirectStandardOutput = true
-                });
-                string pnpUtilOutput = process.StandardOutput.ReadToEnd();
+                }))
+                {
+                    pnpUtilOutput = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
                 var stringList = USB_DRIVER_NAMES.Select(x => ParseDriverInfo(pnpUtilOutput, x)).Where(x => !string.IsNullOrEmpty(x)).ToList();
                 if (stringList.Count > 0)
                     DriverInfo = string.Join("\r\n", stringList);
