@@ -47,7 +47,9 @@ namespace item.EvsaLin
 			{
 				if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
 
-				pos.Endpos = ReadComObjectFromController_Internal(ComObjectType.POSITIONENDH).GetValue<double>();
+				var endposObj = ReadComObjectFromController_Internal(ComObjectType.POSITIONENDH);
+				if (endposObj == null) return null;
+				pos.Endpos = endposObj.GetValue<double>();
 				// The endpos timestamp is refreshed even when the value turns out to be 0, so
 				// IsPositionValid can answer from cache for the next interval.
 				pos.LastReadEndpos = DateTime.UtcNow;
@@ -436,7 +438,7 @@ namespace item.EvsaLin
 		}
 		public ComObjectValue GetComObject(ComObjectType ObjectType)
 		{
-			return ReadComObjectFromController_Internal(ObjectType).Clone();
+			return ReadComObjectFromController_Internal(ObjectType)?.Clone();
 		}
 
 		#region Subscriptions
@@ -466,7 +468,7 @@ namespace item.EvsaLin
 			{
 				RequestedSubscription.ComObjectPtr = Get(RequestedSubscription.ComObject);
 				// special handling for high word or low word in position requests (POSH, POSL)
-				if (RequestedSubscription.ComObjectPtr.OutUnitType == ComUnitType.POSL)
+				if (RequestedSubscription.ComObjectPtr?.OutUnitType == ComUnitType.POSL)
 				{
 					// This relies on the POSH entry directly preceding POSL in ComObjectType, so
 					// both words share one subscription to the position object.
@@ -561,7 +563,7 @@ namespace item.EvsaLin
 				{
 					BeforeConfigurationLoad?.Invoke(this, Doc);
 
-					ProcessIMDv1Data(Doc, ProductInfo, ControllerSettings, Positions);
+					ret = ProcessIMDv1Data(Doc, ProductInfo, ControllerSettings, Positions);
 				}
 			}
 			else// (int)DocVersion == 2 or any later
@@ -1008,8 +1010,9 @@ namespace item.EvsaLin
 		/// Import order matters: factory reset first, then product data, then parameters, then
 		/// positions, then consistency check and save; updates stay paused throughout.
 		/// </summary>
-		private void ProcessIMDv1Data(IMDFile_V1 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
+		private LogErrorCodes ProcessIMDv1Data(IMDFile_V1 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
 		{
+			LogErrorCodes ret = LogErrorCodes.OK;
 			PauseUpdating();
 
 			try
@@ -1087,10 +1090,15 @@ namespace item.EvsaLin
 				// at the start.
 				if (ProductInfo) SendDeviceCommandToController(IlmuCmd.DeviceReset);
 			}
-			catch (Exception) { }
+			catch (Exception Ex)
+			{
+				LogEvent("Exception while loading project file; remaining steps were skipped", 9, LogType.FATAL_ERROR, Ex);
+				ret = LogErrorCodes.IMD_IMS_Read_BadFormat;
+			}
 
-			// Reached even after an exception, since the try block swallows all errors.
+			// Reached even after an exception, since the catch above takes all errors.
 			ResumeUpdating();
+			return ret;
 		}
 	}
 }
