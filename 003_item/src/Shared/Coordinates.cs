@@ -116,6 +116,11 @@ namespace item.Shared
                 }
                 catch (Exception)
                 {
+                    double plain;
+                    if (double.TryParse(input.Trim('N', 'n', 'S', 's', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out plain))
+                    {
+                        return direction == "N" ? plain : plain * -1;
+                    }
                 }
             }
 
@@ -216,7 +221,7 @@ namespace item.Shared
             }
             else if (cleanedString.Length == 7)
             {
-                if (cleanedString[0] == '0' || cleanedString[0] == '1')
+                if (cleanedString[0] == '0' || (cleanedString[0] == '1' && DigitsBeforePoint(input) != 4))
                 {
                     try
                     {
@@ -331,6 +336,11 @@ namespace item.Shared
                 }
                 catch (Exception)
                 {
+                    double plain;
+                    if (double.TryParse(input.Trim('E', 'e', 'W', 'w', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out plain))
+                    {
+                        return direction == "E" ? plain : plain * -1;
+                    }
                 }
             }
 
@@ -355,6 +365,23 @@ namespace item.Shared
             }
 
             return (((double)leninger_temp) + ((double)leninger * 0.01666666753590107D) + (double)sekunder * 0.00027777778450399637D) * -1;
+        }
+
+        private static int DigitsBeforePoint(string input)
+        {
+            int count = 0;
+            foreach (char c in input)
+            {
+                if (c == '.')
+                {
+                    break;
+                }
+                if (c >= '0' && c <= '9')
+                {
+                    count++;
+                }
+            }
+            return count;
         }
 
         /// <summary>
