@@ -138,6 +138,11 @@ namespace item.Shared.DHCP
                         break;
                     case DHCPMessageType.DHCPDECLINE:
                         if (!RepeatedPackage(DHCPMessageType, Mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = "DHCP -> DECLINE received from: " + Mac, EventType = LogType.Info });
+                        lock (OfferedIPsLocker)
+                        {
+                            DHCPOffer Declined = OfferedIPs.Values.FirstOrDefault(x => x.RequestingMac == Mac);
+                            if (Declined != null) { Declined.RequestingMac = ""; Declined.Timestamp = DateTime.UtcNow; }
+                        }
                         break;
                     case DHCPMessageType.DHCPRELEASE:
                         if (!RepeatedPackage(DHCPMessageType, Mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = "DHCP -> RELEASE received from: " + Mac, EventType = LogType.Info });
@@ -213,6 +218,7 @@ namespace item.Shared.DHCP
         private void OfferIPAddress(DHCPMessage RcvdDHCPMessage, string Mac)
         {
             RcvdDHCPMessage.Data.IPAddr = GetFreeIPAddress(Mac);
+            if (string.IsNullOrWhiteSpace(RcvdDHCPMessage.Data.IPAddr)) return;
             RcvdDHCPMessage.Data.SubMask = "255.255.0.0";
             RcvdDHCPMessage.Data.LeaseTime = LEASE_TIME;
             RcvdDHCPMessage.Data.ServerName = "item ObjectService";
@@ -236,6 +242,8 @@ namespace item.Shared.DHCP
             IPAddress = GetReservedIPAddress(Mac);
             if (string.IsNullOrWhiteSpace(IPAddress))
             {
+                byte[] ServerId = GetOptionData(DHCPOptions.ServerIdentifier, RcvdDHCPMessage);
+                if (ServerId.Length != 4 || !ServerId.SequenceEqual(System.Net.IPAddress.Parse("0.0.0.0").GetAddressBytes())) return;
                 RcvdDHCPMessage.Data.IPAddr = "";
                 RcvdDHCPMessage.Data.SubMask = "255.255.0.0";
                 RcvdDHCPMessage.Data.LeaseTime = LEASE_TIME;
@@ -405,6 +413,8 @@ namespace item.Shared.DHCP
                 for (int i = 0; i < DHCPMessage.Payload.D_options.Length; i++)
                 {
                     DHCPValue = DHCPMessage.Payload.D_options[i];
+                    if (DHCPValue == 0) continue;
+                    if (DHCPValue == 255) break;
                     if (DHCPValue == TypValue)
                     {
                         TypSize = DHCPMessage.Payload.D_options[i + 1];
@@ -504,7 +514,7 @@ namespace item.Shared.DHCP
                             OptionElementData = IPAddress.Parse(ddHcps.Data.MyIP).GetAddressBytes();
                             break;
                         case DHCPOptions.LogServer:
-                            OptionElementData = Encoding.UTF8.GetBytes(ddHcps.Data.LogServerIP);
+                            OptionElementData = IPAddress.Parse(ddHcps.Data.LogServerIP).GetAddressBytes();
                             break;
                         case DHCPOptions.NetBIOSoverTCPIPNameServer:
                             break;
@@ -524,8 +534,10 @@ namespace item.Shared.DHCP
                 OptionElementData[0] = (byte)(ddHcps.Data.LeaseTime >> 24);
 
                 CreateOptionElement(DHCPOptions.IPAddressLeaseTime, OptionElementData, ref DynOptions);
-                CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, OptionElementData, ref DynOptions);
-                CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, OptionElementData, ref DynOptions);
+                uint T1 = (uint)((ulong)ddHcps.Data.LeaseTime / 2);
+                uint T2 = (uint)((ulong)ddHcps.Data.LeaseTime * 7 / 8);
+                CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, [(byte)(T1 >> 24), (byte)(T1 >> 16), (byte)(T1 >> 8), (byte)T1], ref DynOptions);
+                CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, [(byte)(T2 >> 24), (byte)(T2 >> 16), (byte)(T2 >> 8), (byte)T2], ref DynOptions);
 
                 Array.Resize(ref DynOptions, DynOptions.Length + 1);
                 DynOptions[^1] = (byte)255;
