@@ -47,9 +47,9 @@ namespace item.Tests.Shared
 
         [Theory]
         [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3\r\n\r\nabc", 1)]
-        [InlineData("GET /status HTTP/1.1\r\nHost: x", 1)]
+        [InlineData("GET /status HTTP/1.1\r\nHost: x", 0)]
         [InlineData("POST /set HTTP/1.1\r\nContent-Length: 10\r\n\r\nabc", 0)]
-        [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3", -1)]
+        [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3", 0)]
         [InlineData("PUT /set HTTP/1.1\r\n\r\nabc", -1)]
         [InlineData("GET /a b HTTP/1.1\r\n\r\n", -1)]
         public void HttpRequestParse(string buffer, int expected)

@@ -88,15 +88,15 @@ namespace item.Shared
             try
             {
                 // get params
-                string[] Parts = CurrentTCPBuffer.Split(new string[] { "\r\n\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                // Empty pieces are dropped, so a POST with nothing after the blank line, or with
-                // no blank line yet, gives one part and is rejected as -1. A GET, OPTIONS or
-                // DELETE without the blank line is still parsed.
-                if ((CurrentTCPBuffer.StartsWith("POST ") && Parts.Length == 1) || Parts.Length == 0)
+                int HeaderEnd = CurrentTCPBuffer.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                // The header block ends at the first blank line; until it has arrived the
+                // request is reported as incomplete (0). Everything after it is the body.
+                if (HeaderEnd < 0)
                 {
                     package = null;
-                    return -1;
+                    return 0;
                 }
+                string[] Parts = new string[] { CurrentTCPBuffer.Substring(0, HeaderEnd), CurrentTCPBuffer.Substring(HeaderEnd + 4) };
 
                 // get rows
                 string[] Rows = Parts[0].Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
@@ -150,8 +150,7 @@ namespace item.Shared
                     package = null;
                     // Lengths are compared in characters. With Content-Length: 10 and body "abc",
                     // 10 > 3 gives 0 with no package; a longer body is accepted whole. A body that
-                    // itself contains a blank line splits into more than two parts, so Body stays
-                    // empty.
+                    // itself contains a blank line is kept whole.
                     return 0;
                 }
 
