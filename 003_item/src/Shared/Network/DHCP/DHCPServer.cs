@@ -24,8 +24,8 @@ namespace item.Shared.Network.DHCP
         public static int SERVER_PORT = 67;
         public static int CLIENT_PORT = 68;
         /// <summary>
-        /// Interpreted as seconds: 0x7D0 is 2000 s. The same value is sent as the lease, T1 and T2
-        /// options.
+        /// Interpreted as seconds: 0x7D0 is 2000 s. It is sent as the lease option; T1 and T2 are
+        /// half and seven eighths of it.
         /// </summary>
         private static uint LEASE_TIME = 0x7D0;
         private static int REPEATED_PACKAGE_THRESHOLD = 10;
@@ -140,6 +140,15 @@ namespace item.Shared.Network.DHCP
                     case DHCPMessageType.DHCPDECLINE:
                         if (!RepeatedPackage(DHCPMsgType, Mac))
                             LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP -> DECLINE received from: {Mac}", EventType = LogType.Info });
+                        lock (OfferedIPsLocker)
+                        {
+                            DHCPOffer? declined = OfferedIPs.Values.FirstOrDefault(x => x.RequestingMac == Mac);
+                            if (declined is not null)
+                            {
+                                declined.RequestingMac = string.Empty;
+                                declined.Timestamp = DateTime.UtcNow;
+                            }
+                        }
                         break;
                     case DHCPMessageType.DHCPRELEASE:
                         if (!RepeatedPackage(DHCPMsgType, Mac))
@@ -227,6 +236,8 @@ namespace item.Shared.Network.DHCP
         private void OfferIPAddress(DHCPMessage RcvdDHCPMessage, string Mac)
         {
             RcvdDHCPMessage.Data.IPAddr = GetFreeIPAddress(Mac);
+            if (string.IsNullOrWhiteSpace(RcvdDHCPMessage.Data.IPAddr))
+                return;
             RcvdDHCPMessage.Data.SubMask = "255.255.0.0";
             RcvdDHCPMessage.Data.LeaseTime = LEASE_TIME;
             RcvdDHCPMessage.Data.ServerName = "item ObjectService";
@@ -245,10 +256,12 @@ namespace item.Shared.Network.DHCP
         private void AcknowledgeRequest(DHCPMessage RcvdDHCPMessage, string Mac)
         {
             // Only a MAC that already received an offer is acknowledged. Any other REQUEST is
-            // answered with a NAK and an empty address.
+            // answered with a NAK and an empty address if it names this server, else not at all.
             string LockdownedIP = GetReservedIPAddress(Mac);
             if (string.IsNullOrWhiteSpace(LockdownedIP))
             {
+                if (!GetOptionData(DHCPOptions.ServerIdentifier, RcvdDHCPMessage).SequenceEqual(IPAddress.Parse("0.0.0.0").GetAddressBytes()))
+                    return;
                 RcvdDHCPMessage.Data.IPAddr = "";
                 RcvdDHCPMessage.Data.SubMask = "255.255.0.0";
                 RcvdDHCPMessage.Data.LeaseTime = LEASE_TIME;
@@ -400,8 +413,7 @@ namespace item.Shared.Network.DHCP
             } catch (Exception ex)
             {
                 LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = "DHCP Server: GetIPAdd failed", Exception = ex, EventType = LogType.Warn });
-                // Callers get null here and after the loop. OfferIPAddress then sends an empty
-                // IPAddr, which SendDHCPMessage encodes as 0.0.0.0.
+                // Callers get null here and after the loop. OfferIPAddress then sends no offer.
                 return null;
             }
             LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = "DHCP Server: No IPs left, can't offer IP", EventType = LogType.Info });
@@ -472,6 +484,10 @@ namespace item.Shared.Network.DHCP
                     // Options are laid out as code, length, data. A non-matching option is skipped
                     // by its length byte plus the two header bytes, which is why i advances by 1 +
                     // length plus the loop's own increment.
+                    if (DHCPMessage.Payload.D_options[i] == 0)
+                        continue;
+                    if (DHCPMessage.Payload.D_options[i] == 255)
+                        break;
                     if (DHCPMessage.Payload.D_options[i] == optionCode)
                     {
                         optionLength = DHCPMessage.Payload.D_options[i + 1];
@@ -600,11 +616,12 @@ namespace item.Shared.Network.DHCP
                 leaseTime[2] = (byte)(ddHcps.Data.LeaseTime >> 8);
                 leaseTime[1] = (byte)(ddHcps.Data.LeaseTime >> 16);
                 leaseTime[0] = (byte)(ddHcps.Data.LeaseTime >> 24);
-                // Lease, T1 and T2 all carry the same 4-byte big-endian value. For 2000 s the
-                // bytes are 00 00 07 D0.
+                // Lease, T1 and T2 are 4-byte big-endian values. For 2000 s the lease bytes are
+                // 00 00 07 D0.
                 CreateOptionElement(DHCPOptions.IPAddressLeaseTime, leaseTime, ref options);
-                CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, leaseTime, ref options);
-                CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, leaseTime, ref options);
+                uint t1 = ddHcps.Data.LeaseTime / 2, t2 = (uint)((ulong)ddHcps.Data.LeaseTime * 7 / 8);
+                CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, new byte[] { (byte)(t1 >> 24), (byte)(t1 >> 16), (byte)(t1 >> 8), (byte)t1 }, ref options);
+                CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, new byte[] { (byte)(t2 >> 24), (byte)(t2 >> 16), (byte)(t2 >> 8), (byte)t2 }, ref options);
 
                 // End option
                 Array.Resize(ref options, options.Length + 1);
