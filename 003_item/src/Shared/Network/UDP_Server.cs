@@ -120,15 +120,15 @@ namespace item.Shared.Network
         {
             try
             {
-                // Reopening stops the running loop before new sockets are made. The join waits at
-                // most 100 ms, so the old thread may still be running, and it closes both sockets
-                // when it leaves its loop.
+                // Reopening stops the running loop before new sockets are made. The join waits
+                // until the old thread has left its loop and closed both sockets.
                 if (NetworkThread != null)
                 {
                     Closing = true;
                     try
                     {
-                        NetworkThread.Join(100);
+                        if (NetworkThread != Thread.CurrentThread)
+                            NetworkThread.Join();
                     }
                     catch (Exception) { }
                 }
@@ -183,8 +183,8 @@ namespace item.Shared.Network
             }
             if (NetworkThread != null)
             {
-                NetworkThread.Join(1000);
-                NetworkThread = null;
+                if (NetworkThread.Join(1000))
+                    NetworkThread = null;
             }
             // The sockets are closed here as well, in case the thread was never started or did not
             // finish within the join timeout.
@@ -344,11 +344,11 @@ namespace item.Shared.Network
         {
             get
             {
-                // This assumes NetworkThread exists whenever a socket does. After CloseConnection
-                // sets it to null, only the null sockets keep this check from dereferencing it.
+                // NetworkThread may be null while a socket still exists, so it is read once and
+                // checked for null.
                 if (SendSocket != null || ReceiveSocket != null)
                 {
-                    if (NetworkThread.IsAlive)
+                    if (NetworkThread?.IsAlive == true)
                         return !PermanentError;
                 }
                 return false;
@@ -570,6 +570,7 @@ namespace item.Shared.Network
             byte[] buff = null;
             byte[] package = null;
             int size = 0;
+            bool busy = false;
 
             // Both sockets can receive, so the buffer matches the larger of their buffer sizes,
             // which is about 65000 bytes. It then holds a whole datagram, since a shorter buffer
@@ -596,9 +597,12 @@ namespace item.Shared.Network
             EndPoint e = new IPEndPoint(IPAddress.Any, 0);
             while (!Closing)
             {
-                // The loop polls every 10 ms instead of blocking, so a set Closing flag is seen
-                // within one pass. This is also the minimum delay for queued sends.
-                Thread.Sleep(10);
+                // The loop sleeps 10 ms after a pass that received nothing, instead of blocking, so
+                // a set Closing flag is seen within one pass. When idle, this is also the delay for
+                // queued sends.
+                if (!busy)
+                    Thread.Sleep(10);
+                busy = false;
                 // Once more than 50 failures in a row occur, the loop stops, closes both sockets
                 // and sets PermanentError, which makes IsRunning return false. Reopening is needed
                 // to recover.
@@ -648,6 +652,7 @@ namespace item.Shared.Network
                             // size is reset so that the send-socket branch below does not deliver
                             // this datagram a second time.
                             size = 0;
+                            busy = true;
                         }
                     }
                     if (SendActive && SendSocket != null)
@@ -680,6 +685,7 @@ namespace item.Shared.Network
                                 catch { }
                             }
                             size = 0;
+                            busy = true;
                         }
                         //Send all queued commands
                         lock (QueueLock)
