@@ -68,21 +68,24 @@ namespace item.Shared
                 };
             }
             
-            process.Start();
-            // This wait is bounded, but ReadToEnd below still blocks until the process closes the
-            // stream, so a long command makes the call last as long.
-            process.WaitForExit(500);
-
-            // wait for 100ms
-            Thread.Sleep(100);
-
-            if (ReturnStandardOut)
+            using (process)
             {
-                return process.StandardOutput.ReadToEnd();
-            }
-            else
-            {
-                return process.StandardError.ReadToEnd();
+                process.Start();
+                // This wait is bounded, but ReadToEnd below still blocks until the process closes the
+                // stream, so a long command makes the call last as long.
+                process.WaitForExit(500);
+
+                // wait for 100ms
+                Thread.Sleep(100);
+
+                if (ReturnStandardOut)
+                {
+                    return process.StandardOutput.ReadToEnd();
+                }
+                else
+                {
+                    return process.StandardError.ReadToEnd();
+                }
             }
         }
 
@@ -128,20 +131,23 @@ namespace item.Shared
                 };
             }
             
-            process.Start();
-            process.WaitForExit(500);
-
-            // wait for 100ms
-            Thread.Sleep(100);
-
-            if (ReturnStandardOut)
+            using (process)
             {
-                return process.StandardOutput.ReadToEnd();
+                process.Start();
+                process.WaitForExit(500);
+
+                // wait for 100ms
+                Thread.Sleep(100);
+
+                if (ReturnStandardOut)
+                {
+                    return process.StandardOutput.ReadToEnd();
+                }
+                else
+                {
+                    return process.StandardError.ReadToEnd();
+                }
             }
-            else
-            {
-                return process.StandardError.ReadToEnd();
-            }            
         }
 
         /// <summary>
@@ -189,10 +195,13 @@ namespace item.Shared
                         if (!File.Exists(file)) return;
                         int read;
                         using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 4096))
+                        using (var ms = new MemoryStream())
                         {
-                            // Each pass reopens the file and reads at most 2048 bytes, so a longer
-                            // message reaches the handler in several calls, on this thread.
-                            read = fs.Read(buffer, 0, 2048);
+                            // Each pass reopens the file and reads until the writer closes it, so a
+                            // whole message reaches the handler in one call, on this thread.
+                            fs.CopyTo(ms);
+                            buffer = ms.ToArray();
+                            read = buffer.Length;
                         }
                         if (read > 0)
                         {
