@@ -29,6 +29,7 @@ namespace item.FenriVo.Wpf.Behaviors
             var element = (FrameworkElement)sender;
             element.PreviewMouseLeftButtonDown -= OnElementLeftMouseButtonDown;
             element.PreviewMouseMove -= OnElementMouseMove;
+            if (!GetIsDraggingEnabled(element)) return;
             element.PreviewMouseLeftButtonDown += OnElementLeftMouseButtonDown;
             element.PreviewMouseMove += OnElementMouseMove;
         }
@@ -70,11 +71,10 @@ namespace item.FenriVo.Wpf.Behaviors
 
                 if (command != null && command.CanExecute(element.DataContext, element))
                     command.Execute(element.DataContext, element);
-            }
 
-            // Every move that reaches this line is marked handled, including moves still below the
-            // drag distance.
-            e.Handled = true;
+                // Only moves past the drag distance are marked handled.
+                e.Handled = true;
+            }
         }
     }
 }
