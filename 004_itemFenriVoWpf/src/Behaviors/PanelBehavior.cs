@@ -29,6 +29,10 @@ namespace item.FenriVo.Wpf.Behaviors
         public static bool GetAutoStretch(FrameworkElement element) =>
             (bool)element.GetValue(AutoStretchProperty);
 
+        private static readonly DependencyProperty SizeChangedHandlerProperty =
+            DependencyProperty.RegisterAttached("SizeChangedHandler", typeof(SizeChangedEventHandler), typeof(PanelBehavior),
+                new FrameworkPropertyMetadata(null));
+
         private static void OnAutoStretchChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             FrameworkElement targetElement = (FrameworkElement)sender;
@@ -40,7 +44,18 @@ namespace item.FenriVo.Wpf.Behaviors
                 return;
             }
 
-            panel.SizeChanged += (x, y) =>
+            if (targetElement.GetValue(SizeChangedHandlerProperty) is SizeChangedEventHandler oldHandler)
+            {
+                panel.SizeChanged -= oldHandler;
+                targetElement.ClearValue(SizeChangedHandlerProperty);
+            }
+
+            if (!(bool)e.NewValue)
+            {
+                return;
+            }
+
+            SizeChangedEventHandler handler = (x, y) =>
             {
                 // Example: panel width 500, this child with margins of 5 and 5, and one other
                 // child 100 wide with margins of 5 and 5 give 500 - 10 - 10 - 10 - 200 = 280, so
@@ -63,6 +78,8 @@ namespace item.FenriVo.Wpf.Behaviors
 
                 targetElement.MinWidth = Math.Max(0, desiredWidth - 1); // - 1 in order to prevent ends of columns to not be displayed when window size changes
             };
+            panel.SizeChanged += handler;
+            targetElement.SetValue(SizeChangedHandlerProperty, handler);
         }
     }
 }
