@@ -109,9 +109,9 @@ namespace item.FenriVo.Wpf.Behaviors
             System.ComponentModel.DependencyPropertyDescriptor dpd = System.ComponentModel.DependencyPropertyDescriptor.FromName("IsReadOnly", dependencyObjectType, dependencyObjectType);
             DependencyProperty isReadOnlyProperty = dpd.DependencyProperty;
 
-            // God mode sets IsReadOnly to true and attaches no hint handler.
+            // God mode sets IsReadOnly to false and attaches no hint handler.
             if (isGodModeActive)
-                element.SetValue(isReadOnlyProperty, true);
+                element.SetValue(isReadOnlyProperty, false);
             else
                 switch (GetIsEditable(element))
                 {
