@@ -192,7 +192,7 @@ namespace item.FenriVo.Wpf.Controls
         {
             // Example: element 80x30, left 120x60, right 100x90 gives 220 wide and 90 + 30 = 120
             // high.
-            return new Size(Math.Max(leftTree.Width + rightTree.Width, element.Width),
+            return new Size(Math.Max(leftTree.Width, element.Width) + rightTree.Width,
                 Math.Max(leftTree.Height, rightTree.Height) + element.Height);
         }
 
@@ -220,6 +220,7 @@ namespace item.FenriVo.Wpf.Controls
                 observableOld.CollectionChanged -= panel.OnTreeCollectionChanged;
             if (e.NewValue is INotifyCollectionChanged observableNew)
                 observableNew.CollectionChanged += panel.OnTreeCollectionChanged;
+            panel.InvalidateMeasure();
         }
 
         private class Child
