@@ -46,6 +46,7 @@ internal class DragDropAdorner : Adorner
             ContentTemplate = template,
             Content = content
         };
+        AddVisualChild(_contentPresenter);
 
         // The adorner adds itself to the layer on construction; RemoveContent must be called to
         // take it off.
