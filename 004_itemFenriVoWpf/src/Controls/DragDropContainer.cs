@@ -227,7 +227,7 @@ namespace item.FenriVo.Wpf.Controls
 		protected override void OnGiveFeedback(GiveFeedbackEventArgs e)
 		{
 			DraggingEffect = e.Effects;
-			_adorner.UpdatePosition();
+			_adorner?.UpdatePosition();
 			base.OnGiveFeedback(e);
 		}
 
