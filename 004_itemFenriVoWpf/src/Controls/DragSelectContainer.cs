@@ -74,6 +74,7 @@ namespace item.FenriVo.Wpf.Controls
 
             public SelectionAdorner(DragSelectContainer container) : base(container)
             {
+                AddVisualChild(_rectangle);
             }
 
             /// <summary>
@@ -259,8 +260,20 @@ namespace item.FenriVo.Wpf.Controls
 
             if (IsMouseCaptured)
             {
-                ReleaseMouseCapture();
                 EndSelection(e.GetPosition(this));
+                ReleaseMouseCapture();
+            }
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+
+            if (_adornerLayer != null)
+            {
+                _adornerLayer.Remove(_adorner);
+                _adornerLayer = null;
+                ClearElementState();
             }
         }
 
