@@ -21,8 +21,8 @@ namespace item.FenriVo.Wpf.Controls
         public static readonly DependencyProperty AnimationOffsetProperty = DependencyProperty.Register(nameof(AnimationOffset), typeof(TimeSpan), typeof(FadingTextBlock));
 
         /// <summary>
-        /// Holds the clones for every container of this control; the shown code only adds to it and
-        /// never removes anything.
+        /// Holds the clones for every container of this control; the clones of a container are
+        /// removed when that container is cleared.
         /// </summary>
         private Storyboard _storyboard = new Storyboard();
 
@@ -47,7 +47,7 @@ namespace item.FenriVo.Wpf.Controls
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
             base.PrepareContainerForItemOverride(element, item);
-            int index = Items.IndexOf(item);
+            int index = ItemContainerGenerator.IndexFromContainer(element);
             var target = element as UIElement;
 
             var animation = CreateAnimation(target, index);
@@ -62,13 +62,25 @@ namespace item.FenriVo.Wpf.Controls
                 secondLetter.Duration = AnimationOverlap;
                 _storyboard.Children.Add(secondLetter);
             }
-            else if (index == Items.Count - 1)
+            if (index == Items.Count - 1)
             {
-                // This runs only for the last index; with a single item, index 0 takes the branch
-                // above, so the storyboard is not started here.
+                // This runs only for the last index; with a single item, index 0 is also the last
+                // index, so the storyboard is started here as well.
                 _storyboard.RepeatBehavior = RepeatBehavior.Forever;
                 _storyboard.BeginTime = AnimationOffset;
                 _storyboard.Begin(this, true);
+            }
+        }
+
+        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.ClearContainerForItemOverride(element, item);
+            for (int i = _storyboard.Children.Count - 1; i >= 0; i--)
+            {
+                if (Storyboard.GetTarget(_storyboard.Children[i]) == element)
+                {
+                    _storyboard.Children.RemoveAt(i);
+                }
             }
         }
 
