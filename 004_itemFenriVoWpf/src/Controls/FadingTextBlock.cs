@@ -9,7 +9,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Media.Animation;
 
 namespace item.FenriVo.Wpf.Controls;
@@ -53,9 +52,9 @@ public class FadingTextBlock : ItemsControl
     {
         base.PrepareContainerForItemOverride(element, item);
             
-        // The item's position in Items decides its slot on the timeline; Items is an
-        // ItemCollection, which derives from CollectionView.
-        var index = ((CollectionView) Items).IndexOf(item);
+        // The container's position decides its slot on the timeline, so equal items each keep
+        // their own index.
+        var index = ItemContainerGenerator.IndexFromContainer(element);
 
         var animatable = element as UIElement;
 
@@ -72,7 +71,8 @@ public class FadingTextBlock : ItemsControl
             // pass.
             remainingAnimation.Duration = AnimationOverlap;
             _storyboard.Children.Add(remainingAnimation);
-            return;
+            if(Items.Count > 1)
+                return;
         }
             
         if(index == Items.Count - 1)
@@ -84,6 +84,18 @@ public class FadingTextBlock : ItemsControl
             // Passing true makes the storyboard controllable, so it can later be paused or stopped
             // through this control.
             _storyboard.Begin(this, true);
+        }
+    }
+
+    protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+    {
+        base.ClearContainerForItemOverride(element, item);
+        for (int i = _storyboard.Children.Count - 1; i >= 0; i--)
+        {
+            if (Storyboard.GetTarget(_storyboard.Children[i]) == element)
+            {
+                _storyboard.Children.RemoveAt(i);
+            }
         }
     }
 
