@@ -325,44 +325,53 @@ namespace item.FenriVo.Wpf.Controls
 
         private void MotorLowerRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
-            // The motor handlers only write ChosenMotorSpot. The checked state that the user sees
-            // comes back through the one-way IsChecked binding after the change callback runs.
+            // The motor handlers write ChosenMotorSpot and keep the clicked button checked, since
+            // choosing the spot that is already set runs no change callback. Other checked states
+            // come back through the one-way IsChecked binding after the change callback runs.
             ChosenMotorSpot = MotorSpot.LowerRight;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorUpperRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.UpperRight;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorLowerLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.LowerLeft;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorUpperLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.UpperLeft;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.Right;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorMiddleTop_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.MiddleTop;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorMiddleBottom_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.MiddleBottom;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.Left;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void Direction_Click(object sender, RoutedEventArgs e)
