@@ -437,7 +437,8 @@ namespace item.FenriVo.Wpf.Controls
 			// UsableText is the format string here, and {0} receives the usable length with one
 			// decimal.
 			TotalLengthText.Content = String.Format(UsableText, (this.TotalDistance - this.SafetyLeft - this.SafetyRight).ToString("0.0", CultureInfo.InvariantCulture));
-			NullPositionText.Text = NullPosition.ToString("0.0", CultureInfo.InvariantCulture);
+			if(!NullPositionText.IsKeyboardFocusWithin)
+				NullPositionText.Text = NullPosition.ToString("0.0", CultureInfo.InvariantCulture);
 			// Which label and line sits on which side depends on the direction. The left and right
 			// widths follow complementary fractions, so both sides together always span the full
 			// travel.
