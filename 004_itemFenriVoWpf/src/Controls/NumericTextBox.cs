@@ -200,6 +200,7 @@ namespace item.FenriVo.Wpf.Controls
             var numericTextBox = (NumericTextBox)sender;
             numericTextBox.AdjustOutput();
             numericTextBox.Validate();
+            numericTextBox.OnValueChanged(numericTextBox.Value.GetValueOrDefault());
         }
 
         private static void limitsChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -539,12 +540,12 @@ namespace item.FenriVo.Wpf.Controls
         }
 
         /// <summary>
-        /// Set by any mouse press on the TextBox and read by OnTextBoxGotFocus.
+        /// Set by a mouse press on the TextBox while it lacks keyboard focus and read by OnTextBoxGotFocus.
         /// </summary>
         private bool _wasClicked = false;
         private void OnTextBoxPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            _wasClicked = true;
+            _wasClicked = !TextBox.IsKeyboardFocused;
         }
 
         /// <summary>
