@@ -106,7 +106,24 @@ namespace item.FenriVo.Wpf.Controls
 
         public OscilloscopeCursor()
         {
+            SetCurrentValue(ValuesProperty, new ObservableCollection<ChannelValue>());
+            SetCurrentValue(ChannelsProperty, new ObservableCollection<Channel>());
+            Loaded += OnLoaded;
             Unloaded += OnUnloaded;
+        }
+
+        /// <summary>
+        /// Restores the entries and the collection subscription that OnUnloaded dropped.
+        /// </summary>
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (Channels != null)
+            {
+                Channels.CollectionChanged -= OnChannelsCollectionChanged;
+                Channels.CollectionChanged += OnChannelsCollectionChanged;
+            }
+            AddChannels(Channels);
+            UpdateChannels();
         }
 
         /// <summary>
@@ -153,13 +170,18 @@ namespace item.FenriVo.Wpf.Controls
 
         /// <summary>
         /// Handles add, remove and replace by removing OldItems before adding NewItems; both are
-        /// null for a reset, in which case no entries change.
+        /// null for a reset, in which case all entries are rebuilt from the collection.
         /// </summary>
         void OnChannelsCollectionChanged(
             object sender,
             NotifyCollectionChangedEventArgs e
             )
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemoveChannels(Values.Select(x => x.Channel).ToList());
+                AddChannels(sender as IEnumerable<Channel>);
+            }
             RemoveChannels(e.OldItems?.Cast<Channel>());
             AddChannels(e.NewItems?.Cast<Channel>());
             UpdateChannels();
