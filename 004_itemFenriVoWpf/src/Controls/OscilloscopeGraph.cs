@@ -1,7 +1,7 @@
 /*
  * Turns a list of nullable samples into a PathGeometry exposed through the read-only Geometry
  * property. Replacing ValueSource, a collection change on a source that raises one, or a change of
- * MinimumValue, MaximumValue or ValueCount invalidates the visual, and OnRender then rebuilds the
+ * MinimumValue, MaximumValue, ValueCount, ValueScale or ValueOffset invalidates the visual, and OnRender then rebuilds the
  * whole geometry from scratch. Each sample index maps to an evenly spaced X position and each
  * value to a Y within a band of ten units centred on the control. A null sample breaks the line,
  * so the next valid point starts with an unstroked move.
@@ -162,7 +162,7 @@ namespace item.FenriVo.Wpf.Controls
         {
             var segments = new PathSegmentCollection();
             bool doRestart = false;
-            foreach (int index in Enumerable.Range(0, ValueSource.Count))
+            foreach (int index in Enumerable.Range(0, ValueSource?.Count ?? 0))
             {
                 if (ValueSource[index].HasValue)
                 {
@@ -218,7 +218,9 @@ namespace item.FenriVo.Wpf.Controls
             if (
                 (e.Property == MinimumValueProperty) ||
                 (e.Property == MaximumValueProperty) ||
-                (e.Property == ValueCountProperty)
+                (e.Property == ValueCountProperty) ||
+                (e.Property == ValueScaleProperty) ||
+                (e.Property == ValueOffsetProperty)
                 )
             {
                 InvalidateVisual();
