@@ -76,8 +76,11 @@ namespace item.FenriVo.Wpf.Controls
 
             // CloseCommand is a static RoutedCommand, so any element whose command route reaches
             // this control can close it.
-            _closeBinding = new CommandBinding(CloseCommand, (sender, e) => Close());
-            CommandBindings.Add(_closeBinding);
+            if (_closeBinding == null)
+            {
+                _closeBinding = new CommandBinding(CloseCommand, (sender, e) => Close());
+                CommandBindings.Add(_closeBinding);
+            }
 
             _popup = Template.FindName("PART_Popup", this) as Popup;
             _button = Template.FindName("PART_Button", this) as Button;
@@ -104,6 +107,7 @@ namespace item.FenriVo.Wpf.Controls
                 e.Handled = true;
             };
 
+            IsVisibleChanged -= OnIsVisibleChanged;
             IsVisibleChanged += OnIsVisibleChanged;
 
             if (IsVisible && AutoOpen)
