@@ -94,8 +94,9 @@ namespace item.FenriVo.Wpf.Controls
 
             // Example: natural widths 50 and 150 give shares of 25% and 75%, so 400 available
             // yields 100 and 300.
-            double percentage = this.originalWidths[element] / this.totalOriginalWidth;
-            this.finalWidths.Add(element, percentage * availableWidth);
+            double percentage = this.totalOriginalWidth > 0d ? this.originalWidths[element] / this.totalOriginalWidth : 0d;
+            // A zero share stays 0 also under unlimited width, where 0 times infinity gives NaN.
+            this.finalWidths.Add(element, percentage > 0d ? percentage * availableWidth : 0d);
         }
 
         private void CalculateUnifiedWidth(UIElement element, double availableWidth)
@@ -113,6 +114,10 @@ namespace item.FenriVo.Wpf.Controls
                 // A child not seen by the last measure pass has no entry here, and the lookup
                 // throws.
                 double width = this.finalWidths[childElement];
+                if (double.IsInfinity(width))
+                {
+                    width = childElement.DesiredSize.Width;
+                }
                 childElement.Arrange(new Rect(totalWidth, 0d, width, finalSize.Height));
                 totalWidth += width;
             }
