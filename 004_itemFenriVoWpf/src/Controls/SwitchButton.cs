@@ -26,7 +26,8 @@ namespace item.FenriVo.Wpf.Controls
         /// Mode set.
         /// </summary>
         public static readonly DependencyProperty SwitchedOnProperty = DependencyProperty.Register("SwitchedOn", typeof (bool), typeof (SwitchButton),
-                                                                                                   new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                                                                                                   new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                                                                                                                                 (d, e) => ((SwitchButton) d).Update()));
 
         public bool IsActive
         {
