@@ -106,9 +106,10 @@ namespace item.FenriVo.Wpf.Controls
             double originalHeight = originalHeights[element];
             // Example: children with unconstrained heights 20 and 60 give ratios 0.25 and 0.75, so
             // 400 available pixels become 100 and 300.
-            double ratio = originalHeight / totalOriginalHeights;
+            double ratio = totalOriginalHeights > 0 ? originalHeight / totalOriginalHeights : 1.0 / Children.Count;
 
-            finalHeights.Add(element, ratio * availableHeight);
+            // A zero share stays 0 also under unlimited height, where 0 times infinity gives NaN.
+            finalHeights.Add(element, ratio > 0 ? ratio * availableHeight : 0);
         }
 
         private void CalculateUnifiedHeight(UIElement element, double availableHeight)
@@ -124,6 +125,10 @@ namespace item.FenriVo.Wpf.Controls
             foreach (UIElement child in Children)
             {
                 double h = finalHeights[child];
+                if (double.IsInfinity(h))
+                {
+                    h = child.DesiredSize.Height;
+                }
 
                 // Children are laid end to end at their stored heights, each stretched to the full
                 // final width.
