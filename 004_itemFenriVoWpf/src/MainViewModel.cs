@@ -1104,8 +1104,15 @@ namespace item.FenriVo.Wpf
             // The busy cursor covers only the wait for the error buffer and is reset before the
             // window opens.
             Mouse.OverrideCursor = Cursors.AppStarting;
-            var errorBuffer = await _service.GetErrors();
-            Mouse.OverrideCursor = null;
+            ErrorBufferModel errorBuffer;
+            try
+            {
+                errorBuffer = await _service.GetErrors();
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
 
             var size = new Size(800, 600);
             WindowManager.ShowWindow(new ErrorBufferDialog(errorBuffer, _service), size);
