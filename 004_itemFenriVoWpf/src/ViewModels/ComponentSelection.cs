@@ -120,11 +120,12 @@ namespace item.FenriVo.Wpf.ViewModels
         #region Protected Methods
 
         /// <summary>
-        /// Does not call the base, so no PropertyChanged event is raised from here; only the
+        /// Raises the PropertyChanged event through the base; only the
         /// cantilever flag triggers revalidation.
         /// </summary>
         protected override void OnPropertyChanged(PropertyName property)
         {
+            base.OnPropertyChanged(property);
             if (property.Name == nameof(IsCantileverAxis))
             {
                 ValidateData();
@@ -160,6 +161,10 @@ namespace item.FenriVo.Wpf.ViewModels
             {
                 ControllerImage = System.Windows.Application.Current.TryFindResource("Controller" + series + sto + fieldbus) as ImageSource;
                 ControllerImage ??= System.Windows.Application.Current.TryFindResource("Controller" + series) as ImageSource;
+            }
+            else
+            {
+                ControllerImage = null;
             }
 
             ControllerImage ??= System.Windows.Application.Current.TryFindResource("Controller-Unknown") as ImageSource;
