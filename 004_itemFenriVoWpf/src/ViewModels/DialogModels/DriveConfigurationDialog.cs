@@ -138,6 +138,7 @@ namespace item.FenriVo.Wpf.ViewModels.DialogModels
 
             Title = new TranslatedString("Title_DriveConfiguration");
             SetCurrentLimitSwitch();
+            IsPositive = ((ReferenceMethod)Model.ReferenceMethod.Value).IsPositive();
             CalculateNullPosition();
             SecurityDistance = base.Model.SecurityDistance.Value;
             // Upper limit for the safety distance: half the total distance less 5. For example, a
@@ -162,6 +163,10 @@ namespace item.FenriVo.Wpf.ViewModels.DialogModels
                     await SaveZeroPoint();
                     await _service.DisableController();
                     base.OnDialogConfirmed();
+                }
+                catch (Exception)
+                {
+                    // The dialog stays open so the user can try again.
                 }
                 finally
                 {
@@ -201,22 +206,20 @@ namespace item.FenriVo.Wpf.ViewModels.DialogModels
         }
 
         /// <summary>
-        /// IsPositive is still false when the constructor calls this, so the result is the offset
-        /// minus the safety distance. The positive case puts zero beyond the usable range: offset
-        /// plus usable distance plus safety distance.
+        /// The negative case is the offset minus the safety distance. The positive case puts zero
+        /// beyond the usable range: offset plus usable distance plus safety distance.
         /// </summary>
         private void CalculateNullPosition()
         {
             if (IsPositive)
-                NullPosition = Model.OffsetPosition.Value + Model.UsableDistance.Value + Model.SecurityDistance.Value;
+                NullPosition = Model.OffsetPosition.Value + UsableDistance + SecurityDistance;
 
             else
-                NullPosition = Model.OffsetPosition.Value - Model.SecurityDistance.Value;
+                NullPosition = Model.OffsetPosition.Value - SecurityDistance;
         }
 
         /// <summary>
-        /// This override never calls the base method, so no property change of this dialog reaches
-        /// the base notification.
+        /// This override passes every property change of this dialog on to the base notification.
         /// </summary>
         protected override void OnPropertyChanged(PropertyName property)
         {
@@ -226,6 +229,13 @@ namespace item.FenriVo.Wpf.ViewModels.DialogModels
                 // distance of 10 give a usable distance of 80.
                 UsableDistance = Model.TotalDistance.Value - (SecurityDistance * 2);
             }
+
+            if (property.Name == nameof(IsPositive) || property.Name == nameof(SecurityDistance) || property.Name == nameof(UsableDistance))
+            {
+                CalculateNullPosition();
+            }
+
+            base.OnPropertyChanged(property);
         }
     }
 }
