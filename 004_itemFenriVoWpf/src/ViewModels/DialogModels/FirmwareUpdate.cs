@@ -89,6 +89,10 @@ namespace item.FenriVo.Wpf.ViewModels.DialogModels
             {
                 UpdateResult = await _service.StartFirmwareUpdate(FileName);
             }
+            catch (Exception)
+            {
+                // UpdateResult stays -1 when the update fails.
+            }
             finally
             {
                 StopProgressTimer();
