@@ -63,7 +63,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard
             CommandHandler.Register(
                 SaveToFileCommand,
                 () => (_service.IsConnected && Model.HasValidData.Value) || Options.IsGodModeActive,
-                () => { SaveToFile(); }
+                async () => { try { await SaveToFile(); } catch (Exception ex) { ErrorMessage.ShowRaw("Title_FileWizard", ex.Message); } }
             );
 
             CommandHandler.Register(
@@ -103,12 +103,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.FileWizard
                 () => { _service.ReadFromSDCard(); }
             );
 
-            // The registered action does not await the returned task, so any exception from the
-            // reset is not seen here.
+            // The registered action awaits the returned task and shows any exception from the
+            // reset to the user.
             CommandHandler.Register(
                 ResetControllerDefaultsCommand,
                 () => (_service.IsConnected || Options.IsGodModeActive),
-                () => { ResetControllerDefaults(); }
+                async () => { try { await ResetControllerDefaults(); } catch (Exception ex) { ErrorMessage.ShowRaw("Title_FileWizard", ex.Message); } }
             );
 
             CommandHandler.Register(
