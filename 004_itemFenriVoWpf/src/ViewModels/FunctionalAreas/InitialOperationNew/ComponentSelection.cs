@@ -122,7 +122,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             IsValidated = SelectionViewModel.HasRequiredSelection && SelectionViewModel.HasAppliedComponents || Options.IsGodModeActive;
             // This flag ignores whether components were applied, so it can be true while
             // IsValidated is still false.
-            HasRequiredSelectionOrExpert = SelectionViewModel.HasRequiredSelection;
+            HasRequiredSelectionOrExpert = SelectionViewModel.HasRequiredSelection || Options.IsGodModeActive;
         }
 
         public override void Reset()
