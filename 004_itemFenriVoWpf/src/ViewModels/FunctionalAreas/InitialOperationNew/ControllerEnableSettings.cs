@@ -76,14 +76,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             // "DIN5 and PC" entries in the matching list.
             if (Model.ProductData.Controller?.IsBLSeries ?? false)
             {
-                // Assigned to the field without notification; SwitchDropdownList, called just
-                // before, has already raised the change for UnlockSelection, so a later value may
-                // not reach the view.
-                _UnlockSelection = 17;
+                // Assigned through the property so the view is notified of the new default.
+                UnlockSelection = 17;
             }
             else
             {
-                _UnlockSelection = 1;
+                UnlockSelection = 1;
             }
         }
 
