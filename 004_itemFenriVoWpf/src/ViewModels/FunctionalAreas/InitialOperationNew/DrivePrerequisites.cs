@@ -34,9 +34,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             Model.FsmStatus.PropertyChanged += CheckPropertyChanged;
             Model.FsmInputs.PropertyChanged += CheckPropertyChanged;
 
-            // Starts out as Ok and validated, before any device data has been evaluated.
-            CurrentCheck = CheckState.Ok;
-            IsValidated = true;
+            // Evaluates the checks against the current device data.
+            RefreshCheckState();
 
         }
         #endregion
@@ -95,9 +94,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private void CheckPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // All six model properties are subscribed, yet only a change of the digital input
-            // values refreshes the checks; changes to the other properties take effect on the next
-            // input change.
+            // PropertyEquals compares the name only, and every value change raises Values, so a
+            // change of any subscribed value refreshes the checks.
             if (e.PropertyEquals(() => Model.DigitalInputs.Values))
             {
                 RefreshCheckState();
