@@ -272,8 +272,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             TranslationEngine.Engine.CultureChanged += Engine_CultureChanged;
             // Runs once at construction because the handlers only fire on later changes.
             SetCurrentLimitSwitch();
-            // Uses IsPositive, which is still false here until the reference method first changes,
-            // so the negative formula applies at first.
+            // IsPositive is taken from the current reference method before CalculateNullPosition reads it.
+            IsPositive = ((ReferenceMethod)((NumericalData<int>)Model.ReferenceMethod).Value).IsPositive();
             CalculateNullPosition();
         }
 
@@ -342,9 +342,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         }
 
         /// <summary>
-        /// Reads the direction from the model directly rather than from IsPositive, so it can
-        /// differ from CalculateNullPosition until IsPositive is updated. Example positive: actual
-        /// 20 + offset 5 + usable 300 + security 10 = 335.
+        /// Reads the direction from the model directly rather than from IsPositive. Example
+        /// positive: actual 20 + offset 5 + usable 300 + security 10 = 335.
         /// </summary>
         private void CalculateActualPosition()
         {
@@ -393,11 +392,17 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         }
 
         /// <summary>
-        /// async void: an exception from the service call is not caught here.
+        /// async void: an exception from the service call is caught here and ends the test run.
         /// </summary>
         public async void TestReferencing()
         {
-            await _service.StartReferencingCurrentlySelected();
+            try
+            {
+                await _service.StartReferencingCurrentlySelected();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private void ReferenceMethodChanged(object sender, PropertyChangedEventArgs e)
