@@ -60,10 +60,19 @@ public class MotorConfiguration : WizardPage
 
 	public async void SaveConfiguration()
 	{
-		await MotorSettings.SaveConfiguration();
-		// Runs only after the motor configuration write has completed, so the permanent save
-		// includes the new values.
-		await _service.ApplyPermanently();
+		try
+		{
+			await MotorSettings.SaveConfiguration();
+			// Runs only after the motor configuration write has completed, so the permanent save
+			// includes the new values.
+			await _service.ApplyPermanently();
+		}
+		catch (Exception)
+		{
+			IsConfigurationSaved = false;
+			ValidateData();
+			return;
+		}
 		IsConfigurationSaved = true;
 		ValidateData();
 		OnFinished();
@@ -87,6 +96,7 @@ public class MotorConfiguration : WizardPage
 		if (e.PropertyName == "SelectedMotorSpot" || e.PropertyName == "IsDirectionInverted")
 		{
 			IsConfigurationSaved = false;
+			ValidateData();
 		}
 	}
 
