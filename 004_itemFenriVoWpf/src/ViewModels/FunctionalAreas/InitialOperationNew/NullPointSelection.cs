@@ -89,8 +89,15 @@ public class NullPointSelection : WizardPage
 		}
 		set
 		{
+			bool isChanged = _isPositive != value;
 			_isPositive = value;
 			OnPropertyChanged((Expression<Func<bool>>)(() => IsPositive));
+			// Only a new direction recalculates the zero point, so one the user chose is kept when
+			// ApplyReferenceMethod writes back the same direction.
+			if (isChanged)
+			{
+				CalculateNullPosition();
+			}
 		}
 	}
 
@@ -214,6 +221,7 @@ public class NullPointSelection : WizardPage
 		Model.SecurityDistance.PropertyChanged += SecurityDistance_PropertyChanged;
 		Model.UsableDistance.PropertyChanged += UsableDistance_PropertyChanged;
 		SetCurrentLimitSwitch();
+		IsPositive = ((item.EvsaLin.ReferenceMethod)Model.ReferenceMethod.Value).IsPositive();
 		CalculateNullPosition();
 	}
 
@@ -266,7 +274,15 @@ public class NullPointSelection : WizardPage
 			IsReferenced = false;
 			item.EvsaLin.ReferenceMethod method = ApplyReferenceMethod();
 			// Declined movement warnings leave all state unchanged.
-			await _service.SetZeroPoint(NullPosition, method, false);
+			try
+			{
+				await _service.SetZeroPoint(NullPosition, method, false);
+			}
+			catch (Exception)
+			{
+				IsReferencing = false;
+				return;
+			}
 			IsReferenced = true;
 			IsReferencing = false;
 			// Makes WPF re-check NextPageCommand now that IsReferenced has changed.
