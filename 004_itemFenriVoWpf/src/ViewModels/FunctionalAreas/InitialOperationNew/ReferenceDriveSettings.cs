@@ -79,6 +79,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
             Model.ProductData.PropertyChanged += ProductDataChanged;
             Model.ReferenceTrigger.PropertyChanged += ReferenceTriggerChanged;
+            Model.ConfigWord224.PropertyChanged += ConfigWord224Changed;
             Model.ReferenceMethod.PropertyChanged += ReferenceMethodChanged;
         }
 
@@ -173,13 +174,27 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             if (!e.PropertyEquals(() => Model.ReferenceTrigger.Value)) return;
 
             // ReSharper disable once PossibleNullReferenceException | null wouldn't be wrong
-            if (Triggers.Any(x => x.Value == Model.ReferenceTrigger.Value))
+            if (Model.ReferenceTrigger.Value == 0 && Model.ConfigWord224.Values[8])
+            {
+                Trigger = -1;
+            }
+            else if (Triggers.Any(x => x.Value == Model.ReferenceTrigger.Value))
             {
                 Trigger = Model.ReferenceTrigger.Value;
             }
             else
             {
                 Trigger = Triggers.First().Value;
+            }
+        }
+
+        private void ConfigWord224Changed(object sender, PropertyChangedEventArgs e)
+        {
+            // A trigger that stays 0 raises no change, so with trigger 0 bit 8 alone picks the
+            // automatic or reset entry (-1) or the empty one.
+            if (e.PropertyEquals(() => Model.ConfigWord224.Value) && Model.ReferenceTrigger.Value == 0)
+            {
+                Trigger = Model.ConfigWord224.Values[8] ? -1 : 0;
             }
         }
 
