@@ -65,6 +65,7 @@ public class DigitalInput : FunctionalPage
         // handlers below can fire.
         CreateDropdownLists();
         SwitchDropdownList();
+        AdditionalInputsExist = Model.ProductData.Controller?.NumberOfDIN >= 11;
         SetDigitalInputValue();
 
         Model.DigitalInputs.PropertyChanged += DigitalInputs_PropertyChanged;
