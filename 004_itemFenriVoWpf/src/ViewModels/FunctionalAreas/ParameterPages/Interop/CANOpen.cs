@@ -299,10 +299,14 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
         {
             if (isDisposing)
             {
-                // Only these two handlers are removed here; the remaining subscriptions made in
-                // the constructor are not undone in this method.
+                // The subscriptions made in the constructor are undone here.
+                _service.DataLoaded -= ServiceDataLoaded;
+                Model.EtherCatActive.PropertyChanged -= EtherCatActivePropertyChanged;
+                Model.CANOpenActive.PropertyChanged -= CANOpenActivePropertyChanged;
                 Model.TechModule.PropertyChanged -= TechModulePropertyChanged;
                 Model.PositionUnit.PropertyChanged -= PositionUnitPropertyChanged;
+                Model.FeedConstantNumerator.PropertyChanged -= FeedConstantFactor_PropertyChanged;
+                Model.FeedConstantDivisor.PropertyChanged -= FeedConstantFactor_PropertyChanged;
             }
 
             base.Dispose(isDisposing);
@@ -524,9 +528,14 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
             // Only write changes when the FeedConstant was altered by the user
             if (property.Equals(() => FeedConstant) && !InternalUpdate)
             {
-                // The write is awaited inside async void, so an exception thrown by
-                // SetCANFeedConstant cannot be caught by the caller.
-                await _service.SetCANFeedConstant(FeedConstant);
+                try
+                {
+                    await _service.SetCANFeedConstant(FeedConstant);
+                }
+                catch (Exception)
+                {
+                    // The drive write did not complete; the page keeps the entered value.
+                }
             }
 
             // The base notification is raised only after the drive write has completed, so the UI
