@@ -47,7 +47,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
 
             // After a connect the address is read once, then read again after two seconds, so the
             // shown value can change a short while after connecting.
-            _service.Connected += () => RefreshIPConfig();
+            _service.Connected += async () => await RefreshIPConfig();
             Model.EthernetConfig.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Model.EthernetConfig.Value))
