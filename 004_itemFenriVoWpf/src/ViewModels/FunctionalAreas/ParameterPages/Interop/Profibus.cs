@@ -528,8 +528,20 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
         {
             if (isDisposing)
             {
+                _refreshTimer.Stop();
+                _refreshTimer.Tick -= RefreshTimerElapsed;
+
+                _service.TelegramUpdated -= TelegramUpdated;
+                _service.TelegramStructureChanged -= TelegramStructureChanged;
+                TranslationEngine.Engine.CultureChanged -= Engine_CultureChanged;
+
+                Model.ProductData.PropertyChanged -= ProductDataPropertyChanged;
+                Model.PROFIBus.PropertyChanged -= PROFIBusPropertyChanged;
+                Model.ConnectionStatus.PropertyChanged -= ConnectionStatusPropertyChanged;
+                Model.OperationMode.PropertyChanged -= OperationModePropertyChanged;
                 Model.TechModule.PropertyChanged -= TechModulePropertyChanged;
 
+                Model.ProfinetName.PropertyChanged -= ProfinetNamePropertyChanged;
                 Model.ProfinetInterface.PropertyChanged -= ProfinetInterfacePropertyChanged;
 
                 Model.ProfibusControlWord.PropertyChanged -= ProfibusControlWordPropertyChanged;
@@ -543,6 +555,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 Model.AccelerationUnitScale.PropertyChanged -= AccelerationPropertyChanged;
                 Model.FeedConstantBaseUnit.PropertyChanged -= FeedConstantPropertyChanged;
                 Model.FeedConstantUnitScale.PropertyChanged -= FeedConstantPropertyChanged;
+                Model.FeedConstantNumerator.PropertyChanged -= FeedConstantFactor_PropertyChanged;
+                Model.FeedConstantDivisor.PropertyChanged -= FeedConstantFactor_PropertyChanged;
             }
             base.Dispose(isDisposing);
         }
@@ -1035,8 +1049,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
 
                 // Each item reads the bit at its own index, so the item indices must stay within
                 // the word's value list.
-                foreach (var item in ControlWordItems)
-                    item.IsActive = Model.ProfibusControlWord.Values[item.Index];
+                if (ControlWordItems != null)
+                    foreach (var item in ControlWordItems)
+                        item.IsActive = Model.ProfibusControlWord.Values[item.Index];
             }
         }
         private void ProfibusStatusWordPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -1045,8 +1060,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
             {
                 StatusWord = Model.ProfibusStatusWord.Values.GetBitmask();
 
-                foreach (var item in StatusWordItems)
-                    item.IsActive = Model.ProfibusStatusWord.Values[item.Index];
+                if (StatusWordItems != null)
+                    foreach (var item in StatusWordItems)
+                        item.IsActive = Model.ProfibusStatusWord.Values[item.Index];
             }
         }
 
@@ -1103,7 +1119,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 else
                     await _service.RefreshProfibus(false);
 
-                _refreshTimer.Start();
+                UpdateRefreshTimerState();
             }
             catch
             {
