@@ -126,6 +126,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
 
             // Direction is kept as the sign of the numerator, so the reverse flags are seeded from
             // the sign before the change handlers are attached.
+            _numerator_x2a = Model.ResolverNumerator_X2A.Value;
+            _numerator_x2b = Model.ResolverNumerator_X2B.Value;
+            _numerator_x10 = Model.ResolverNumerator_X10.Value;
             Reverse_X2A = Model.ResolverNumerator_X2A.Value < 0;
             Reverse_X2B = Model.ResolverNumerator_X2B.Value < 0;
             Reverse_X10 = Model.ResolverNumerator_X10.Value < 0;
