@@ -298,7 +298,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
 
             // A comma is accepted as the decimal separator, so "1,5" and "1.5" both parse as 1.5
             // in any culture.
-            valueIsValid = double.TryParse(TargetValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out writeValue);
+            valueIsValid = double.TryParse(TargetValue.Replace(',', '.'), NumberStyles.Float & ~NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out writeValue);
 
             if (!valueIsValid)
             {
