@@ -47,9 +47,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
         {
             if (property.Equals(() => HasAutomaticBrake))
             {
-                // Switching on always writes 1000, which replaces any other positive value that
-                // was set before.
-                Model.AutomaticBrake.Value = HasAutomaticBrake ? 1000 : 0;
+                // Switching on writes 1000; a value that already matches the flag is kept.
+                if ((Model.AutomaticBrake.Value > 0) != HasAutomaticBrake)
+                    Model.AutomaticBrake.Value = HasAutomaticBrake ? 1000 : 0;
             }
 
             base.OnPropertyChanged(property);
