@@ -50,9 +50,10 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
 
             // Model to view: a change of the model's unlock value is copied into UnlockSelection.
             Model.UnlockSelector.PropertyChanged += UnlockSelector_PropertyChanged;
-            // UnlockSelector stays null until ProductData raises its first change, because the
-            // constructor never calls SwitchDropdownList.
+            // UnlockSelector is assigned here once and reassigned on every ProductData change.
             Model.ProductData.PropertyChanged += ProductData_PropertyChanged;
+            _UnlockSelection = Model.UnlockSelector.Value;
+            SwitchDropdownList();
         }
 
         #endregion Constructors and Destructors
