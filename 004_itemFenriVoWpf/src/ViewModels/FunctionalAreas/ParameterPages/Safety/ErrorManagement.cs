@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using item.FenriVo.Models.Parameters.Safety;
@@ -49,7 +50,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety
 
             foreach (int i in _indices)
             {
-                ErrorActions.Add(i, Enumerable.Empty<ComboBoxEntry>());
+                ErrorActions.Add(i, new ObservableCollection<ComboBoxEntry>());
             }
 
             Model.MinimalActions.PropertyChanged += MinimalActionsPropertyChanged;
@@ -65,7 +66,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Safety
             foreach (int index in _indices)
             {
                 int minimalAction = Model.MinimalActions.Values[index];
-                ErrorActions[index] = _actions.TakeWhile(x => minimalAction <= x.Value).ToList();
+                var actions = (ObservableCollection<ComboBoxEntry>)ErrorActions[index];
+                actions.Clear();
+                foreach (ComboBoxEntry entry in _actions.TakeWhile(x => minimalAction <= x.Value))
+                {
+                    actions.Add(entry);
+                }
             }
         }
     }
