@@ -1019,6 +1019,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 			if (!IsUnique(node))
 			{
 				await _service.SetPositionData(node.Model);
+				return;
 			}
 
 			await _service.DeletePosition(node.Model.Index);
