@@ -203,15 +203,16 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
                 // Set new Parent
                 if (value != null && value.Parent != this)
                 {
-                    if (value.Parent?._next1 == value)
+                    var oldParent = value.Parent;
+                    if (oldParent?._next1 == value)
                     {
-                        // The private fields are written here, so the old parent raises no change
-                        // notification and its Model index is not updated.
-                        value.Parent._next1 = null;
+                        // The old parent's setters are used here, so it raises change
+                        // notifications and its Model index is updated.
+                        oldParent.Next1 = null;
                     }
-                    if (value.Parent?._next2 == value)
+                    if (oldParent?._next2 == value)
                     {
-                        value.Parent._next2 = null;
+                        oldParent.Next2 = null;
                     }
                     value.Parent = this;
                 }
@@ -239,13 +240,14 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
                 // Set new Parent
                 if (value != null && value.Parent != this)
                 {
-                    if (value.Parent?._next1 == value)
+                    var oldParent = value.Parent;
+                    if (oldParent?._next1 == value)
                     {
-                        value.Parent._next1 = null;
+                        oldParent.Next1 = null;
                     }
-                    if (value.Parent?._next2 == value)
+                    if (oldParent?._next2 == value)
                     {
-                        value.Parent._next2 = null;
+                        oldParent.Next2 = null;
                     }
                     value.Parent = this;
                 }
