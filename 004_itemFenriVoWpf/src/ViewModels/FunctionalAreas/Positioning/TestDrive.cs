@@ -384,6 +384,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
         {
             if (_isRefreshing)
             {
+                base.OnPropertyChanged(property);
                 return;
             }
 
@@ -466,9 +467,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 
         private void RefreshMinimumDistance()
         {
-            // The factor 0 makes MinimumDistance 0 for any finite speed and ramp, so the clamp
-            // below only lifts a negative distance to 0.
-            MinimumDistance = 0 * Math.Pow(ReversionSpeed, 2) * (1 / ReversionAcceleration + 1 / ReversionDeceleration);
+            // Shortest distance that still reaches ReversionSpeed and stops again,
+            // d = v^2 / 2 * (1/a + 1/b); a shorter distance is raised to it below.
+            MinimumDistance = 0.5 * Math.Pow(ReversionSpeed, 2) * (1 / ReversionAcceleration + 1 / ReversionDeceleration);
 
             if (ReversionDistance < MinimumDistance)
             {
