@@ -248,7 +248,7 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                 // Scan one full lap, from just after the cursor (the oldest slot) forward to the
                 // cursor itself (the newest slot), filling each closed gap in turn. Each search
                 // resumes at the end of the previous gap.
-                var max = currentIndex + amount;
+                var max = currentIndex + amount + 1;
                 var start = 0;
                 var end1 = currentIndex + 1;
 
@@ -760,7 +760,10 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                 if (!channel.IsAvailable(Model))
                 {
                     AvailableChannels.Remove(channel);
-                    VisibleChannels.Remove(channel);
+                    if (VisibleChannels.Remove(channel))
+                    {
+                        channel.OnChannelRemoved();
+                    }
                     continue;
                 }
 
@@ -814,7 +817,8 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
             try
             {
                 _isRefreshing = true;
-                await Task.WhenAll(VisibleChannels.Select(x => x.RefreshValue()).ToArray());
+                var channels = Application.Current.Dispatcher.Invoke(() => VisibleChannels.ToArray());
+                await Task.WhenAll(channels.Select(x => x.RefreshValue()).ToArray());
             }
             finally
             {
@@ -899,6 +903,7 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
         {
             if (isDisposing)
             {
+                Model.ProductData.PropertyChanged -= ProductDataPropertyChanged;
                 Model.NominalCurrent.PropertyChanged -= OnModelChanged;
                 Model.ProductData.PropertyChanged -= OnModelChanged;
                 Model.PositionAreaMaximum.PropertyChanged -= OnModelChanged;
