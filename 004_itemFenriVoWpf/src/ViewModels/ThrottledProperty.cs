@@ -17,7 +17,7 @@ public class ThrottledProperty<T> : WpfModel
     public T Value
     {
         get => _currentValue;
-        set => SetValue(value);
+        set => ObserveErrors(SetValue(value));
     }
 
     /// <summary>
@@ -29,6 +29,8 @@ public class ThrottledProperty<T> : WpfModel
         get => _throttledValue;
         private set => _throttledValue = value;
     }
+
+    private static async void ObserveErrors(Task task) => await task;
 
     public ThrottledProperty(Func<Task> changeCallback)
     {
@@ -56,7 +58,7 @@ public class ThrottledProperty<T> : WpfModel
             // Afterwards the latest Value is pushed again. If it changed during the callback,
             // exactly one more callback runs with it; if not, Set reports no change and the loop
             // stops.
-            SetValue(_currentValue);
+            await SetValue(_currentValue);
         }
     }
 }
