@@ -410,6 +410,7 @@ public class PositionData : WpfModel, IEquatable<PositionData>
             Index == other.Index
             && Position == other.Position
             && Mode == other.Mode
+            && (Name ?? "") == (other.Name ?? "")
             && StartDelay == other.StartDelay
             && Acceleration == other.Acceleration
             && Deceleration == other.Deceleration
