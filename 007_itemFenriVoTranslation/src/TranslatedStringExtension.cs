@@ -54,7 +54,7 @@ namespace item.FenriVo.Translation
         private TranslatedString CreateRessource(FrameworkElement target)
         {
             TranslatedString translation = new TranslatedString(this.Key);
-            target.Resources.Add(this.Key + "TranslatedString", translation);
+            target.Resources[this.Key + "TranslatedString"] = translation;
 
             return translation;
         }
