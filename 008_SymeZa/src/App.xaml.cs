@@ -234,7 +234,7 @@ namespace SymeZa
                 {
                     File.Move(FilePath, FilePath + ".del");
                 }
-                File.Delete(FilePath + ".del");
+                File.Delete(FilePath.EndsWith(".del") ? FilePath : FilePath + ".del");
             }
             catch (Exception ex) { fs.WriteLine("Exception deleting file '" + FilePath + "': " + ex.Message); }
         }
