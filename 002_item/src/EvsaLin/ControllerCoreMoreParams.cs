@@ -41,10 +41,9 @@ namespace item.EvsaLin
             ReStartThread();
 
             // Reconnect when the method changes while connected, or when the stored target differs
-            // from the requested one. Any non-default stored method alone forces a reconnect, so
-            // every later call to Connect tears the link down first.
+            // from the requested one. A call with unchanged settings keeps a working link.
             bool reconnect = (this.ComStatus == ComStatus.CONNECTED && ConnectInfo.ConnectMethod != ConnectMethod)
-                || ConnectInfo.ConnectMethod != default(ComDeviceType)
+                || ConnectInfo.ConnectMethod == default(ComDeviceType)
                 || (ConnectInfo.ConnectMethod == ComDeviceType.UDP && (ConnectInfo.IP != UDP_IPAddress || ConnectInfo.Port != UDP_Port))
                 || (ConnectInfo.ConnectMethod == ComDeviceType.RS232 && ConnectInfo.COMPort != COMPort)
                 || (ConnectInfo.ConnectMethod == ComDeviceType.USB && ConnectInfo.USBIndex != USBIndex)
