@@ -571,7 +571,11 @@ namespace item.EvsaLin
         {
             // The torque state is cleared and the timer is set to 5 before the starting torque is
             // zeroed on the device.
-            DrehmomentPrepare(ForceMode);
+            LogErrorCodes ret = DrehmomentPrepare(ForceMode);
+            if (ret != LogErrorCodes.OK)
+            {
+                return ret;
+            }
             Drehmoment = 0.0;
             Anfahrmoment = 0.0;
             AnfahrmomentTimer = 5;
@@ -587,8 +591,12 @@ namespace item.EvsaLin
 
         private LogErrorCodes Movement_DrehmomentStart(bool ForceMode)
         {
-            DrehmomentPrepare(ForceMode);
-            LogErrorCodes ret = WriteComObject(ComObjectType.DREHMOMENTSOLLWERT, SollDrehmoment);
+            LogErrorCodes ret = DrehmomentPrepare(ForceMode);
+            if (ret != LogErrorCodes.OK)
+            {
+                return ret;
+            }
+            ret = WriteComObject(ComObjectType.DREHMOMENTSOLLWERT, SollDrehmoment);
             // This notifies listeners of the setpoint just written, whatever the write result was.
             RaiseComObjectChangedEvent(ComObjectType.DREHMOMENTSOLLWERT);
 
