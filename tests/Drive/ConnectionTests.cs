@@ -48,6 +48,17 @@ namespace item.Tests.DriveConnection
         }
 
         [Fact]
+        public void ConnectAgainWithUnchangedSettingsKeepsTheLink()
+        {
+            Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.UDP, "127.0.0.1", drive.Port));
+            Assert.True(connected.Wait(5000));
+            bool dropped = false;
+            core.ConnectStatusChanged += c => dropped |= c.ComStatus != ComStatus.CONNECTED;
+            Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.UDP, "127.0.0.1", drive.Port));
+            Assert.False(dropped);
+        }
+
+        [Fact]
         public void AutoFallsThroughUsbAndSerialToUdp()
         {
             Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.AUTO, "127.0.0.1", drive.Port));

@@ -71,5 +71,24 @@ namespace item.Tests.DriveJobs
             Assert.True(Core.IsConnected);
             Assert.Equal(1, Drive[0x750, 0]);
         }
+
+        [Fact]
+        public void CommentInTranslationsIsSkipped()
+        {
+            var xml = "<itemProductData><MotorList><MotorData><Name>M</Name><Translations><!-- de --><Translation Language=\"de\" Localized=\"Motor\" /></Translations></MotorData></MotorList></itemProductData>";
+            var load = Task.Run(() => itemProductData.DeserializeFromXML(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml))));
+            Assert.True(load.Wait(5000));
+            Assert.Equal("Motor", load.Result.MotorList.Single().Translations["de"]);
+        }
+
+        [Fact]
+        public void FractionalCurvePointIsReadBack()
+        {
+            var data = new itemProductData();
+            data.SensorList.Add(new TempSensorData { Name = "F", TempCurve = { [0] = new() { CurveResistance = 1080.5, CurveTemperature = 20.5 } } });
+            data.SerializeToXML("FractionalCurve.xml");
+            var point = itemProductData.DeserializeFromXML("FractionalCurve.xml").SensorList.Single().TempCurve[0];
+            Assert.Equal((1080.5, 20.5), (point.CurveResistance, point.CurveTemperature));
+        }
     }
 }
