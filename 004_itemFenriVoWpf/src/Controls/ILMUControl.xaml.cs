@@ -8,6 +8,7 @@
  */
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 namespace item.FenriVo.Wpf.Controls
@@ -340,47 +341,56 @@ namespace item.FenriVo.Wpf.Controls
         #region Events
 
         /// <summary>
-        /// Each motor handler only assigns its position. Clicking the position that is already
-        /// chosen leaves the value unchanged, so no change callback runs.
+        /// Each motor handler assigns its position and keeps the clicked button checked, since
+        /// clicking the position that is already chosen leaves the value unchanged and runs no
+        /// change callback.
         /// </summary>
         private void MotorLowerRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.LowerRight;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorUpperRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.UpperRight;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorLowerLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.LowerLeft;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorUpperLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.UpperLeft;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorRight_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.Right;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorMiddleTop_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.MiddleTop;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorMiddleBottom_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.MiddleBottom;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         private void MotorLeft_Inaktiv_Click(object sender, RoutedEventArgs e)
         {
             ChosenMotorSpot = MotorSpot.Left;
+            ((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, true);
         }
 
         /// <summary>
