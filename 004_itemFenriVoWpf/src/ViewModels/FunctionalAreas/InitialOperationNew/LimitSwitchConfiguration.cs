@@ -189,7 +189,15 @@ public class LimitSwitchConfiguration : WizardPage
 	{
 		if (CurrentStep == Steps.TestSwitches)
 		{
-			await _service.ApplyPermanently();
+			try
+			{
+				await _service.ApplyPermanently();
+			}
+			catch (Exception)
+			{
+				// The step stays at TestSwitches, so the user can save again.
+				return;
+			}
 			CurrentStep = Steps.PositionCenter;
 			UnblockAxis();
 		}
