@@ -1,5 +1,6 @@
 using item.FenriVo.Services;
 using item.FenriVo.Translation;
+using System;
 using System.Windows.Input;
 
 namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
@@ -64,7 +65,15 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             // If the warning is declined, nothing is reset and the page stays unvalidated.
             if (!win) return;
 
-            await _service.ResetControllerDefaults();
+            try
+            {
+                await _service.ResetControllerDefaults();
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage.ShowRaw("Title_Start", ex.Message);
+                return;
+            }
             ImdFileName = null;
             IsValidated = true;
             OnFinished();
