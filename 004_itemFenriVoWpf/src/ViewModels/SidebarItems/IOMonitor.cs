@@ -52,6 +52,8 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
             Model.DigitalSample.PropertyChanged += InputPropertyChanged;
 
             Model.ProductData.PropertyChanged += ProductDataPropertyChanged;
+            AdditionalInputsExist = Model.ProductData.Controller?.NumberOfDIN >= 11;
+            Din9Exists = Model.ProductData.Controller?.NumberOfDIN >= 9;
 
             SimulatedInputs.PropertyChanged += SimulatedInputsChanged;
         }
