@@ -63,6 +63,10 @@ namespace item.Tests.Shared
                 Assert.Equal("127.0.0.2", new IPAddress(reply.Payload.D_yiaddr).ToString());
                 Assert.Equal(0x42, reply.Payload.D_xid[0]);
             }
+            // A pad option (0) before the others is skipped: the REQUEST is still acknowledged.
+            byte[] padded = Request(DHCPMessageType.DHCPREQUEST);
+            client.Send(padded[..240].Append((byte)0).Concat(padded[240..]).ToArray(), to);
+            Assert.Equal(DHCPMessageType.DHCPACK, server.GetMessageType(new DHCPMessage(client.Receive(ref from))));
             server.StopDHCPServer();
         }
 
