@@ -31,5 +31,12 @@ namespace item.Tests.DriveJobs
             Core.Unsubscribe(ComObjectType.CURRENTTIME);
             Assert.False(Core.IsSubscribed(ComObjectType.CURRENTTIME));
         }
+
+        [Fact]
+        public void ErrorOfTheLastGroupInAMainWordIsReported()
+        {
+            Drive.RaiseError(32, 2);   // bit 31 of the first main word
+            WaitFor(() => Core.CurrentErrorCodes.Any(e => e.StartsWith("32-02")));
+        }
     }
 }

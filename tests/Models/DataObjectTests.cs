@@ -78,4 +78,14 @@ public class DataObjectTests
         clone.IsSynchronized = false;
         Assert.NotEqual(position, clone);
     }
+
+    [Fact]
+    public void PositionDataDiffersByNameOnly()
+    {
+        var position = new PositionData(4) { Name = "Start" };
+        var renamed = position.Clone();
+
+        renamed.Name = "Load";
+        Assert.NotEqual(position, renamed);
+    }
 }

@@ -31,4 +31,13 @@ public class MovementTests : DriveFixture
         Thread.Sleep(300);
         Assert.True(referenced);
     }
+
+    [Fact]
+    public void EmergencyStopEndsAJog()
+    {
+        Assert.Equal(LogErrorCodes.OK, Core.SendDeviceCommandToController(IlmuCmd.EnableController));
+        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.JogForward));
+        Assert.Equal(LogErrorCodes.OK, Core.SendMovementCommandToController(MovementMode.NotAus));
+        Assert.Equal(MovementStatus.STOPPED, Core.MovementStatus);
+    }
 }
