@@ -899,7 +899,7 @@ namespace item.FenriVo.Wpf
             // the page that was left.
             Application.Dispatcher.Invoke(() =>
             {
-                FocusManager.SetFocusedElement(System.Windows.Application.Current.MainWindow, null as IInputElement);
+                FocusManager.SetFocusedElement(System.Windows.Application.Current.MainWindow, null);
             });
         }
 

@@ -35,7 +35,7 @@ namespace item.FenriVo.Wpf.Controls
 
 		public Object Adorner
 		{
-			get { return (Object)GetValue(AdornerProperty); }
+			get { return GetValue(AdornerProperty); }
 			set { SetValue(AdornerProperty, value); }
 		}
 
@@ -55,7 +55,7 @@ namespace item.FenriVo.Wpf.Controls
 
 		public Object DroppedData
 		{
-			get { return (Object)GetValue(DroppedDataProperty); }
+			get { return GetValue(DroppedDataProperty); }
             private set { SetValue(DroppedDataPropertyKey, value); }
 		}
 
@@ -455,7 +455,7 @@ namespace item.FenriVo.Wpf.Controls
 
 		public Object Parameter
 		{
-			get { return (Object)GetValue(ParameterProperty); }
+			get { return GetValue(ParameterProperty); }
 			set { SetValue(ParameterProperty, value); }
 		}
 

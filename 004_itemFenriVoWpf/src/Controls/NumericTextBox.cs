@@ -355,7 +355,7 @@ namespace item.FenriVo.Wpf.Controls
 
             double? val = ParseValue();
             var increment = Increment;
-            this.SetValue(val == null ? null : (double?)(val + increment));
+            this.SetValue(val == null ? null : val + increment);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace item.FenriVo.Wpf.Controls
 
             double? val = ParseValue();
             var increment = Increment;
-            this.SetValue(val == null ? null : (double?)(val - increment));
+            this.SetValue(val == null ? null : val - increment);
         }
 
         private void Validate()

@@ -273,7 +273,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             // Runs once at construction because the handlers only fire on later changes.
             SetCurrentLimitSwitch();
             // IsPositive is taken from the current reference method before CalculateNullPosition reads it.
-            IsPositive = ((ReferenceMethod)((NumericalData<int>)Model.ReferenceMethod).Value).IsPositive();
+            IsPositive = ((ReferenceMethod)Model.ReferenceMethod.Value).IsPositive();
             CalculateNullPosition();
         }
 
@@ -290,9 +290,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             CommandHandler.Register(TestReferencingCommand, TestReferencing);
             // Jog and stop are only enabled while ConnectionStatus equals 1.
-            CommandHandler.Register(TestDriveJogForwardCommand, () => ((NumericalData<int>)Model.ConnectionStatus).Value == 1, TestDriveJogForward);
-            CommandHandler.Register(TestDriveJogBackwardCommand, () => ((NumericalData<int>)Model.ConnectionStatus).Value == 1, TestDriveJogBackward);
-            CommandHandler.Register(TestDriveStopCommand, () => ((NumericalData<int>)Model.ConnectionStatus).Value == 1, TestDriveStop);
+            CommandHandler.Register(TestDriveJogForwardCommand, () => Model.ConnectionStatus.Value == 1, TestDriveJogForward);
+            CommandHandler.Register(TestDriveJogBackwardCommand, () => Model.ConnectionStatus.Value == 1, TestDriveJogBackward);
+            CommandHandler.Register(TestDriveStopCommand, () => Model.ConnectionStatus.Value == 1, TestDriveStop);
         }
 
         private void NullPositionChanged(object sender, PropertyChangedEventArgs e)
@@ -333,11 +333,11 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             if (IsPositive)
             {
-                NullPosition = ((NumericalData<double>)Model.OffsetPosition).Value + ((NumericalData<double>)Model.UsableDistance).Value + ((NumericalData<double>)Model.SecurityDistance).Value;
+                NullPosition = Model.OffsetPosition.Value + Model.UsableDistance.Value + Model.SecurityDistance.Value;
             }
             else
             {
-                NullPosition = ((NumericalData<double>)Model.OffsetPosition).Value - ((NumericalData<double>)Model.SecurityDistance).Value;
+                NullPosition = Model.OffsetPosition.Value - Model.SecurityDistance.Value;
             }
         }
 
@@ -347,14 +347,14 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         /// </summary>
         private void CalculateActualPosition()
         {
-            ReferenceMethod method = (ReferenceMethod)((NumericalData<int>)Model.ReferenceMethod).Value;
+            ReferenceMethod method = (ReferenceMethod)Model.ReferenceMethod.Value;
             if (method.IsPositive())
             {
-                ActualPosition = ((NumericalData<double>)Model.ActualPosition).Value + ((NumericalData<double>)Model.OffsetPosition).Value + ((NumericalData<double>)Model.UsableDistance).Value + ((NumericalData<double>)Model.SecurityDistance).Value;
+                ActualPosition = Model.ActualPosition.Value + Model.OffsetPosition.Value + Model.UsableDistance.Value + Model.SecurityDistance.Value;
             }
             else
             {
-                ActualPosition = ((NumericalData<double>)Model.ActualPosition).Value + ((NumericalData<double>)Model.OffsetPosition).Value - ((NumericalData<double>)Model.SecurityDistance).Value;
+                ActualPosition = Model.ActualPosition.Value + Model.OffsetPosition.Value - Model.SecurityDistance.Value;
             }
         }
 
@@ -379,7 +379,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         private void SetCurrentLimitSwitch()
         {
             // Any nonzero value counts as a limit switch being present.
-            if (((NumericalData<int>)Model.CurrentLimitSwitch).Value != 0)
+            if (Model.CurrentLimitSwitch.Value != 0)
             {
                 UsableText = TranslationEngine.Engine.TranslateString("Label_UsableSwitch");
                 ShowEndswitchView = true;
@@ -409,7 +409,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             if (e.PropertyEquals(() => Model.ReferenceMethod.Value))
             {
-                ReferenceMethod method = (ReferenceMethod)((NumericalData<int>)Model.ReferenceMethod).Value;
+                ReferenceMethod method = (ReferenceMethod)Model.ReferenceMethod.Value;
                 // IsPositive has to be set before CalculateNullPosition, which reads it.
                 RefreshReferenceMethod();
                 IsPositive = method.IsPositive();
@@ -450,7 +450,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             }
             else if (sender == Model.FsmType)
             {
-                FsmType fsm = (FsmType)((NumericalData<int>)Model.FsmType).Value;
+                FsmType fsm = (FsmType)Model.FsmType.Value;
                 // The safety module name is the enum member name, not a translated text.
                 string empty = fsm.ToString();
                 SafetyModule = empty;
@@ -461,7 +461,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
                 {
                     return;
                 }
-                int value = ((NumericalData<int>)Model.ReferenceTrigger).Value;
+                int value = Model.ReferenceTrigger.Value;
                 if (ReferenceTriggers.TryGetValue(value, out var referenceTrigger))
                 {
                     ReferenceTrigger = referenceTrigger;
@@ -471,7 +471,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private void RefreshReferenceMethod()
         {
-            ReferenceMethod method = (ReferenceMethod)((NumericalData<int>)Model.ReferenceMethod).Value;
+            ReferenceMethod method = (ReferenceMethod)Model.ReferenceMethod.Value;
             ReferenceMethod = new TranslatedString(method.GetTranslationKey());
             Direction = new TranslatedString(method.IsPositive() ? "Text_Positive" : "Text_Negative");
             IsZeroPulse = method.IsZeroPulse();

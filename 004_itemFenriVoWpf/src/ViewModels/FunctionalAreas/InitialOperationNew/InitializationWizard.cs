@@ -141,7 +141,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             {
                 // State 1 means initialization was completed, so the wizard jumps to the last
                 // page.
-                if (((NumericalData<uint>)Model.InitializationState).Value == 1)
+                if (Model.InitializationState.Value == 1)
                 {
                     SelectedPage = Pages.Last();
                 }
@@ -150,7 +150,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
                     Reset();
                 }
                 // Remembered so that later notifications with an unchanged value are ignored.
-                _previousInitializationState = ((NumericalData<uint>)Model.InitializationState).Value;
+                _previousInitializationState = Model.InitializationState.Value;
             });
         }
 
@@ -279,7 +279,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private void InitializationStateChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyEquals(() => Model.InitializationState.Value) && ((NumericalData<uint>)Model.InitializationState).Value != _previousInitializationState)
+            if (e.PropertyEquals(() => Model.InitializationState.Value) && Model.InitializationState.Value != _previousInitializationState)
             {
                 ApplyInitializationState();
             }

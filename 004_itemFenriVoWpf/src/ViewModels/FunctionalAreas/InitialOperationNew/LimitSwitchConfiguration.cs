@@ -73,7 +73,7 @@ public class LimitSwitchConfiguration : WizardPage
 		private set
 		{
 			_currentStep = value;
-			OnPropertyChanged((Expression<Func<Steps>>)(() => CurrentStep));
+			OnPropertyChanged(() => CurrentStep);
 		}
 	}
 
@@ -86,7 +86,7 @@ public class LimitSwitchConfiguration : WizardPage
 		private set
 		{
 			_isOpener = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsOpener));
+			OnPropertyChanged(() => IsOpener);
 		}
 	}
 
@@ -99,7 +99,7 @@ public class LimitSwitchConfiguration : WizardPage
 		private set
 		{
 			_isInverted = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsInverted));
+			OnPropertyChanged(() => IsInverted);
 		}
 	}
 
@@ -256,7 +256,7 @@ public class LimitSwitchConfiguration : WizardPage
 
 	private void CurrentLimitSwitchChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<int>((Expression<Func<int>>)(() => Model.CurrentLimitSwitch.Value)))
+		if (e.PropertyEquals<int>(() => Model.CurrentLimitSwitch.Value))
 		{
 			UpdateAvailability();
 		}
@@ -264,7 +264,7 @@ public class LimitSwitchConfiguration : WizardPage
 
 	private void DigitalInputsChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>((Expression<Func<item.FenriVo.Models.DataObjects.UIntData.BitValues>>)(() => Model.DigitalInputs.Values)) && IsActive && CurrentStep == Steps.TriggerManually)
+		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>(() => Model.DigitalInputs.Values) && IsActive && CurrentStep == Steps.TriggerManually)
 		{
 			// Detection runs only while the page is active and still waiting for a manual trigger.
 			// The task is not awaited.
@@ -274,7 +274,7 @@ public class LimitSwitchConfiguration : WizardPage
 
 	private void ControlBitsChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>((Expression<Func<item.FenriVo.Models.DataObjects.UIntData.BitValues>>)(() => Model.ControlBits.Values)))
+		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>(() => Model.ControlBits.Values))
 		{
 			IsOpener = Model.ControlBits.Values[2];
 			IsInverted = Model.ControlBits.Values[10];
@@ -285,7 +285,7 @@ public class LimitSwitchConfiguration : WizardPage
 	{
 		// Status word bit 12 moves the page from either direction-confirmation step to
 		// TestSwitches.
-		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>((Expression<Func<item.FenriVo.Models.DataObjects.UIntData.BitValues>>)(() => Model.StatusWord.Values)) && Model.StatusWord.Values[12] && (CurrentStep == Steps.DIN6IsPositive || CurrentStep == Steps.DIN7IsPositive))
+		if (e.PropertyEquals<item.FenriVo.Models.DataObjects.UIntData.BitValues>(() => Model.StatusWord.Values) && Model.StatusWord.Values[12] && (CurrentStep == Steps.DIN6IsPositive || CurrentStep == Steps.DIN7IsPositive))
 		{
 			CurrentStep = Steps.TestSwitches;
 		}
@@ -294,7 +294,7 @@ public class LimitSwitchConfiguration : WizardPage
 	protected override void OnPropertyChanged(PropertyName property)
 	{
 		base.OnPropertyChanged(property);
-		if (property.Equals<bool>((Expression<Func<bool>>)(() => IsActive)))
+		if (property.Equals<bool>(() => IsActive))
 		{
 			// Activating a page that is not validated restarts it at TriggerManually. Leaving the
 			// page always disables the controller.
@@ -307,7 +307,7 @@ public class LimitSwitchConfiguration : WizardPage
 				_service.DisableController();
 			}
 		}
-		else if (property.Equals<Steps>((Expression<Func<Steps>>)(() => CurrentStep)) && CurrentStep == Steps.TriggerManually && IsActive)
+		else if (property.Equals<Steps>(() => CurrentStep) && CurrentStep == Steps.TriggerManually && IsActive)
 		{
 			StartDetection();
 		}

@@ -33,7 +33,7 @@ public class MotorConfiguration : WizardPage
 		set
 		{
 			_isConfigurationSaved = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsConfigurationSaved));
+			OnPropertyChanged(() => IsConfigurationSaved);
 		}
 	}
 

@@ -58,7 +58,7 @@ public class NullPointSelection : WizardPage
 			if (Math.Abs(_NullPosition - value) > 0.1)
 			{
 				_NullPosition = value;
-				OnPropertyChanged((Expression<Func<double>>)(() => NullPosition));
+				OnPropertyChanged(() => NullPosition);
 			}
 		}
 	}
@@ -76,7 +76,7 @@ public class NullPointSelection : WizardPage
 			if (Math.Abs(_ActualPosition - value) > 0.1)
 			{
 				_ActualPosition = value;
-				OnPropertyChanged((Expression<Func<double>>)(() => ActualPosition));
+				OnPropertyChanged(() => ActualPosition);
 			}
 		}
 	}
@@ -91,7 +91,7 @@ public class NullPointSelection : WizardPage
 		{
 			bool isChanged = _isPositive != value;
 			_isPositive = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsPositive));
+			OnPropertyChanged(() => IsPositive);
 			// Only a new direction recalculates the zero point, so one the user chose is kept when
 			// ApplyReferenceMethod writes back the same direction.
 			if (isChanged)
@@ -110,7 +110,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_UsableText = value;
-			OnPropertyChanged((Expression<Func<string>>)(() => UsableText));
+			OnPropertyChanged(() => UsableText);
 		}
 	}
 
@@ -123,7 +123,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_ShowEndswitchView = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => ShowEndswitchView));
+			OnPropertyChanged(() => ShowEndswitchView);
 		}
 	}
 
@@ -136,7 +136,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_ShowActualPosition = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => ShowActualPosition));
+			OnPropertyChanged(() => ShowActualPosition);
 		}
 	}
 
@@ -149,7 +149,7 @@ public class NullPointSelection : WizardPage
 		set
 		{
 			_isConfigurationSaved = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsConfigurationSaved));
+			OnPropertyChanged(() => IsConfigurationSaved);
 		}
 	}
 
@@ -162,7 +162,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_IsReferencing = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsReferencing));
+			OnPropertyChanged(() => IsReferencing);
 		}
 	}
 
@@ -175,7 +175,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_IsReferenced = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsReferenced));
+			OnPropertyChanged(() => IsReferenced);
 		}
 	}
 
@@ -188,7 +188,7 @@ public class NullPointSelection : WizardPage
 		private set
 		{
 			_IsExpert = value;
-			OnPropertyChanged((Expression<Func<bool>>)(() => IsExpert));
+			OnPropertyChanged(() => IsExpert);
 		}
 	}
 
@@ -227,7 +227,7 @@ public class NullPointSelection : WizardPage
 
 	private void CurrentLimitSwitchChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<int>((Expression<Func<int>>)(() => Model.CurrentLimitSwitch.Value)))
+		if (e.PropertyEquals<int>(() => Model.CurrentLimitSwitch.Value))
 		{
 			SetCurrentLimitSwitch();
 		}
@@ -306,7 +306,7 @@ public class NullPointSelection : WizardPage
 
 	private void NullPositionChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<double>((Expression<Func<double>>)(() => Model.OffsetPosition.Value)))
+		if (e.PropertyEquals<double>(() => Model.OffsetPosition.Value))
 		{
 			CalculateNullPosition();
 			CalculateActualPosition();
@@ -315,7 +315,7 @@ public class NullPointSelection : WizardPage
 
 	private void ActualPositionChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<double>((Expression<Func<double>>)(() => Model.ActualPosition.Value)))
+		if (e.PropertyEquals<double>(() => Model.ActualPosition.Value))
 		{
 			CalculateActualPosition();
 		}
@@ -382,7 +382,7 @@ public class NullPointSelection : WizardPage
 
 	private void ReferenceMethodChanged(object sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyEquals<int>((Expression<Func<int>>)(() => Model.ReferenceMethod.Value)))
+		if (e.PropertyEquals<int>(() => Model.ReferenceMethod.Value))
 		{
 			item.EvsaLin.ReferenceMethod method = (item.EvsaLin.ReferenceMethod)Model.ReferenceMethod.Value;
 			IsPositive = method.IsPositive();
@@ -395,7 +395,7 @@ public class NullPointSelection : WizardPage
 		base.OnPropertyChanged(property);
 		// Any change to the zero point or direction while active makes the existing referencing
 		// invalid.
-		if (IsActive && (property.Equals<double>((Expression<Func<double>>)(() => NullPosition)) || property.Equals<bool>((Expression<Func<bool>>)(() => IsPositive))))
+		if (IsActive && (property.Equals<double>(() => NullPosition) || property.Equals<bool>(() => IsPositive)))
 		{
 			Reset();
 		}

@@ -705,10 +705,10 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Degrees"), 1, 0x0c, 0x50),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Radians"), 2, 0x0c, 0),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Revolutions"), 3, 0xfd, 0),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_MilliRevolutions"), 4, 0xfd, unchecked((sbyte)-3)),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_MilliRevolutions"), 4, 0xfd, -3),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Meters"), 5, 1, 0),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Millimeters"), 6, 1, unchecked((sbyte)-3)),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Micrometers"), 7, 1, unchecked((sbyte)-6)),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Millimeters"), 6, 1, -3),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Position_Micrometers"), 7, 1, -6),
             };
         }
         private void CreateSpeedUnitEntries()
@@ -720,8 +720,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_RevolutionsPerSecond"), 2, 0x0b, 0),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_RevolutionsPerMinute"), 3, 0x0b, 0x43),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_MetersPerSecond"), 4, 0x0d, 0),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_MillimetersPerSecond"), 5, 0x0d, unchecked((sbyte)-3)),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_MicrometersPerSecond"), 6, 0x0d, unchecked((sbyte)-6)),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_MillimetersPerSecond"), 5, 0x0d, -3),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_MicrometersPerSecond"), 6, 0x0d, -6),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_IncrementsPerSecond"), 7, 0xfb, 0),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Speed_IncrementsPerMinute"), 8, 0xfb, 0x43),
             };
@@ -735,8 +735,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_RevolutionsPerSecond"), 2, 0xf9, 0),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_RevolutionsPerMinute"), 3, 0xf9, 0x43),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_MetersPerSecond"), 4, 0x1f, 0),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_MillimetersPerSecond"), 5, 0x1f, unchecked((sbyte)-3)),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_MicrometersPerSecond"), 6, 0x1f, unchecked((sbyte)-6)),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_MillimetersPerSecond"), 5, 0x1f, -3),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_MicrometersPerSecond"), 6, 0x1f, -6),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_IncrementsPerSecond"), 7, 0xf8, 0),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_Acceleration_IncrementsPerMinute"), 8, 0xf8, 0x43),
             };
@@ -745,8 +745,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
         {
             FeedConstantUnits = new List<ComboBoxUnitEntry>()
             {
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_FeedConstant_MillimetersPerRevolution"), 0, 0x23, unchecked((sbyte)-3)),
-                new ComboBoxUnitEntry(new TranslatedString("ComboBox_FeedConstant_MicrometersPerRevolution"), 1, 0x23, unchecked((sbyte)-6)),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_FeedConstant_MillimetersPerRevolution"), 0, 0x23, -3),
+                new ComboBoxUnitEntry(new TranslatedString("ComboBox_FeedConstant_MicrometersPerRevolution"), 1, 0x23, -6),
                 new ComboBoxUnitEntry(new TranslatedString("ComboBox_FeedConstant_None"), 2, 0, 0),
             };
         }
