@@ -221,7 +221,7 @@ public class LimitSwitchConfiguration : WizardPage
 	{
 		// Records the current state of both switch inputs so that detection reacts only to a
 		// change, not to a switch that was already active.
-		_previousValue = Model.DigitalInputs.Values.GetBitmask() & 0x180;
+		_previousValue = Model.DigitalInputs.Values.GetBitmask() & BOTH_SWITCHES;
 		// Error handling entry 43 is set to 4 while detecting. OnFinished sets it to 64.
 		Model.ErrorHandling.Values[43] = 4;
 	}
@@ -230,7 +230,7 @@ public class LimitSwitchConfiguration : WizardPage
 	{
 		// Exactly one switch must toggle. Example: 0x000 to 0x080 gives diff 128 (bit 7). If both
 		// switches change at once (diff 384) or nothing changes, the step is not advanced.
-		uint currentDigital = Model.DigitalInputs.Values.GetBitmask() & 0x180;
+		uint currentDigital = Model.DigitalInputs.Values.GetBitmask() & BOTH_SWITCHES;
 		uint diff = currentDigital ^ _previousValue;
 		if (diff == 128)
 		{
