@@ -89,8 +89,8 @@ namespace item.FenriVo.Wpf.Controls
             foreach (UIElement child in Children)
             {
                 // a child's constraint width should be infinite to get the original desired width and height
-                double x = double.PositiveInfinity;
-                child.Measure(new Size(x, x));
+                double inf = double.PositiveInfinity;
+                child.Measure(new Size(inf, inf));
                 originalHeights.Add(child, child.DesiredSize.Height);
                 totalOriginalHeights += child.DesiredSize.Height;
             }

@@ -16,13 +16,13 @@ namespace item.FenriVo.Wpf.ViewModels;
 public class ConnectionDevice : ViewModel
 {
     // Static values to load translations only once
-    private static TranslatedString _translatesOfflineText =
+    private static TranslatedString _translatedOfflineText =
         new TranslatedString("Text_ConnectionStatus_Offline");
 
-    private static TranslatedString _translatesConnectText =
+    private static TranslatedString _translatedConnectText =
         new TranslatedString("Text_ConnectionStatus_EstablishConnection");
 
-    private static TranslatedString _translatesConnectedText =
+    private static TranslatedString _translatedConnectedText =
         new TranslatedString("Text_ConnectionStatus_Connected");
 
     // Properties
@@ -132,13 +132,13 @@ public class ConnectionDevice : ViewModel
             switch (ConnectionStatus)
             {
                 case ComStatus.OFFLINE:
-                    ConnectionText = _translatesOfflineText;
+                    ConnectionText = _translatedOfflineText;
                     break;
                 case ComStatus.TRYCONNECTION:
-                    ConnectionText = _translatesConnectText;
+                    ConnectionText = _translatedConnectText;
                     break;
                 case ComStatus.CONNECTED:
-                    ConnectionText = _translatesConnectedText;
+                    ConnectionText = _translatedConnectedText;
                     break;
                 default:
                     break;

@@ -250,11 +250,11 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                 // resumes at the end of the previous gap.
                 var max = currentIndex + amount + 1;
                 var start = 0;
-                var end1 = currentIndex + 1;
+                var gapEnd = currentIndex + 1;
 
-                while (FindGap(_values, end1, max, out start, out end1))
+                while (FindGap(_values, gapEnd, max, out start, out gapEnd))
                 {
-                    InterpolateValues(_values, start, end1);
+                    InterpolateValues(_values, start, gapEnd);
                 }
 
                 // Keep the slot after the cursor empty so the plot does not join the newest point
@@ -311,8 +311,8 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
             /// </summary>
             private static bool FindGap(ValueArray values, int index, int max, out int start, out int end)
             {
-                var hasValue0 = false;
-                var hasValue1 = false;
+                var foundStart = false;
+                var foundEnd = false;
 
                 start = 0;
                 end = 0;
@@ -324,26 +324,26 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                         if (values[ii-1].HasValue)
                         {
                             start = ii-1;
-                            hasValue0 = true;
+                            foundStart = true;
                             break;
                         }
                     }
                 }
 
-                if (hasValue0)
+                if (foundStart)
                 {
                     for (var ii = start+1; ii < max; ii++)
                     {
                         if (values[ii].HasValue)
                         {
                             end = ii;
-                            hasValue1 = true;
+                            foundEnd = true;
                             break;
                         }
                     }
                 }
                 
-                return hasValue1;
+                return foundEnd;
             }
 
             /// <summary>
@@ -356,11 +356,11 @@ namespace item.FenriVo.Wpf.ViewModels.SidebarItems
                 var prev = values[start].Value;
                 var next = values[end].Value;
                 var range = end - start;
-                var fibbo = 1d / range;
+                var fraction = 1d / range;
 
                 for (var ii = 1; ii < range; ii++)
                 {
-                    values[start + ii] = prev * fibbo * (range - ii) + next * fibbo * ii;
+                    values[start + ii] = prev * fraction * (range - ii) + next * fraction * ii;
                 }
             }
         }

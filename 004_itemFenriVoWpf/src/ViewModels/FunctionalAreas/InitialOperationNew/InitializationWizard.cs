@@ -22,7 +22,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
     /// </summary>
     public class InitializationWizard : WizardGroup
     {
-        private static TranslatedString _translatesContinueText = new TranslatedString("Button_Forward");
+        private static TranslatedString _translatedContinueText = new TranslatedString("Button_Forward");
 
         private static TranslatedString _translatedFinishText = new TranslatedString("Button_Complete");
 
@@ -180,12 +180,12 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             // Only the first page of each title group is listed; IsLastItem is first cleared on
             // all of them.
             List<WizardPage> list = new List<WizardPage>();
-            foreach (WizardPage item2 in from WizardPage x in Pages
+            foreach (WizardPage groupFirstPage in from WizardPage x in Pages
                     group x by x.Title.Key into x
                     select x.First())
             {
-                list.Add(item2);
-                item2.IsLastItem = false;
+                list.Add(groupFirstPage);
+                groupFirstPage.IsLastItem = false;
             }
             // Marks the last group that is not the final page; throws if no such group exists.
             list.Last((WizardPage x) => !(x is FinalizeWizard)).IsLastItem = true;
@@ -201,15 +201,15 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
         {
             // A page is selectable only while every page before it is validated; the first
             // unvalidated page still stays selectable itself.
-            bool flag = true;
+            bool previousPagesValidated = true;
             try
             {
                 foreach (WizardPage item in Pages.Cast<WizardPage>())
                 {
-                    item.IsSelectable = flag;
+                    item.IsSelectable = previousPagesValidated;
                     if (!item.IsValidated)
                     {
-                        flag = false;
+                        previousPagesValidated = false;
                     }
                 }
             }
@@ -259,7 +259,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
                 }
                 else
                 {
-                    ContinueText = _translatesContinueText;
+                    ContinueText = _translatedContinueText;
                 }
                 // Reaching the last page sets IsFinished, which then triggers
                 // CompleteInitialization.

@@ -61,9 +61,9 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private async void ResetController()
         {
-            var win = await _messageModel.ShowClearanceWarningMessage();
+            var confirmed = await _messageModel.ShowClearanceWarningMessage();
             // If the warning is declined, nothing is reset and the page stays unvalidated.
-            if (!win) return;
+            if (!confirmed) return;
 
             try
             {
@@ -81,8 +81,8 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
 
         private async void OpenMotionDesignerFile()
         {
-            var win = await _messageModel.ShowClearanceWarningMessage();
-            if (!win) return;
+            var confirmed = await _messageModel.ShowClearanceWarningMessage();
+            if (!confirmed) return;
 
             var fileDialog = new Microsoft.Win32.OpenFileDialog
             {

@@ -245,13 +245,13 @@ public class DigitalInput : FunctionalPage
 
         if (e.PropertyName == nameof(IntData.Value))
         {
-            var det = sender as IntData;
+            var changedInput = sender as IntData;
             // Zero means no input assigned, and several functions may share it without a notice.
-            if (det!.Value > 0)
+            if (changedInput!.Value > 0)
             {
                 // Compares by reference so the edited input does not match itself; any other input
                 // holding the same nonzero value counts as a duplicate.
-                bool anyAreTheSame = this.Model.GetInputs().Any(x => ReferenceEquals(x, det) == false && x.Value == det.Value);
+                bool anyAreTheSame = this.Model.GetInputs().Any(x => ReferenceEquals(x, changedInput) == false && x.Value == changedInput.Value);
 
                 if (anyAreTheSame != false)
                 {
