@@ -410,8 +410,7 @@ namespace item.FenriVo.Wpf.Controls
 		{
 			CalculateValues();
 			RecalculatePosition();
-			Thickness NullPosThickness = new Thickness(NullPosition_CurrentX, 0, 0, 43);
-			ILMUNullPosition.Margin = NullPosThickness;
+			ILMUNullPosition.Margin = new Thickness(NullPosition_CurrentX, 0, 0, 43);
 			// NullPointChanged is set by the property callback and by rejected input. It forces
 			// the text box back to the stored value, overwriting whatever was typed.
 			if(NullPointChanged)
@@ -705,8 +704,7 @@ namespace item.FenriVo.Wpf.Controls
 			}
 			try
 			{
-				double newNullpoint = Double.Parse(NullPositionText.Text.Replace(",", "."), CultureInfo.InvariantCulture);
-				this.NullPosition = newNullpoint;
+				this.NullPosition = Double.Parse(NullPositionText.Text.Replace(",", "."), CultureInfo.InvariantCulture);
 				Show_ActualPosition = false;
 			}
 			catch(Exception)

@@ -125,8 +125,7 @@ public class WizardGroup : FunctionalGroup
 
     protected void NextWizardPage()
     {
-        WizardPage nextPage = GetNextWizardPage();
-        SelectedPage = nextPage;
+        SelectedPage = GetNextWizardPage();
     }
 
     protected virtual void Restart()

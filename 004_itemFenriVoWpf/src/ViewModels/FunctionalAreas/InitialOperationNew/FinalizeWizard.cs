@@ -452,8 +452,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.InitialOperationNew
             {
                 FsmType fsm = (FsmType)Model.FsmType.Value;
                 // The safety module name is the enum member name, not a translated text.
-                string empty = fsm.ToString();
-                SafetyModule = empty;
+                SafetyModule = fsm.ToString();
             }
             else
             {

@@ -644,8 +644,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 
 		private void SelectAll()
 		{
-			var root = Trees.SelectMany(x => x.Root);
-			SelectedNodes.UnionWith(root);
+			SelectedNodes.UnionWith(Trees.SelectMany(x => x.Root));
 			BeginEditing();
 		}
 
@@ -1778,8 +1777,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.Positioning
 					return value;
 				}
 
-				var firstResult = await _service.GetPositionData(index);
-				value = firstResult;
+				value = await _service.GetPositionData(index);
 				_positionCache.Add(index, value);
 				return value;
 			}

@@ -515,8 +515,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Interop
         {
             // The feed constant shown is numerator divided by divisor in floating point. For
             // example, 5 over 2 gives 2.5. A divisor of 0 gives infinity or NaN, not an exception.
-            var value = (double)Model.FeedConstantNumerator.Value / Model.FeedConstantDivisor.Value;
-                _FeedConstant = value;
+            _FeedConstant = (double)Model.FeedConstantNumerator.Value / Model.FeedConstantDivisor.Value;
             OnPropertyChanged(() => FeedConstant);
         }
         private void FeedConstantFactor_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

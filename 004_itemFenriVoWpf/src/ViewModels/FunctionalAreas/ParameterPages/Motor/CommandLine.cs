@@ -211,8 +211,7 @@ namespace item.FenriVo.Wpf.ViewModels.FunctionalAreas.ParameterPages.Motor
                     // Typing an index selects the matching table entry. That selection reads the
                     // object through the SelectedObject branch, which is why only the not-found
                     // case reads here.
-                    var obj = Model.Objects.FirstOrDefault(x => x.Index == Index && x.SubIndex == SubIndex);
-                    SelectedObject = obj;
+                    SelectedObject = Model.Objects.FirstOrDefault(x => x.Index == Index && x.SubIndex == SubIndex);
                     if (SelectedObject == null)
                     {
                         // selected object is not found from the table, but may still be readable/writable via command line
