@@ -7,7 +7,7 @@ namespace item.Tests.DriveConnection
     [CollectionDefinition(nameof(ConnectionTests), DisableParallelization = true)]
     public class ConnectionCollection { }
 
-    // ControllerCore connection jobs (issue 4) against the drive stand-in on a free loopback port.
+    // ControllerCore connection jobs against the drive stand-in on a free loopback port.
     [Collection(nameof(ConnectionTests))]
     public class ConnectionTests : IDisposable
     {
