@@ -88,8 +88,6 @@ public partial class ObjectDescriber
 
     private double GetValue(ComObjectType objectId)
     {
-        var result = _objectService.GetComObjectValue<double>(objectId);
-
-        return result;
+        return _objectService.GetComObjectValue<double>(objectId);
     }
 }
