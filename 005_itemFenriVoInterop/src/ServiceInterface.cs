@@ -147,12 +147,11 @@ public partial class ServiceInterface : IServiceInterface
 
     private void OnLogMessage(ControllerCore core, LogMessageEventArgs e)
     {
-        // 17: a write the connection could not carry; 20/29: an answer that could not be read.
-        if (e.ErrorCode == 17)
+        if (e.ErrorCode == (int)LogErrorCodes.NoWrite_ConnectionFailed)
         {
             Raise(() => TransmissionError?.Invoke(e.Message, LogErrorCodes.CommandFailed, null, null));
         }
-        else if (e.ErrorCode == 20 || e.ErrorCode == 29)
+        else if (e.ErrorCode == (int)LogErrorCodes.NoRead_ConnectionFailed || e.ErrorCode == (int)LogErrorCodes.InvalidHexConversion)
         {
             Raise(() => InvalidReception?.Invoke());
         }
