@@ -478,19 +478,19 @@ namespace item.Shared.DHCP
             return 0;
         }
 
-        private void CreateOptionStruct(ref DHCPMessage ddHcps, DHCPMessageType OptionReplyMsg)
+        private void CreateOptionStruct(ref DHCPMessage message, DHCPMessageType OptionReplyMsg)
         {
             try
             {
                 byte[] OptionElementData;
                 byte[] DynOptions, DataByte;
                 byte[] OptionRequest;
-                OptionRequest = GetOptionData(DHCPOptions.ParameterRequestList, ddHcps);
+                OptionRequest = GetOptionData(DHCPOptions.ParameterRequestList, message);
                 DynOptions = null;
 
                 CreateOptionElement(DHCPOptions.DHCPMessageType, [(byte)OptionReplyMsg], ref DynOptions);
 
-                DataByte = IPAddress.Parse(ddHcps.Data.MyIP).GetAddressBytes();
+                DataByte = IPAddress.Parse(message.Data.MyIP).GetAddressBytes();
                 CreateOptionElement(DHCPOptions.ServerIdentifier, DataByte, ref DynOptions);
 
                 foreach (byte ORequest in OptionRequest)
@@ -499,22 +499,22 @@ namespace item.Shared.DHCP
                     switch ((DHCPOptions)ORequest)
                     {
                         case DHCPOptions.SubnetMask:
-                            OptionElementData = IPAddress.Parse(ddHcps.Data.SubMask).GetAddressBytes();
+                            OptionElementData = IPAddress.Parse(message.Data.SubMask).GetAddressBytes();
                             break;
                         case DHCPOptions.Router:
-                            OptionElementData = IPAddress.Parse(ddHcps.Data.RouterIP).GetAddressBytes();
+                            OptionElementData = IPAddress.Parse(message.Data.RouterIP).GetAddressBytes();
                             break;
                         case DHCPOptions.DomainNameServer:
-                            OptionElementData = IPAddress.Parse(ddHcps.Data.DomainIP).GetAddressBytes();
+                            OptionElementData = IPAddress.Parse(message.Data.DomainIP).GetAddressBytes();
                             break;
                         case DHCPOptions.DomainName:
-                            OptionElementData = Encoding.UTF8.GetBytes(ddHcps.Data.ServerName);
+                            OptionElementData = Encoding.UTF8.GetBytes(message.Data.ServerName);
                             break;
                         case DHCPOptions.ServerIdentifier:
-                            OptionElementData = IPAddress.Parse(ddHcps.Data.MyIP).GetAddressBytes();
+                            OptionElementData = IPAddress.Parse(message.Data.MyIP).GetAddressBytes();
                             break;
                         case DHCPOptions.LogServer:
-                            OptionElementData = IPAddress.Parse(ddHcps.Data.LogServerIP).GetAddressBytes();
+                            OptionElementData = IPAddress.Parse(message.Data.LogServerIP).GetAddressBytes();
                             break;
                         case DHCPOptions.NetBIOSoverTCPIPNameServer:
                             break;
@@ -528,21 +528,21 @@ namespace item.Shared.DHCP
                 }
 
                 OptionElementData = new byte[4];
-                OptionElementData[3] = (byte)(ddHcps.Data.LeaseTime);
-                OptionElementData[2] = (byte)(ddHcps.Data.LeaseTime >> 8);
-                OptionElementData[1] = (byte)(ddHcps.Data.LeaseTime >> 16);
-                OptionElementData[0] = (byte)(ddHcps.Data.LeaseTime >> 24);
+                OptionElementData[3] = (byte)(message.Data.LeaseTime);
+                OptionElementData[2] = (byte)(message.Data.LeaseTime >> 8);
+                OptionElementData[1] = (byte)(message.Data.LeaseTime >> 16);
+                OptionElementData[0] = (byte)(message.Data.LeaseTime >> 24);
 
                 CreateOptionElement(DHCPOptions.IPAddressLeaseTime, OptionElementData, ref DynOptions);
-                uint T1 = (uint)((ulong)ddHcps.Data.LeaseTime / 2);
-                uint T2 = (uint)((ulong)ddHcps.Data.LeaseTime * 7 / 8);
+                uint T1 = (uint)((ulong)message.Data.LeaseTime / 2);
+                uint T2 = (uint)((ulong)message.Data.LeaseTime * 7 / 8);
                 CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, [(byte)(T1 >> 24), (byte)(T1 >> 16), (byte)(T1 >> 8), (byte)T1], ref DynOptions);
                 CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, [(byte)(T2 >> 24), (byte)(T2 >> 16), (byte)(T2 >> 8), (byte)T2], ref DynOptions);
 
                 Array.Resize(ref DynOptions, DynOptions.Length + 1);
                 DynOptions[^1] = (byte)255;
 
-                ddHcps.Payload.D_options = DynOptions;
+                message.Payload.D_options = DynOptions;
             }
             catch (Exception exp)
             {
@@ -551,27 +551,27 @@ namespace item.Shared.DHCP
 
         }
 
-        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessage ddHcpS)
+        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessage message)
         {
             try
             {
-                ddHcpS.Payload.D_op = 2;
-                byte[] SubMaskByte = IPAddress.Parse(ddHcpS.Data.SubMask).GetAddressBytes();
+                message.Payload.D_op = 2;
+                byte[] SubMaskByte = IPAddress.Parse(message.Data.SubMask).GetAddressBytes();
 
-                if (string.IsNullOrWhiteSpace(ddHcpS.Data.IPAddr))
+                if (string.IsNullOrWhiteSpace(message.Data.IPAddr))
                 {
-                    ddHcpS.Payload.D_yiaddr = new byte[4];
+                    message.Payload.D_yiaddr = new byte[4];
                 }
                 else
                 {
-                    ddHcpS.Payload.D_yiaddr = IPAddress.Parse(ddHcpS.Data.IPAddr).GetAddressBytes();
+                    message.Payload.D_yiaddr = IPAddress.Parse(message.Data.IPAddr).GetAddressBytes();
                 }
 
-                byte[] ServerByte = Encoding.UTF8.GetBytes(ddHcpS.Data.ServerName);
+                byte[] ServerByte = Encoding.UTF8.GetBytes(message.Data.ServerName);
 
-                CreateOptionStruct(ref ddHcpS, msgType);
+                CreateOptionStruct(ref message, msgType);
 
-                byte[] SendData = BuildDataStructure(ddHcpS.Payload);
+                byte[] SendData = BuildDataStructure(message.Payload);
                 UDPClient.SendData(SendData);
             }
             catch (Exception exp)
@@ -580,27 +580,27 @@ namespace item.Shared.DHCP
             }
         }
 
-        private byte[] BuildDataStructure(DHCPMessage.DHCPPackage ddHcpS)
+        private byte[] BuildDataStructure(DHCPMessage.DHCPPackage package)
         {
             try
             {
                 byte[] StructData = new byte[0];
-                AddOptionElement(new byte[1] { ddHcpS.D_op }, ref StructData);
-                AddOptionElement(new byte[1] { ddHcpS.D_htype }, ref StructData);
-                AddOptionElement(new byte[1] { ddHcpS.D_hlen }, ref StructData);
-                AddOptionElement(new byte[1] { ddHcpS.D_hops }, ref StructData);
-                AddOptionElement(ddHcpS.D_xid, ref StructData);
-                AddOptionElement(ddHcpS.D_secs, ref StructData);
-                AddOptionElement(ddHcpS.D_flags, ref StructData);
-                AddOptionElement(ddHcpS.D_ciaddr, ref StructData);
-                AddOptionElement(ddHcpS.D_yiaddr, ref StructData);
-                AddOptionElement(ddHcpS.D_siaddr, ref StructData);
-                AddOptionElement(ddHcpS.D_giaddr, ref StructData);
-                AddOptionElement(ddHcpS.D_chaddr, ref StructData);
-                AddOptionElement(ddHcpS.D_sname, ref StructData);
-                AddOptionElement(ddHcpS.D_file, ref StructData);
-                AddOptionElement(ddHcpS.M_Cookie, ref StructData);
-                AddOptionElement(ddHcpS.D_options, ref StructData);
+                AddOptionElement(new byte[1] { package.D_op }, ref StructData);
+                AddOptionElement(new byte[1] { package.D_htype }, ref StructData);
+                AddOptionElement(new byte[1] { package.D_hlen }, ref StructData);
+                AddOptionElement(new byte[1] { package.D_hops }, ref StructData);
+                AddOptionElement(package.D_xid, ref StructData);
+                AddOptionElement(package.D_secs, ref StructData);
+                AddOptionElement(package.D_flags, ref StructData);
+                AddOptionElement(package.D_ciaddr, ref StructData);
+                AddOptionElement(package.D_yiaddr, ref StructData);
+                AddOptionElement(package.D_siaddr, ref StructData);
+                AddOptionElement(package.D_giaddr, ref StructData);
+                AddOptionElement(package.D_chaddr, ref StructData);
+                AddOptionElement(package.D_sname, ref StructData);
+                AddOptionElement(package.D_file, ref StructData);
+                AddOptionElement(package.M_Cookie, ref StructData);
+                AddOptionElement(package.D_options, ref StructData);
                 return StructData;
             }
             catch (Exception exp)

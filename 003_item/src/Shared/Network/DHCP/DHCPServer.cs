@@ -562,11 +562,11 @@ namespace item.Shared.Network.DHCP
         /// <summary>
         /// Build the options field of a reply according to the requested parameter list.
         /// </summary>
-        private void CreateOptionStruct(ref DHCPMessage ddHcps, DHCPMessageType OptionReplyMsg)
+        private void CreateOptionStruct(ref DHCPMessage message, DHCPMessageType OptionReplyMsg)
         {
             try
             {
-                byte[] requestList = GetOptionData(DHCPOptions.ParameterRequestList, ddHcps);
+                byte[] requestList = GetOptionData(DHCPOptions.ParameterRequestList, message);
                 byte[]? optionData;
                 byte[] leaseTime;
                 byte[] serverIdentifier;
@@ -575,7 +575,7 @@ namespace item.Shared.Network.DHCP
                 // The message-type option is written first and the server identifier second, ahead
                 // of any requested options.
                 CreateOptionElement(DHCPOptions.DHCPMessageType, new byte[] { (byte)OptionReplyMsg }, ref options);
-                serverIdentifier = IPAddress.Parse(ddHcps.Data.MyIP).GetAddressBytes();
+                serverIdentifier = IPAddress.Parse(message.Data.MyIP).GetAddressBytes();
                 CreateOptionElement(DHCPOptions.ServerIdentifier, serverIdentifier, ref options);
 
                 // Only requested codes listed in the switch produce an option. Any other code
@@ -586,22 +586,22 @@ namespace item.Shared.Network.DHCP
                     switch ((DHCPOptions)requested)
                     {
                         case DHCPOptions.SubnetMask:
-                            optionData = IPAddress.Parse(ddHcps.Data.SubMask).GetAddressBytes();
+                            optionData = IPAddress.Parse(message.Data.SubMask).GetAddressBytes();
                             break;
                         case DHCPOptions.Router:
-                            optionData = IPAddress.Parse(ddHcps.Data.RouterIP).GetAddressBytes();
+                            optionData = IPAddress.Parse(message.Data.RouterIP).GetAddressBytes();
                             break;
                         case DHCPOptions.DomainNameServer:
-                            optionData = IPAddress.Parse(ddHcps.Data.DomainIP).GetAddressBytes();
+                            optionData = IPAddress.Parse(message.Data.DomainIP).GetAddressBytes();
                             break;
                         case DHCPOptions.DomainName:
-                            optionData = Encoding.UTF8.GetBytes(ddHcps.Data.ServerName);
+                            optionData = Encoding.UTF8.GetBytes(message.Data.ServerName);
                             break;
                         case DHCPOptions.ServerIdentifier:
-                            optionData = IPAddress.Parse(ddHcps.Data.MyIP).GetAddressBytes();
+                            optionData = IPAddress.Parse(message.Data.MyIP).GetAddressBytes();
                             break;
                         case DHCPOptions.LogServer:
-                            optionData = IPAddress.Parse(ddHcps.Data.LogServerIP).GetAddressBytes();
+                            optionData = IPAddress.Parse(message.Data.LogServerIP).GetAddressBytes();
                             break;
                     }
 
@@ -612,14 +612,14 @@ namespace item.Shared.Network.DHCP
                 }
 
                 leaseTime = new byte[4];
-                leaseTime[3] = (byte)ddHcps.Data.LeaseTime;
-                leaseTime[2] = (byte)(ddHcps.Data.LeaseTime >> 8);
-                leaseTime[1] = (byte)(ddHcps.Data.LeaseTime >> 16);
-                leaseTime[0] = (byte)(ddHcps.Data.LeaseTime >> 24);
+                leaseTime[3] = (byte)message.Data.LeaseTime;
+                leaseTime[2] = (byte)(message.Data.LeaseTime >> 8);
+                leaseTime[1] = (byte)(message.Data.LeaseTime >> 16);
+                leaseTime[0] = (byte)(message.Data.LeaseTime >> 24);
                 // Lease, T1 and T2 are 4-byte big-endian values. For 2000 s the lease bytes are
                 // 00 00 07 D0.
                 CreateOptionElement(DHCPOptions.IPAddressLeaseTime, leaseTime, ref options);
-                uint t1 = ddHcps.Data.LeaseTime / 2, t2 = (uint)((ulong)ddHcps.Data.LeaseTime * 7 / 8);
+                uint t1 = message.Data.LeaseTime / 2, t2 = (uint)((ulong)message.Data.LeaseTime * 7 / 8);
                 CreateOptionElement(DHCPOptions.RenewalTimeValue_T1, new byte[] { (byte)(t1 >> 24), (byte)(t1 >> 16), (byte)(t1 >> 8), (byte)t1 }, ref options);
                 CreateOptionElement(DHCPOptions.RebindingTimeValue_T2, new byte[] { (byte)(t2 >> 24), (byte)(t2 >> 16), (byte)(t2 >> 8), (byte)t2 }, ref options);
 
@@ -627,7 +627,7 @@ namespace item.Shared.Network.DHCP
                 Array.Resize(ref options, options.Length + 1);
                 // Code 255 ends the options field and must be the last byte.
                 options[options.Length - 1] = 255;
-                ddHcps.Payload.D_options = options;
+                message.Payload.D_options = options;
             }
             catch (Exception ex)
             {
@@ -638,28 +638,28 @@ namespace item.Shared.Network.DHCP
         /// <summary>
         /// Build a reply of the given type and broadcast it.
         /// </summary>
-        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessage ddHcpS)
+        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessage message)
         {
             try
             {
                 // op 2 marks the packet as a reply; xid, chaddr and the other fields are kept from
                 // the received message.
-                ddHcpS.Payload.D_op = 2;
+                message.Payload.D_op = 2;
                 // These parse results are discarded, but an invalid SubMask throws here and the
                 // whole send is skipped.
-                _ = IPAddress.Parse(ddHcpS.Data.SubMask).GetAddressBytes();
-                if (string.IsNullOrWhiteSpace(ddHcpS.Data.IPAddr))
+                _ = IPAddress.Parse(message.Data.SubMask).GetAddressBytes();
+                if (string.IsNullOrWhiteSpace(message.Data.IPAddr))
                 {
                     // An empty address, as in a NAK, is sent as four zero bytes.
-                    ddHcpS.Payload.D_yiaddr = new byte[4];
+                    message.Payload.D_yiaddr = new byte[4];
                 }
                 else
                 {
-                    ddHcpS.Payload.D_yiaddr = IPAddress.Parse(ddHcpS.Data.IPAddr).GetAddressBytes();
+                    message.Payload.D_yiaddr = IPAddress.Parse(message.Data.IPAddr).GetAddressBytes();
                 }
-                _ = Encoding.UTF8.GetBytes(ddHcpS.Data.ServerName);
-                CreateOptionStruct(ref ddHcpS, msgType);
-                byte[] data = BuildDataStructure(ddHcpS.Payload);
+                _ = Encoding.UTF8.GetBytes(message.Data.ServerName);
+                CreateOptionStruct(ref message, msgType);
+                byte[] data = BuildDataStructure(message.Payload);
                 UDPClient.SendData(data);
             }
             catch (Exception ex)
@@ -671,29 +671,29 @@ namespace item.Shared.Network.DHCP
         /// <summary>
         /// Serialize a DHCP package into its wire format.
         /// </summary>
-        private byte[] BuildDataStructure(DHCPMessage.DHCPPackage ddHcpS)
+        private byte[] BuildDataStructure(DHCPMessage.DHCPPackage package)
         {
             try
             {
                 byte[] data = new byte[0];
                 // The fields are appended in the fixed BOOTP header order, followed by the magic
                 // cookie and then the options. Any other order would corrupt the packet.
-                AddOptionElement(new byte[] { ddHcpS.D_op }, ref data);
-                AddOptionElement(new byte[] { ddHcpS.D_htype }, ref data);
-                AddOptionElement(new byte[] { ddHcpS.D_hlen }, ref data);
-                AddOptionElement(new byte[] { ddHcpS.D_hops }, ref data);
-                AddOptionElement(ddHcpS.D_xid, ref data);
-                AddOptionElement(ddHcpS.D_secs, ref data);
-                AddOptionElement(ddHcpS.D_flags, ref data);
-                AddOptionElement(ddHcpS.D_ciaddr, ref data);
-                AddOptionElement(ddHcpS.D_yiaddr, ref data);
-                AddOptionElement(ddHcpS.D_siaddr, ref data);
-                AddOptionElement(ddHcpS.D_giaddr, ref data);
-                AddOptionElement(ddHcpS.D_chaddr, ref data);
-                AddOptionElement(ddHcpS.D_sname, ref data);
-                AddOptionElement(ddHcpS.D_file, ref data);
-                AddOptionElement(ddHcpS.M_Cookie, ref data);
-                AddOptionElement(ddHcpS.D_options, ref data);
+                AddOptionElement(new byte[] { package.D_op }, ref data);
+                AddOptionElement(new byte[] { package.D_htype }, ref data);
+                AddOptionElement(new byte[] { package.D_hlen }, ref data);
+                AddOptionElement(new byte[] { package.D_hops }, ref data);
+                AddOptionElement(package.D_xid, ref data);
+                AddOptionElement(package.D_secs, ref data);
+                AddOptionElement(package.D_flags, ref data);
+                AddOptionElement(package.D_ciaddr, ref data);
+                AddOptionElement(package.D_yiaddr, ref data);
+                AddOptionElement(package.D_siaddr, ref data);
+                AddOptionElement(package.D_giaddr, ref data);
+                AddOptionElement(package.D_chaddr, ref data);
+                AddOptionElement(package.D_sname, ref data);
+                AddOptionElement(package.D_file, ref data);
+                AddOptionElement(package.M_Cookie, ref data);
+                AddOptionElement(package.D_options, ref data);
                 return data;
             }
             catch (Exception ex)
