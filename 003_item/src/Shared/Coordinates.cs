@@ -141,10 +141,10 @@ namespace item.Shared
 
             if (direction == "N")
             {
-                return (((double)leninger_temp) + ((double)leninger * 0.01666666753590107D) + (double)sekunder * 0.00027777778450399637D);
+                return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
             }
 
-            return (((double)leninger_temp) + ((double)leninger * 0.01666666753590107D) + (double)sekunder * 0.00027777778450399637D) * -1;
+            return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
         }
 
         /// <summary>
@@ -361,10 +361,10 @@ namespace item.Shared
 
             if (direction == "E")
             {
-                return (((double)leninger_temp) + ((double)leninger * 0.01666666753590107D) + (double)sekunder * 0.00027777778450399637D);
+                return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
             }
 
-            return (((double)leninger_temp) + ((double)leninger * 0.01666666753590107D) + (double)sekunder * 0.00027777778450399637D) * -1;
+            return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
         }
 
         private static int DigitsBeforePoint(string input)
