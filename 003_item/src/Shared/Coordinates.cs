@@ -14,8 +14,8 @@ namespace item.Shared
         public static double ParseLatitude(string input)
         {
             string direction = "N";
-            int leninger_temp = 0;
-            int leninger = 0;
+            int degrees = 0;
+            int minutes = 0;
             double sekunder = 0;
             bool punktum = false;
             string cleanedString = "";
@@ -53,8 +53,8 @@ namespace item.Shared
             {
                 try
                 {
-                    leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                    leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                    degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                    minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                     sekunder = Convert.ToDouble(cleanedString.Substring(4, 3));
                 }
                 catch (Exception)
@@ -67,8 +67,8 @@ namespace item.Shared
             {
                 try
                 {
-                    leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                    leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                    degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                    minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                     sekunder = Convert.ToDouble(cleanedString.Substring(4, 2));
                 }
                 catch (Exception)
@@ -84,8 +84,8 @@ namespace item.Shared
             {
                 try
                 {
-                    leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                    leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                    degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                    minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                     sekunder = Convert.ToDouble(cleanedString.Substring(4, 1)) * 10;
                     punktum = true;
                 }
@@ -99,8 +99,8 @@ namespace item.Shared
             {
                 try
                 {
-                    leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                    leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                    degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                    minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                     sekunder = 0;
                 }
                 catch (Exception)
@@ -124,14 +124,14 @@ namespace item.Shared
                 }
             }
 
-            if (leninger_temp > 90 || leninger_temp < 0)
+            if (degrees > 90 || degrees < 0)
             {
-                leninger_temp = 0;
+                degrees = 0;
             }
 
-            if (leninger > 59 || leninger < 0)
+            if (minutes > 59 || minutes < 0)
             {
-                leninger = 0;
+                minutes = 0;
             }
 
             if (sekunder > 99 || sekunder < 0)
@@ -141,10 +141,10 @@ namespace item.Shared
 
             if (direction == "N")
             {
-                return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
+                return (degrees + (minutes * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
             }
 
-            return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
+            return (degrees + (minutes * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
         }
 
         /// <summary>
@@ -155,8 +155,8 @@ namespace item.Shared
         public static double ParseLongitude(string input)
         {
             string direction = "E";
-            int leninger_temp = 0;
-            int leninger = 0;
+            int degrees = 0;
+            int minutes = 0;
             double sekunder = 0;
             bool punktum = false;
             string cleanedString = "";
@@ -196,8 +196,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 3));
-                        leninger = Convert.ToInt32(cleanedString.Substring(3, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 3));
+                        minutes = Convert.ToInt32(cleanedString.Substring(3, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(5, 3));
                         sekunder = sekunder * 0.06; // Delsdekunder til sekunder
                     }
@@ -209,8 +209,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                        leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                        minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(4, 2));
                         sekunder = sekunder * 0.6; // Delsekunder til sekunder
                     }
@@ -225,8 +225,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 3));
-                        leninger = Convert.ToInt32(cleanedString.Substring(3, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 3));
+                        minutes = Convert.ToInt32(cleanedString.Substring(3, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(5, 2));
                         if (punktum || sekunder > 59)
                         {
@@ -241,8 +241,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                        leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                        minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(4, 3));
                         sekunder = (sekunder * 0.06); // Delsekunder til sekunder
                     }
@@ -257,8 +257,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 3));
-                        leninger = Convert.ToInt32(cleanedString.Substring(3, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 3));
+                        minutes = Convert.ToInt32(cleanedString.Substring(3, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(5, 1)) * 10;
                         punktum = true;
                     }
@@ -270,8 +270,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                        leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                        minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(4, 2));
                     }
                     catch (Exception)
@@ -289,8 +289,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 3));
-                        leninger = Convert.ToInt32(cleanedString.Substring(3, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 3));
+                        minutes = Convert.ToInt32(cleanedString.Substring(3, 2));
                         sekunder = 0;
                     }
                     catch (Exception)
@@ -301,8 +301,8 @@ namespace item.Shared
                 {
                     try
                     {
-                        leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                        leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                        degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                        minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                         sekunder = Convert.ToDouble(cleanedString.Substring(4, 1)) * 10;
                         punktum = true;
                     }
@@ -319,8 +319,8 @@ namespace item.Shared
             {
                 try
                 {
-                    leninger_temp = Convert.ToInt32(cleanedString.Substring(0, 2));
-                    leninger = Convert.ToInt32(cleanedString.Substring(2, 2));
+                    degrees = Convert.ToInt32(cleanedString.Substring(0, 2));
+                    minutes = Convert.ToInt32(cleanedString.Substring(2, 2));
                     sekunder = 0;
                 }
                 catch (Exception)
@@ -344,14 +344,14 @@ namespace item.Shared
                 }
             }
 
-            if (leninger_temp > 180 || leninger_temp < 0)
+            if (degrees > 180 || degrees < 0)
             {
-                leninger_temp = 0;
+                degrees = 0;
             }
 
-            if (leninger > 59 || leninger < 0)
+            if (minutes > 59 || minutes < 0)
             {
-                leninger = 0;
+                minutes = 0;
             }
 
             if (sekunder > 99 || sekunder < 0)
@@ -361,10 +361,10 @@ namespace item.Shared
 
             if (direction == "E")
             {
-                return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
+                return (degrees + (minutes * 0.01666666753590107D) + sekunder * 0.00027777778450399637D);
             }
 
-            return (leninger_temp + (leninger * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
+            return (degrees + (minutes * 0.01666666753590107D) + sekunder * 0.00027777778450399637D) * -1;
         }
 
         private static int DigitsBeforePoint(string input)
