@@ -404,15 +404,15 @@ namespace item.Shared.Network
                 {
                     SendSocket.EnableBroadcast = true;
                     SendSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                    IPEndPoint midEP = new IPEndPoint(IPAddress.Broadcast, DestinationMulticastPort);
-                    SendSocket.Connect(midEP);
+                    IPEndPoint broadcastEP = new IPEndPoint(IPAddress.Broadcast, DestinationMulticastPort);
+                    SendSocket.Connect(broadcastEP);
 
                     OnLogMessage?.Invoke(this, new LogMessageEventArgs() { Message = string.Format("[UDPServer] broadcasting on: {0} Port: {1} TTL: {2}", DestinationMulticastGroup, DestinationMulticastPort.ToString(), ttl.ToString()), EventType = LogType.Info });
                 }
                 else if (!string.IsNullOrWhiteSpace(DestinationMulticastGroup))
                 {
                     SendEP = NetHelper.ParseEndpoint(DestinationMulticastGroup, DestinationMulticastPort);
-                    int ip_v1 = 0;
+                    int firstOctet = 0;
                     //Check if it is V4 Multicast (224.0.0.0 - 239.255.255.255)
                     try
                     {
@@ -420,11 +420,11 @@ namespace item.Shared.Network
                         if (i > 0)
                         {
                             if (int.TryParse(DestinationMulticastGroup.Substring(0, i), out int ip_val))
-                                ip_v1 = ip_val;
+                                firstOctet = ip_val;
                         }
                     }
                     catch { }
-                    if (ip_v1 >= 224 && ip_v1 <= 239)
+                    if (firstOctet >= 224 && firstOctet <= 239)
                     {
                         // Joining the group on the send socket means this socket also receives the
                         // group's traffic, and SendLoop reads it.
@@ -500,7 +500,7 @@ namespace item.Shared.Network
                     }
                     else
                     {
-                        int ip_v1 = 0;
+                        int firstOctet = 0;
                         //Check if it is V4 Multicast (224.0.0.0 - 239.255.255.255)
                         try
                         {
@@ -508,11 +508,11 @@ namespace item.Shared.Network
                             if (i > 0)
                             {
                                 if (int.TryParse(ListeningMulticastGroup.Substring(0, i), out int ip_val))
-                                    ip_v1 = ip_val;
+                                    firstOctet = ip_val;
                             }
                         }
                         catch { }
-                        if (ip_v1 >= 224 && ip_v1 <= 239)
+                        if (firstOctet >= 224 && firstOctet <= 239)
                         {
                             IPAddress add = NetHelper.ParseEndpoint(ListeningMulticastGroup).Address;
                             NetHelper.GetMacAddressAndIP(out byte[] mac, out IPAddress yourIP);
