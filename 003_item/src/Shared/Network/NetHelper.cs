@@ -30,15 +30,15 @@ namespace item.Shared.Network
 
             // An adapter whose name contains "ipick" overrides all filtering: when any exists,
             // only those adapters are returned, whatever their state or type.
-            var nis1 = nis.Where(ni => ni.Name.ToLower().Contains("ipick"));
+            var selected = nis.Where(ni => ni.Name.ToLower().Contains("ipick"));
 
-            if (!nis1.Any())
+            if (!selected.Any())
             {
                 // Without an "ipick" adapter, names containing "iallow" are kept unconditionally.
                 // Other adapters must not contain "ideny", must be up, must be neither loopback
                 // nor tunnel, and must not look like a virtual, Hyper-V, Docker, LXC or veth
                 // adapter.
-                nis1 = nis.Where(ni => 
+                selected = nis.Where(ni => 
                 ni.Name.ToLower().Contains("iallow") || ( 
                     !ni.Name.ToLower().Contains("ideny") &&
                     ni.OperationalStatus == OperationalStatus.Up &&
@@ -58,20 +58,20 @@ namespace item.Shared.Network
             try
             {
                 if(SpeedNotSupported)
-                    return nis1.ToList();
+                    return selected.ToList();
 
-                return nis1.OrderByDescending(ni => ni.Speed).ToList();
+                return selected.OrderByDescending(ni => ni.Speed).ToList();
             }
             catch (PlatformNotSupportedException)
             {
                 SpeedNotSupported = true;                
-                return nis1.ToList();
+                return selected.ToList();
             }
             catch (Exception)
             {
                 // Any other failure while sorting still returns the filtered adapters unsorted,
                 // but the flag stays false and sorting is retried on the next call.
-                return nis1.ToList();
+                return selected.ToList();
             }
             
         }
@@ -116,10 +116,10 @@ namespace item.Shared.Network
         /// </summary>
         public static List<string> GetMACAddresses()
         {
-            var nis1 = GetPhysicalNetworkInterfacesSortedbySpeed();
+            var selected = GetPhysicalNetworkInterfacesSortedbySpeed();
 
             List<string> MAC_strings = new List<string>();
-            foreach (var ni in nis1)
+            foreach (var ni in selected)
             {
                 var bytes = ni.GetPhysicalAddress().GetAddressBytes();
 
@@ -163,11 +163,11 @@ namespace item.Shared.Network
 
         public static List<string> GetIPEndPoints()
         {
-            var nis1 = GetPhysicalNetworkInterfacesSortedbySpeed();
+            var selected = GetPhysicalNetworkInterfacesSortedbySpeed();
 
             List<string> IPs = new List<string>();
 
-            foreach (var ni in nis1)
+            foreach (var ni in selected)
             {
                 foreach (var ip in ni.GetIPProperties().UnicastAddresses.Where(x => x.Address.AddressFamily == AddressFamily.InterNetwork))
                 {
