@@ -45,7 +45,7 @@ namespace SymeZa
                     using (MemoryStream ms = new MemoryStream(2000000))
                     {
                         // get filelist
-                        try { var data1 = client.DownloadData(RootWebURL + "/versionlist.xml"); ms.Write(data1, 0, data1.Length); }
+                        try { var data = client.DownloadData(RootWebURL + "/versionlist.xml"); ms.Write(data, 0, data.Length); }
                         catch (Exception ex) { Log.LogEvent("WEB failure. Exception: " + ex.Message, true, LogType.Error, ex); return null; }
                         ms.Position = 0;
 
@@ -87,11 +87,11 @@ namespace SymeZa
                                 throw new InvalidDataException("Invalid file path '" + str + "'.");
                             }
 
-                            var data1 = client.DownloadData(RootWebURL + "/" + str);
+                            var data = client.DownloadData(RootWebURL + "/" + str);
 
-                            Buffer.BlockCopy(data1, 0, objFileIV, 0, 7);
-                            objFileData = new byte[data1.Length - 15];
-                            Buffer.BlockCopy(data1, 7, objFileData, 0, objFileData.Length);
+                            Buffer.BlockCopy(data, 0, objFileIV, 0, 7);
+                            objFileData = new byte[data.Length - 15];
+                            Buffer.BlockCopy(data, 7, objFileData, 0, objFileData.Length);
 
                             i++;
                             DownloadProgress?.Invoke(new UpdateProgress { Percentage = (double)i / (double)Total, Count = i, Total = Total });
