@@ -111,8 +111,7 @@ namespace item.Shared
             {
                 try
                 {
-                    double output = double.Parse(input, System.Globalization.CultureInfo.InvariantCulture);
-                    return output;
+                    return double.Parse(input, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
@@ -331,8 +330,7 @@ namespace item.Shared
             {
                 try
                 {
-                    double output = double.Parse(input, CultureInfo.InvariantCulture);
-                    return output;
+                    return double.Parse(input, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
