@@ -17,7 +17,7 @@ namespace DriveStandIn
     {
         public const string DefaultType = "2045";
 
-        // Register numbers (index) from ComObjectType and AddComObjects (ControllerCore.2.cs).
+        // Register numbers (index) from ComObjectType and AddComObjects (ControllerCore.ComObjectTable.cs).
         const int STATUSWORD = 0x0F, REGLERFREIGABE = 0x10, DREHZAHLSOLLWERT = 0x152, SPEEDACTUAL = 0x179,
             POSACTUAL = 0x1AB, BETRIEBSART = 0x234, CLEARERRORS = 0x252, ERRORS_MAIN_1_32 = 0x25C,
             ERRORINDEX = 0x270, ERRORBUFFER_NR = 0x271, ERRORBUFFER_TIME = 0x273, ERRORS_SUB_ERROR_INDEX = 0x274,
@@ -27,14 +27,14 @@ namespace DriveStandIn
             POSITIONSPEED = 0x596, REVDISTANCE = 0x560, SDCARDCOMMAND = 0x6F0, IDENTCONTROL = 0x7E0, IDENTMOKSTATUS = 0x7E2,
             OFFSETREFPOSH = 0x19D, REFERENZMETHODE = 0x23E;
 
-        // Status word bits, as ControllerCore.5/.6/.13/.14 test them.
+        // Status word bits, as ControllerCore.DeviceCommands/.MovementCommands/.ComponentsAndMovement/.Messfahrt test them.
         public const uint Betriebsbereit = 0x1, EndstufeAktiv = 0x2, ReferenceFahrtAktiv = 0x800, Reglerfreigabe = 0x1000,
             ReversierenAktiv = 0x8000, IstPositionErreicht = 0x10000, ReferenceIsValid = 0x40000;
 
         // BetriebsArt.Positioning / ControlledByRPM; SDCardCommand SAVE_TO_SD / LOAD_FROM_SD.
         const int Positioning = 0x10, ControlledByRPM = 0x08, SaveToSD = 1, LoadFromSD = 2;
 
-        // Set 257 holds the jog speed (SetDefaultTippSpeed, ControllerCore.13.cs).
+        // Set 257 holds the jog speed (SetDefaultTippSpeed, ControllerCore.ComponentsAndMovement.cs).
         const int JogSet = 257;
 
         // Speeds are in the SPEED unit of SPEEDACTUAL (rpm * 4096); positions in revolutions.

@@ -166,7 +166,7 @@ namespace item.Products
 
 		public TranslationTable Translations { get; set; } = new TranslationTable();
 		public ProductNumberTable ProductNumbers { get; set; } = new ProductNumberTable();
-		// The number the core writes to the controller for this product (see ControllerCore.13).
+		// The number the core writes to the controller for this product (see ControllerCore.ComponentsAndMovement.cs).
 		[XmlIgnore] public int ItemNumber => ProductNumbers.FirstOrDefault();
 		public List<Document> Documents { get; set; }  = new List<Document>();
 
