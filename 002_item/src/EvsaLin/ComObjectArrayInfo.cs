@@ -21,8 +21,7 @@ namespace item.EvsaLin
         internal static ComObjectArrayInfo CreateFromComObject(int _IndexID, int _Index, ComObject Data)
         {
             // ID and Name both come from Data.ID, one cast to int and one as text.
-            var info = new ComObjectArrayInfo() { ID = (int)Data.ID, Name = Data.ID.ToString(), Value = Data.GetValue<string>(-1), Index = _Index, IndexID = _IndexID };
-            return info;
+            return new ComObjectArrayInfo() { ID = (int)Data.ID, Name = Data.ID.ToString(), Value = Data.GetValue<string>(-1), Index = _Index, IndexID = _IndexID };
         }
     }
 }

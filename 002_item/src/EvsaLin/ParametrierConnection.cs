@@ -597,8 +597,7 @@ namespace item.EvsaLin
                     if (Specifier != 'R') return 3; // Error, no write access to CAN objects on parametrier level
 
                     int DataType = 0;
-                    int Result = GetSDOValue((UInt16)Nr, (byte)(SubIndex), ref Value, ref DataType);
-                    return Result;
+                    return GetSDOValue((UInt16)Nr, (byte)(SubIndex), ref Value, ref DataType);
                 }
                 else
                     return GetKOValue(Specifier, (Int16)Nr, (byte)(SubIndex), ref Value);
