@@ -39,7 +39,7 @@ namespace item.EvsaLin
                 _iMinValue = 0;
                 // For uint registers the full 32-bit range is stored as the int bit pattern -1
                 // (0xFFFFFFFF); readers must cast back to uint, as MaxValue and CheckBounds do.
-                _iMaxValue = (int) - 1;
+                _iMaxValue = -1;
             }
             else
             {
@@ -53,7 +53,7 @@ namespace item.EvsaLin
                 {
                     if (InVariableType == typeof(byte))
                     {
-                        _iMinValue = (int)0;
+                        _iMinValue = 0;
                         _iMaxValue = 0xFF;                        
                     }
                     
@@ -370,7 +370,7 @@ namespace item.EvsaLin
                         // instead of wrapping around.
                         if (d >= 4294967295)
                         {
-                            Result = (int)(-1);
+                            Result = -1;
                         }
                         else
                         {
@@ -481,7 +481,7 @@ namespace item.EvsaLin
                     default:
                         // Convert.ToInt32 rounds to the nearest integer, unlike the truncating
                         // casts in the other cases; values beyond the int range saturate.
-                        Result = (int)Convert.ToInt32(Math.Max(int.MinValue, Math.Min(int.MaxValue, Value * 10000)));
+                        Result = Convert.ToInt32(Math.Max(int.MinValue, Math.Min(int.MaxValue, Value * 10000)));
                         break;
 
 

@@ -879,7 +879,7 @@ namespace item.EvsaLin
 			GetCANFactors(Decimal_CANPOS, out int Factor1, out int Factor2);
 			// Position scale uses 65536 per gear step; for example GearRatio 5 and Factor1 1 give
 			// 327680 before reduction.
-			numPosFact = (int)(GearRatio) * 65536 * (int)(Factor1);
+			numPosFact = GearRatio * 65536 * Factor1;
 
 			divPosFact = GetCANDivisor(ComPosUnits, encoderTicksParameter, Factor2, FeedConstant);
 
@@ -889,14 +889,14 @@ namespace item.EvsaLin
 			GetCANFactors(Decimal_CANSPEED, out Factor1, out Factor2);
 			// Speed uses 4096 and acceleration 256 per gear step, so the three numerators differ
 			// by factors of 16.
-			numSpeedFact = (int)(GearRatio) * 4096 * (int)(Factor1);
+			numSpeedFact = GearRatio * 4096 * Factor1;
 			divSpeedFact = GetCANDivisor(ComPosUnits, encoderTicksParameter, Factor2, FeedConstant);
 			// For mm/min speed units the numerator is scaled by 60 before reduction.
 			if (CANSpeedUnits == (int)AppCanSpeedUnit.DIVRPM) numSpeedFact = numSpeedFact * 60;
 			Reduce(ref numSpeedFact, ref divSpeedFact);
 			//CANACCEL
 			GetCANFactors(Decimal_CANACCEL, out Factor1, out Factor2);
-			numAccelFact = (int)(GearRatio) * 256 * (int)(Factor1);
+			numAccelFact = GearRatio * 256 * Factor1;
 			divAccelFact = GetCANDivisor(ComPosUnits, encoderTicksParameter, Factor2, FeedConstant);
 			if (CANAccelUnits == (int)AppCanAccUnit.DIVRPMS) numAccelFact = numAccelFact * 60;
 			// Acceleration in mm/s² multiplies the numerator by 60, mm/min² multiplies the divisor

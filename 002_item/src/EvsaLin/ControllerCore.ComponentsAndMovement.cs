@@ -462,18 +462,18 @@ namespace item.EvsaLin
         {
             // Each action is written through ERRORACTIONINDEX, so the index and value must stay
             // paired per call.
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 2, ComObjectType.ERRORACTION, unchecked((Int32)0x00000010));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 3, ComObjectType.ERRORACTION, unchecked((Int32)0x00000010));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 4, ComObjectType.ERRORACTION, unchecked((Int32)0x00000010));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 8, ComObjectType.ERRORACTION, unchecked((Int32)0x00000040));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 10, ComObjectType.ERRORACTION, unchecked((Int32)0x00000040));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 11, ComObjectType.ERRORACTION, unchecked((Int32)0x00000010));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 12, ComObjectType.ERRORACTION, unchecked((Int32)0x00000010));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 17, ComObjectType.ERRORACTION, unchecked((Int32)0x00000040));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 18, ComObjectType.ERRORACTION, unchecked((Int32)0x00000004));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 31, ComObjectType.ERRORACTION, unchecked((Int32)0x00000004));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 40, ComObjectType.ERRORACTION, unchecked((Int32)0x00000040));
-            WriteComObject(ComObjectType.ERRORACTIONINDEX, 43, ComObjectType.ERRORACTION, unchecked((Int32)0x00000040));
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 2, ComObjectType.ERRORACTION, 0x00000010);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 3, ComObjectType.ERRORACTION, 0x00000010);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 4, ComObjectType.ERRORACTION, 0x00000010);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 8, ComObjectType.ERRORACTION, 0x00000040);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 10, ComObjectType.ERRORACTION, 0x00000040);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 11, ComObjectType.ERRORACTION, 0x00000010);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 12, ComObjectType.ERRORACTION, 0x00000010);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 17, ComObjectType.ERRORACTION, 0x00000040);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 18, ComObjectType.ERRORACTION, 0x00000004);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 31, ComObjectType.ERRORACTION, 0x00000004);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 40, ComObjectType.ERRORACTION, 0x00000040);
+            WriteComObject(ComObjectType.ERRORACTIONINDEX, 43, ComObjectType.ERRORACTION, 0x00000040);
         }
 
 
@@ -690,7 +690,7 @@ namespace item.EvsaLin
             // The waypoint number goes into the upper 16 bits and the command code 33 into the
             // lower 16 bits of one word. For example, waypoint 3 gives (3 << 16) | 33 = 0x30021.
             // Any bits of Waypoint above bit 15 are shifted out of the 32-bit value.
-            return WriteComObject(ComObjectType.REGLERFREIGABE, (UInt32)(((UInt32)Waypoint << 16) | 33u));
+            return WriteComObject(ComObjectType.REGLERFREIGABE, ((UInt32)Waypoint << 16) | 33u);
         }
 
 

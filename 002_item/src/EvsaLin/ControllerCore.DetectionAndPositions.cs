@@ -94,7 +94,7 @@ namespace item.EvsaLin
                     if (o.ID == ComObjectType.SCALEAOUT0 || o.ID == ComObjectType.SCALEAOUT1)
                     {
                       //Datatype is right, this is only to prevent triggering a scale reset thereby overwriting a potentially correct restoration from a file save
-                      o.SetValue((int)int.Parse(x.Value), false);
+                      o.SetValue(int.Parse(x.Value), false);
                       WriteComObject(o);
                     }
                     else
@@ -947,28 +947,28 @@ namespace item.EvsaLin
 
       if (vals.Length == 0)
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME1], (int)(0));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME1], 0);
       }
       else
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME1], (int)(vals[0]));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME1], vals[0]);
       }
       if (vals.Length > 1)
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME2], (int)(vals[1]));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME2], vals[1]);
       }
       else
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME2], (int)(0));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME2], 0);
 
       }
       if (vals.Length > 2)
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME3], (int)(vals[2]));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME3], vals[2]);
       }
       else
       {
-        WriteComObject(ComObjects[ComObjectType.POSITIONNAME3], (int)(0));
+        WriteComObject(ComObjects[ComObjectType.POSITIONNAME3], 0);
       }
       return LogErrorCodes.OK;
     }

@@ -652,7 +652,7 @@ namespace item.EvsaLin
                         this.ClearPositionData();
                         // Writing the value 222 to SETDEFAULT requests factory values. The result
                         // of the write is ignored and OK is returned.
-                        this.WriteComObject(ComObjectType.SETDEFAULT, (int)222);
+                        this.WriteComObject(ComObjectType.SETDEFAULT, 222);
                         break;
                     }
             }

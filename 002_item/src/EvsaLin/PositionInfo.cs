@@ -244,7 +244,7 @@ namespace item.EvsaLin
                 else
                 {
                     if (this.Endpos == 0)
-                        this.Endpos = (double)0.001;
+                        this.Endpos = 0.001;
                 }
             }
         }
