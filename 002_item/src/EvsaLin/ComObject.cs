@@ -1036,16 +1036,16 @@ namespace item.EvsaLin
                     }
                     else
                     {
-                        int num3;
+                        int parsedValue;
                         try
                         {
-                            num3 = int.Parse(value);
+                            parsedValue = int.Parse(value);
                         }
                         catch (Exception)
                         {
-                            num3 = -1062731694;
+                            parsedValue = -1062731694;
                         }
-                        IntValue = num3;
+                        IntValue = parsedValue;
                     }
                 }
                 else
@@ -1093,9 +1093,9 @@ namespace item.EvsaLin
                     // The position is divided by the feed constant and scaled by 2^32 into a 32.32
                     // fixed-point number, e.g. 10 mm with a feed constant of 5 gives 2 *
                     // 4294967296 = 8589934592, so the high word is 2 and the low word is 0.
-                    long num3 = Convert.ToInt64((double)((double)((double)value / Service.TotalFeedConstant) * 4294967296.0));
-                    IH = (int)(num3 >> 0x20);
-                    IL = (int)num3;
+                    long fixedPoint = Convert.ToInt64((double)((double)((double)value / Service.TotalFeedConstant) * 4294967296.0));
+                    IH = (int)(fixedPoint >> 0x20);
+                    IL = (int)fixedPoint;
                 }
                 ComObject mObj = null;
 
@@ -1104,13 +1104,13 @@ namespace item.EvsaLin
                     // A POSH register's low partner is assumed to sit at the next ComObjectType
                     // value, and a POSL register's high partner at the previous one; reordering
                     // the enum breaks this pairing.
-                    ComObjectType num4 = ID + 1;
-                    mObj = Service.Get(num4);
+                    ComObjectType lowPartnerID = ID + 1;
+                    mObj = Service.Get(lowPartnerID);
                 }
                 else
                 {
-                    ComObjectType num5 = ID - 1;
-                    mObj = Service.Get(num5);
+                    ComObjectType highPartnerID = ID - 1;
+                    mObj = Service.Get(highPartnerID);
                 }
 
                 if (mObj != null)
@@ -1169,13 +1169,13 @@ namespace item.EvsaLin
 
             if (OutUnitType == ComUnitType.POSH)
             {
-                ComObjectType num4 = ID + 1;
-                mObj = Service.Get(num4);
+                ComObjectType lowPartnerID = ID + 1;
+                mObj = Service.Get(lowPartnerID);
             }
             else
             {
-                ComObjectType num5 = ID - 1;
-                mObj = Service.Get(num5);
+                ComObjectType highPartnerID = ID - 1;
+                mObj = Service.Get(highPartnerID);
             }
 
             if (mObj != null)
@@ -1220,8 +1220,8 @@ namespace item.EvsaLin
 
                 if (OutUnitType == ComUnitType.POSH)
                 {
-                    ComObjectType num4 = ID + 1;
-                    mObj = Service.Get(num4);
+                    ComObjectType lowPartnerID = ID + 1;
+                    mObj = Service.Get(lowPartnerID);
 
 
                     if (mObj != null)
@@ -1232,8 +1232,8 @@ namespace item.EvsaLin
                 }
                 else
                 {
-                    ComObjectType num5 = ID - 1;
-                    mObj = Service.Get(num5);
+                    ComObjectType highPartnerID = ID - 1;
+                    mObj = Service.Get(highPartnerID);
 
                     if (mObj != null)
                     {
