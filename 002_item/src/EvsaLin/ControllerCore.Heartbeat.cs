@@ -434,7 +434,7 @@ namespace item.EvsaLin
                 LastCachedRAMIndex++;
                 RAMArea[LastCachedRAMIndex] = GetComObjectValue<uint>(ComObjectType.RAMIndex, LastCachedRAMIndex, ComObjectType.RAMRead);
                 // The percentage uses 256 cells, so index 255 gives 99 %, not 100 %.
-                RAMCachePercentage = Math.Min(100, Math.Max(0, (int)(LastCachedRAMIndex / (double)256 * 100)));
+                RAMCachePercentage = Math.Min(100, Math.Max(0, (int)(LastCachedRAMIndex / (double)MAXRAMCACHE * 100)));
             }
         }
 

@@ -124,7 +124,7 @@ namespace item.EvsaLin
         /// Holds 256 words; LastCachedRAMIndex starting at -1 marks that none of them has been
         /// cached yet.
         /// </summary>
-        private uint[] RAMArea = new uint[256];
+        private uint[] RAMArea = new uint[MAXRAMCACHE];
         private int LastCachedRAMIndex = -1;
         /// <summary>
         /// Each key is the PNU number and the SubIndex joined by a dot, for example "1001.3" maps
