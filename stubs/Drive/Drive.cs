@@ -1,5 +1,5 @@
 // Stand-in for the drive controller (ILMU), a device these machines lack. It answers the text
-// protocol the controller core writes and parses (002_item/src/EvsaLin: ParametrierConnection.cs,
+// protocol the controller core writes and parses (item.EvsaLin/src/EvsaLin: ParametrierConnection.cs,
 // UDPCOM.cs, UDPRemoteCom.cs) on UDP 127.0.0.1, and for ILMU LAB on TCP 127.0.0.1 with the
 // login and the Encryptor. Every value it answers is what was written or what its state
 // computed: a register store with a saved copy, a limits table, error words, I/O, a status
