@@ -7,7 +7,7 @@ namespace item.Tests.DriveConnection
     [CollectionDefinition(nameof(ConnectionTests), DisableParallelization = true)]
     public class ConnectionCollection { }
 
-    // ControllerCore connection jobs (issue 4) against the drive stand-in on a free loopback port.
+    // ControllerCore connection jobs against the drive stand-in on a free loopback port.
     [Collection(nameof(ConnectionTests))]
     public class ConnectionTests : IDisposable
     {
@@ -45,6 +45,17 @@ namespace item.Tests.DriveConnection
             Assert.True(connected.Wait(5000));
             Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.DeviceReset));
             Assert.True(core.IsConnected && connected.Wait(0));
+        }
+
+        [Fact]
+        public void ConnectAgainWithUnchangedSettingsKeepsTheLink()
+        {
+            Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.UDP, "127.0.0.1", drive.Port));
+            Assert.True(connected.Wait(5000));
+            bool dropped = false;
+            core.ConnectStatusChanged += c => dropped |= c.ComStatus != ComStatus.CONNECTED;
+            Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.UDP, "127.0.0.1", drive.Port));
+            Assert.False(dropped);
         }
 
         [Fact]

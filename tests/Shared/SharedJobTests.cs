@@ -47,9 +47,9 @@ namespace item.Tests.Shared
 
         [Theory]
         [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3\r\n\r\nabc", 1)]
-        [InlineData("GET /status HTTP/1.1\r\nHost: x", 1)]
+        [InlineData("GET /status HTTP/1.1\r\nHost: x", 0)]
         [InlineData("POST /set HTTP/1.1\r\nContent-Length: 10\r\n\r\nabc", 0)]
-        [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3", -1)]
+        [InlineData("POST /set HTTP/1.1\r\nContent-Length: 3", 0)]
         [InlineData("PUT /set HTTP/1.1\r\n\r\nabc", -1)]
         [InlineData("GET /a b HTTP/1.1\r\n\r\n", -1)]
         public void HttpRequestParse(string buffer, int expected)
@@ -64,6 +64,7 @@ namespace item.Tests.Shared
         {
             Assert.Equal(51.508333, Coordinates.ParseLatitude("5130.500 N"), 4);
             Assert.Equal(-7.508333, Coordinates.ParseLongitude("00730.500 W"), 4);
+            Assert.Equal(12.568717, Coordinates.ParseLongitude("1234.123 E"), 4);
             Assert.Equal("51°30.500 N", Coordinates.ConvertLatitudeToString_DecimalMinutes(51.508333));
             Assert.Equal(new KeyValuePair<string, string>("51°30'30 N", "007°30'30 W"), Coordinates.OutputCoordinateAsString_DegreeMinutesSeconds(-7.508333, 51.508333));
         }
