@@ -147,15 +147,13 @@ namespace item.EvsaLin
             {
                 return null;
             }
-            ControllerCoreMode? restoreMode = null;
+            ControllerCoreMode sm = this.ServiceMode;
             try
             {
                 // The current link is dropped and the mode is forced to read-only while probing.
                 // If a probe throws, the earlier ServiceMode is still restored before the lock is
                 // released.
                 Disconnect();
-                ControllerCoreMode sm = this.ServiceMode;
-                restoreMode = sm;
                 this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
                 // USB results are added first, then serial, then UDP, all into the same dictionary
@@ -170,7 +168,7 @@ namespace item.EvsaLin
             }
             finally
             {
-                if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
+                this.ServiceMode = sm;
                 Monitor.Exit(DetectionLocker);
             }
         }
@@ -190,10 +188,10 @@ namespace item.EvsaLin
             {
                 return null;
             }
+            ControllerCoreMode sm = this.ServiceMode;
             try
             {
                 Disconnect();
-                ControllerCoreMode sm = this.ServiceMode;
                 this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
                 Dictionary<string, ConnectionInfo> DeviceNames = new Dictionary<string, ConnectionInfo>();                
@@ -205,6 +203,7 @@ namespace item.EvsaLin
             }
             finally
             {
+                this.ServiceMode = sm;
                 Monitor.Exit(DetectionLocker);
             }
         }
@@ -226,13 +225,11 @@ namespace item.EvsaLin
             // exception is swallowed and gives null.
             lock (DetectionLocker)
             {
-                ControllerCoreMode? restoreMode = null;
+                ControllerCoreMode sm = this.ServiceMode;
                 try
                 {
                     this.Disconnect();
                     ConnectionInfo usb = null;
-                    ControllerCoreMode sm = this.ServiceMode;
-                    restoreMode = sm;
                     this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     // The search goes USB, then serial, then UDP, and stops at the first transport
                     // that finds the serial.
@@ -257,7 +254,7 @@ namespace item.EvsaLin
                 }
                 catch (Exception)
                 {
-                    if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
+                    this.ServiceMode = sm;
                 }
             }
             return null;
@@ -278,13 +275,11 @@ namespace item.EvsaLin
         {
             lock (DetectionLocker)
             {
-                ControllerCoreMode? restoreMode = null;
+                ControllerCoreMode sm = this.ServiceMode;
                 try
                 {
                     bool exists = false;
                     this.Disconnect();
-                    ControllerCoreMode sm = this.ServiceMode;
-                    restoreMode = sm;
                     this.ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
                     ConnectionURL url = ConnectionURL.Parse(URL);
                     this.Connection.SetRS232Port(url.COMPort);
@@ -301,7 +296,7 @@ namespace item.EvsaLin
                 }
                 catch (Exception)
                 {
-                    if (restoreMode.HasValue) this.ServiceMode = restoreMode.Value;
+                    this.ServiceMode = sm;
                 }
             }
             return false;
