@@ -396,6 +396,7 @@ namespace item.ControllerCore
         }
         private LogErrorCodes LoadAllComObjectsFromController(bool includePositions = false)
         {
+            LogErrorCodes ret = LogErrorCodes.OK;
             PauseUpdating();
             try
             {
@@ -410,12 +411,14 @@ namespace item.ControllerCore
                 CheckObjects();
                 RaiseEventForAllComObjects();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogEvent("Loading all objects from the controller failed", (int)LogErrorCodes.NoRead_UnknownError, LogType.Error, ex);
+                ret = LogErrorCodes.NoRead_UnknownError;
             }
 
             ResumeUpdating();
-            return LogErrorCodes.OK;
+            return ret;
         }
         private void RestoreObjects()
         {

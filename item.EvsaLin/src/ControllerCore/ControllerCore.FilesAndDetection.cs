@@ -30,8 +30,8 @@ namespace item.ControllerCore
 
         public LogErrorCodes SaveiMSiMDFile(string Filename, int Version = 2)
         {
-            LoadAllComObjectsFromController(true);
-            LogErrorCodes ret;
+            LogErrorCodes ret = LoadAllComObjectsFromController(true);
+            if (ret != LogErrorCodes.OK) return ret;
             switch (Version)
             {
                 case 1:

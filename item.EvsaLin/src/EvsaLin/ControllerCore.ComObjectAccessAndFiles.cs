@@ -647,9 +647,9 @@ namespace item.EvsaLin
 		public LogErrorCodes SaveiMSiMDFile(string Filename, int Version = 2)
 		{
 			// Attention: Loads ALL ComObjects!!! not all ComObjects are loaded already
-			LoadAllComObjectsFromController(true);
+			LogErrorCodes ret = LoadAllComObjectsFromController(true);
+			if (ret != LogErrorCodes.OK) return ret;
 
-			LogErrorCodes ret;
 			switch (Version)
 			{
 				case 1: //Auslaufmodell - schon fast nicht mehr unterstützt von der FenriVo

@@ -23,8 +23,9 @@ namespace item.EvsaLin
         private LogErrorCodes LoadAllComObjectsFromController(bool includePositions = false)
         {
             // Updating is paused during the bulk read so that polling does not compete with it. It
-            // is resumed even when the read throws, because the exception is swallowed. The method
-            // always returns OK.
+            // is resumed even when the read throws; the exception is logged and returned as
+            // NoRead_UnknownError.
+            LogErrorCodes ret = LogErrorCodes.OK;
             PauseUpdating();
             try
             {
@@ -38,12 +39,14 @@ namespace item.EvsaLin
                 CheckObjects();
                 RaiseEventForAllComObjects();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogEvent("Loading all objects from the controller failed", (int)LogErrorCodes.NoRead_UnknownError, LogType.Exception, ex);
+                ret = LogErrorCodes.NoRead_UnknownError;
             }
             ResumeUpdating();
 
-            return LogErrorCodes.OK;
+            return ret;
         }
 
 
