@@ -336,7 +336,7 @@ namespace item.EvsaLin
             /// </summary>
             public void WriteXml(XmlWriter writer)
             {
-                writer.WriteStartElement("iMS");
+                // The serializer has written the iMS element itself, which ReadXml enters.
                 writer.WriteStartElement("ApplicationParameters");
                 writer.WriteElementString("MotionType", ComObjects[ComObjectType.MOTIONTYPE].Value);
                 // ToString uses the current culture, so the decimal separator in the file depends
@@ -374,7 +374,6 @@ namespace item.EvsaLin
                 writer.WriteStartElement("ComObjects");
                 foreach (ComObjectInfo Info in ComObjects.Values)
                     writer.WriteElementString(Info.Name, Info.Value);
-                writer.WriteEndElement();
                 writer.WriteEndElement();
             }
 
@@ -428,7 +427,9 @@ namespace item.EvsaLin
                             }
                             catch (Exception)
                             {
-                                // Variable not found, just continue
+                                // Variable not found, just continue. A value that does not
+                                // convert leaves the reader on its end tag; read past it.
+                                if (reader.NodeType == XmlNodeType.EndElement) reader.ReadEndElement();
                             }
                         }
                         reader.ReadEndElement();
