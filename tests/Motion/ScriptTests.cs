@@ -37,6 +37,19 @@ public class ScriptTests : DriveFixture
         Assert.Equal(0, Pos, 2);
     }
 
+    // Unit words without their number leave speed, acceleration and successors at their defaults.
+    [Fact]
+    public void MissingNumbersKeepTheirDefaults()
+    {
+        Assert.Empty(Core.LoadScript("MOVE 2 MM MM/S\r\nSETWP 3 5 MM MM/S MM/S2\r\nSETWP 4 5 MM 50 MM/S 200 MM/S2 A S1:"));
+        Assert.True(Core.StartScript());
+        Assert.True(SpinWait.SpinUntil(Completed, 5000));
+        Assert.Equal("Script Error Line 0: 'MOVE 2 MM 100 MM/S 3000 MM/S2 PosAppend' returned: NoReferencePosition", log[0]);
+        var p = Core.ReadPosition(3);
+        Assert.Equal((100, 3000), (Math.Round(p.Speed), Math.Round(p.Accel)));
+        Assert.Equal(SuccessorMode.None, Core.ReadPosition(4).SuccessorMode);
+    }
+
     [Fact]
     public void StopEndsTheScriptDuringAPause()
     {

@@ -258,20 +258,21 @@ namespace item.EvsaLin.ScriptEngine
 
             int e = 2;
             // Tokens that do not parse are skipped, so "MOVE 100 MM 50 MM/S" reads the position
-            // 100 and the speed 50. A failed TryParse also writes 0 into Speed, so if no token
-            // parses, Speed ends at 0 rather than at its default of 100.
+            // 100 and the speed 50. If no token parses, Speed keeps its default of 100.
             for (; param.Length > e; e++)
             {
-                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Speed))
+                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double speed))
                 {
+                    Speed = speed;
                     ++e;
                     break;
                 }
             }
             for (; param.Length > e; e++)
             {
-                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Accel))
+                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double accel))
                 {
+                    Accel = accel;
                     ++e;
                     break;
                 }
@@ -548,16 +549,18 @@ namespace item.EvsaLin.ScriptEngine
             int e = 3;
             for (; param.Length > e; e++)
             {
-                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Speed))
+                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double speed))
                 {
+                    Speed = speed;
                     ++e;
                     break;
                 }
             }
             for (; param.Length > e; e++)
             {
-                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Accel))
+                if (double.TryParse(param[e].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double accel))
                 {
+                    Accel = accel;
                     ++e;
                     break;
                 }
@@ -584,20 +587,21 @@ namespace item.EvsaLin.ScriptEngine
                 }
             }
             // Successors are found as the next integers after the mode; the labels "S1:" and "S2:"
-            // fail int parsing and are skipped. If none is found, the failed parse leaves 0
-            // instead of the default of -1.
+            // fail int parsing and are skipped. If none is found, the default of -1 stays.
             for (; param.Length > e; e++)
             {
-                if (int.TryParse(param[e], NumberStyles.Number, CultureInfo.InvariantCulture, out Successor1))
+                if (int.TryParse(param[e], NumberStyles.Number, CultureInfo.InvariantCulture, out int successor1))
                 {
+                    Successor1 = successor1;
                     ++e;
                     break;
                 }
             }
             for (; param.Length > e; e++)
             {
-                if (int.TryParse(param[e], NumberStyles.Number, CultureInfo.InvariantCulture, out Successor2))
+                if (int.TryParse(param[e], NumberStyles.Number, CultureInfo.InvariantCulture, out int successor2))
                 {
+                    Successor2 = successor2;
                     ++e;
                     break;
                 }
