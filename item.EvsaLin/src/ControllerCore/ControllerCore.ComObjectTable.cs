@@ -259,7 +259,7 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
 		// BREMSWIDERSTAND at 245 is a plain Int32 with unit NONE in DEVICEPARAMETERS, like
 		// PFCOPERATION at 244. Neither is converted to a Double display value.
 		AddComObject( ComObjectType.BREMSWIDERSTAND,											typeof(Int32),			typeof(Int32),	0,	                                                ComUnitType.NONE,			245, 0,			  0,		     XMLCategory.DEVICEPARAMETERS); // BREMSWIDERSTAND
-		AddComObject( ComObjectType.OVERVOLTAGE,													typeof(Int32),			typeof(Double),	0,									                                ComUnitType.VOLT,		  MAXRAMCACHE,  0,		0,		     XMLCategory.DEVICEPARAMETERS); // OVERVOLTAGE
+		AddComObject( ComObjectType.OVERVOLTAGE,													typeof(Int32),			typeof(Double),	0,									                                ComUnitType.VOLT,		  256,  0,		0,		     XMLCategory.DEVICEPARAMETERS); // OVERVOLTAGE
 		// UNDERVOLTAGE at 257 is a signed VOLT value shown as Double in DEVICEPARAMETERS, with the
 		// same types, unit and category as OVERVOLTAGE above it.
 		AddComObject( ComObjectType.UNDERVOLTAGE,												typeof(Int32),			typeof(Double),	0,																				    ComUnitType.VOLT,			257, 0,			  0,		     XMLCategory.DEVICEPARAMETERS); // UNDERVOLTAGE
@@ -767,8 +767,8 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
 		// value in POSITIONING.
 		AddComObject( ComObjectType.REVDISTANCE,															typeof(UInt32),			typeof(Double),	0				                                              ,ComUnitType.POS,			1376,	0,	0,		     XMLCategory.POSITIONING);	// REVDISTANCE
 		// POSITIONPOINTER at 1365 is the pointer for the position table: twenty arrays from 1424
-		// to 1450, from POSITIONSTATUSWORD through POSITIONNAME3. RAMRead also names it. The
-		// pointer itself allows CONTROLLERALLOWED and is not saved.
+		// to 1450, from POSITIONSTATUSWORD through POSITIONNAME3. The pointer itself allows
+		// CONTROLLERALLOWED and is not saved.
 		AddComObject( ComObjectType.POSITIONPOINTER,							  			typeof(UInt32),			typeof(UInt32),	ComStatusFlags.POINTER | ComStatusFlags.CONTROLLERALLOWED | ComStatusFlags.NOTSAVEDTOIMS,
 																																																																				ComUnitType.NONE,		    1365,	0,	0,		     XMLCategory.POSITIONING);		// POSITIONPOINTER
 		// POSITIONSTATUSWORD (1425) is registered before POSITIONCONTROLWORD (1424). It is
@@ -818,7 +818,7 @@ public sealed partial class ControllerCore : IControllerCore, IDisposable
 		AddComObject( ComObjectType.RAMIndex,									  							typeof(UInt32),			typeof(UInt32),	ComStatusFlags.POINTER | ComStatusFlags.CONTROLLERALLOWED | ComStatusFlags.NOTSAVEDTOIMS,
 																																																																				ComUnitType.NONE,		    1502,	0,	0,		     XMLCategory.NOCATEGORY);	  // RAMIndex
 		AddComObject( ComObjectType.RAMRead,											  	typeof(UInt32),			typeof(UInt32),	ComStatusFlags.CONTROLLERALLOWED | ComStatusFlags.ISARRAY,
-																																																																				ComUnitType.NONE,		    1503,	0,	0,		     XMLCategory.NOCATEGORY, ComObjectType.POSITIONPOINTER); // RAMRead
+																																																																				ComUnitType.NONE,		    1503,	0,	0,		     XMLCategory.NOCATEGORY, ComObjectType.RAMIndex); // RAMRead
 		// SDCARDCOMMAND at 1776 has the same flag mask as RESETCONFIGWORD: WRITEONLY, NOREAD,
 		// NOWRITE and NOTSAVEDTOIMS.
 		AddComObject( ComObjectType.SDCARDCOMMAND,														typeof(UInt32),			typeof(UInt32),	ComStatusFlags.WRITEONLY |	ComStatusFlags.NOREAD | ComStatusFlags.NOWRITE | ComStatusFlags.NOTSAVEDTOIMS, ComUnitType.NONE,	1776,	0,	0,		     XMLCategory.NOCATEGORY);	 // SDCARDCOMMAND
