@@ -83,6 +83,7 @@ namespace item.Tests.Shared
         [Theory]
         [InlineData("127.0.0.1:70000")]
         [InlineData("127.0.0.1:x")]
+        [InlineData("no.such.host.invalid:80")]
         public void ParseEndpointRejectsBadPort(string text)
         {
             Assert.Throws<FormatException>(() => NetHelper.ParseEndpoint(text));

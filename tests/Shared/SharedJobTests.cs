@@ -65,6 +65,8 @@ namespace item.Tests.Shared
             Assert.Equal(51.508333, Coordinates.ParseLatitude("5130.500 N"), 4);
             Assert.Equal(-7.508333, Coordinates.ParseLongitude("00730.500 W"), 4);
             Assert.Equal(12.568717, Coordinates.ParseLongitude("1234.123 E"), 4);
+            Assert.Equal(12.568667, Coordinates.ParseLongitude("1234.12 E"), 4);
+            Assert.Equal(12.568717, Coordinates.ParseLongitude("1234.1234 E"), 4);
             Assert.Equal("51°30.500 N", Coordinates.ConvertLatitudeToString_DecimalMinutes(51.508333));
             Assert.Equal(new KeyValuePair<string, string>("51°30'30 N", "007°30'30 W"), Coordinates.OutputCoordinateAsString_DegreeMinutesSeconds(-7.508333, 51.508333));
         }

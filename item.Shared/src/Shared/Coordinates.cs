@@ -191,7 +191,7 @@ namespace item.Shared
 
             if (cleanedString.Length >= 8)
             {
-                if (cleanedString[0] == '0' || cleanedString[0] == '1')
+                if (cleanedString[0] == '0' || (cleanedString[0] == '1' && DigitsBeforePoint(input) != 4))
                 {
                     try
                     {
@@ -252,7 +252,7 @@ namespace item.Shared
             }
             else if (cleanedString.Length == 6)
             {
-                if (cleanedString[0] == '0' || cleanedString[0] == '1')
+                if (cleanedString[0] == '0' || (cleanedString[0] == '1' && DigitsBeforePoint(input) != 4))
                 {
                     try
                     {

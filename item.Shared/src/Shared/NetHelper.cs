@@ -234,8 +234,8 @@ namespace item.Shared
                 // not an ip address, resolve as hostname
                 if (!IPAddress.TryParse(EndPoints[0], out ip))
                 {
-                    // A name that does not resolve falls back to the loopback address instead of
-                    // failing.
+                    // A name that does not resolve is an invalid endpoint, like text that is no
+                    // address.
                     var hostEndPoint = GetIPEndPointFromHostName(EndPoints[0], port);
                     if (hostEndPoint != null)
                     {
@@ -243,7 +243,8 @@ namespace item.Shared
                     }
                     else
                     {
-                        ip = IPAddress.Loopback;
+                        throw new FormatException(
+                            string.Format("Invalid endpoint host '{0}'", endpointstring));
                     }
                 }
             }

@@ -228,12 +228,12 @@ namespace item.Shared.Network
                 //try to use the address as IPv4, otherwise get hostname
                 if (!IPAddress.TryParse(values[0], out ipaddy))
                 {
-                    // An unresolvable host name falls back to loopback rather than failing.
+                    // An unresolvable host name is an invalid endpoint, like text that is no address.
                     var IP = GetIPEndPointFromHostName(values[0], port);
                     if (IP != null)
                         ipaddy = IP.Address;
                     else
-                        ipaddy = IPAddress.Loopback;
+                        throw new FormatException(string.Format("Invalid endpoint host '{0}'", endpointstring));
                 }
             }
             else if (values.Length > 2) //ipv6
