@@ -20,6 +20,7 @@ public partial class ObjectDescriber
 
         AddDefinitions();
         BuildIndex();
+        _objectService.RegisterChanged += ObjectChanged;
     }
 
     public void Initialize()

@@ -58,8 +58,8 @@ namespace item.FenriVo.Wpf.Behaviors
             SizeChangedEventHandler handler = (x, y) =>
             {
                 // Example: panel width 500, this child with margins of 5 and 5, and one other
-                // child 100 wide with margins of 5 and 5 give 500 - 10 - 10 - 10 - 200 = 280, so
-                // MinWidth becomes 279.
+                // child 100 wide with margins of 5 and 5 give 500 - 10 - 10 - 100 = 380, so
+                // MinWidth becomes 379.
                 double desiredWidth = GetContainerWidth(targetElement) ?? panel.ActualWidth;
 
                 foreach (FrameworkElement item in panel.Children.OfType<FrameworkElement>())
@@ -67,12 +67,10 @@ namespace item.FenriVo.Wpf.Behaviors
                     desiredWidth -= item.Margin.Left;
                     desiredWidth -= item.Margin.Right;
 
-                    // Each other child counts its margins twice and its actual width twice.
+                    // Each other child also takes its actual width.
                     if (item != targetElement)
                     {
-                        desiredWidth -= item.Margin.Left;
-                        desiredWidth -= item.Margin.Right;
-                        desiredWidth -= item.ActualWidth * 2;
+                        desiredWidth -= item.ActualWidth;
                     }
                 }
 

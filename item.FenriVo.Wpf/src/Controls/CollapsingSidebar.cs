@@ -328,9 +328,10 @@ public class CollapsingSidebar : TabControl
     }
 
     /// <summary>
-    /// divider is the pointer's distance from the right edge when DockingMode is Right, otherwise
-    /// from the left edge; within 8 units the SizeWE cursor is shown. Other handlers test this
-    /// cursor to decide whether a press starts a resize.
+    /// divider is the pointer's distance from the left edge when DockingMode is Right, otherwise
+    /// from the right edge, the edge that OnMouseMove measures the width from; within 8 units the
+    /// SizeWE cursor is shown. Other handlers test this cursor to decide whether a press starts a
+    /// resize.
     /// </summary>
     private void DetermineMouseState(MouseEventArgs e)
     {
@@ -340,11 +341,11 @@ public class CollapsingSidebar : TabControl
 
         if (DockingMode == DockingMode.Right)
         {
-            divider = ActualWidth - position.X;
+            divider = position.X;
         }
         else
         {
-            divider = position.X;
+            divider = ActualWidth - position.X;
         }
 
         if (divider <= 8)

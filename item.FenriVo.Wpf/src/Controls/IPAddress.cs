@@ -125,14 +125,16 @@ public class IPAddress : Control
                 if (Value?.Value != null)
                 {
                     string[] splitValues = Value.Value.Split('.');
-                    // Text that does not split into exactly four parts leaves the bytes unchanged.
-                    // A part that is not a number from 0 to 255 makes Convert.ToByte throw.
-                    if (splitValues.Length == 4)
+                    // Text that does not split into exactly four numbers from 0 to 255, such as a
+                    // half-typed address, leaves the bytes unchanged.
+                    if (splitValues.Length == 4
+                        && byte.TryParse(splitValues[3], out byte byte1) && byte.TryParse(splitValues[2], out byte byte2)
+                        && byte.TryParse(splitValues[1], out byte byte3) && byte.TryParse(splitValues[0], out byte byte4))
                     {
-                        Byte1 = Convert.ToByte(splitValues[3]);
-                        Byte2 = Convert.ToByte(splitValues[2]);
-                        Byte3 = Convert.ToByte(splitValues[1]);
-                        Byte4 = Convert.ToByte(splitValues[0]);
+                        Byte1 = byte1;
+                        Byte2 = byte2;
+                        Byte3 = byte3;
+                        Byte4 = byte4;
                     }
                 }
                 else
