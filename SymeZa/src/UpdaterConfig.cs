@@ -21,7 +21,7 @@ namespace SymeZa
         [XmlIgnore]
         public string Update_Password_FTP = "<FTP_PASSWORD>";
         [XmlIgnore]
-        public string Update_URL_WEB = "http://updater.example";
+        public string Update_URL_WEB = "https://updater.example";
         [XmlIgnore]
         public string Update_URL_FOLDER = "stable";
 
